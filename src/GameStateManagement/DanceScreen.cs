@@ -1734,7 +1734,7 @@ namespace GameStateManagement
             Color c = Color.White;
             c.A = GetAlphaAsByte(); 
 
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             HELPER.DrawSprite(spriteBatch, SharedGraphics.m_Logo, GLOBALS.fLogoSize, GLOBALS.vLogo, 0.0f, SpriteEffects.None, c);
 

@@ -122,7 +122,7 @@ namespace GameStateManagement
             // the screen fades in.
             ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 3 / 3);
 
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             // Draw each line.
 

@@ -247,7 +247,7 @@ namespace GameStateManagement
                         outputFrame.Time += tsRunningDuration;
                         // Keyframe times in each part start again from zero, so the running
                         // duration is added and the start time of the first kept keyframe is taken
-                        // off.
+                        // off (only in the first part: the running duration already has it off).
                         outputFrame.Time -= tsStartTime;
                         outputFrame.Transform = curFrame.Transform;
                         outputKeyFrames.Add(outputFrame);
@@ -257,6 +257,7 @@ namespace GameStateManagement
                 // The next part starts one frame after the last kept keyframe; this fails if no
                 // keyframe has been kept by the end of the first part.
                 tsRunningDuration = outputKeyFrames[outputKeyFrames.Count-1].Time + tsAnimationDuration;
+                tsStartTime = TimeSpan.Zero;
             }
 
             ProcessSlideAndOffset(vSlide, vOffset, outputKeyFrames, tsRunningDuration);

@@ -67,6 +67,7 @@ namespace GameStateManagement
         {
             KindaRandom, // like the user sitting in seattle playing with the game on ihits
             TotallyRandom, // aka for network wars
+            RANDOMNAMES, // names drawn from HELPAVATAR's test list
         }
 
         public enum TestDataInputMechanism

@@ -1081,7 +1081,7 @@ namespace GameStateManagement
             // - fWordHeight / 2 is about the middle off one line of text
             Vector2 vHelpTextOffset = new Vector2((p_fButtonSize + 2f) / 2, - fWordHeight / 2);
 
-            sb.Begin();
+            sb.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             Color c = Color.White;
             // c is a struct, so there is no need to reinitialize it
@@ -1132,7 +1132,7 @@ namespace GameStateManagement
             // Draws and presents a frame straight away, outside the normal draw loop, so the
             // message is shown during blocking loads.
             GLOBALS.GraphicsDevice.Clear(Color.Black);
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             DrawSprite(spriteBatch, SharedGraphics.m_HelpScreen, ScreenMath.m_vLogicalScreenDims.X, Vector2.Zero, 0f, SpriteEffects.None, Color.White);
 

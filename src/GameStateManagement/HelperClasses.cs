@@ -4,16 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 namespace GameStateManagement
 {
     /// <summary>
-    /// The various states that a menu screen (text menu, etc) can be in.
-    /// </summary>
-    /// 
-    internal enum MenuVisibilityState
-    {
-        Visible,
-        Fading,
-        Invisible
-    }
-    /// <summary>
     /// Keeps the visibility state with a separate flag and the current alpha used while fading.
     /// </summary>
     internal struct MenuVisibility
@@ -129,10 +119,14 @@ namespace GameStateManagement
         Hidden,
     }
 
+    /// <summary>
+    /// MonoGame has no reference rasteriser: every type makes the same hardware device.
+    /// </summary>
     public enum GDMTTYPE
     {
-        Default,
-        Reference
+        Hal,
+        RefRast = Hal,
+        XBOX360 = Hal,
     }
 
     internal struct TEXTITEM

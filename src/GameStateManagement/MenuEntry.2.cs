@@ -77,8 +77,8 @@ namespace GameStateManagement
     }
 
     /// <summary>
-    /// Wraps GraphicsDeviceManager so that only the XBOX360 type creates a real device manager. Any
-    /// other type gets 0 sizes and a null GraphicsDevice, and setters do nothing.
+    /// Wraps GraphicsDeviceManager; the XBOX360 type, which every GDMTTYPE equals here, creates a
+    /// real device manager.
     /// </summary>
     public class GraphicsDeviceManagerManager
     {

@@ -420,7 +420,7 @@ namespace GameStateManagement
            
             Vector2 vFirstEntryPos = vAnchorPt;
 
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             //only draw the menu items we need
             int iIndexLowerBound, iIndexUppperBound;

@@ -107,7 +107,7 @@ namespace GameStateManagement
             // Fade the popup alpha during transitions.
 
             // Draw the background rectangle.
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             spriteBatch.Draw(texBackground, backgroundRectangle, color);
 
             // Draw the message box text.

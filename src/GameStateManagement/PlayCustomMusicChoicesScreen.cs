@@ -509,7 +509,7 @@ namespace GameStateManagement
                 HELPER.StringsAreIdenticalI(m_szTitle, "Playlists"))
             {
                 strings.Add(new TEXTUREANDSTRING(SharedGraphics.m_texButtonY, "Play All Songs In Selected Item"));
-                ScreenManager.SpriteBatch.Begin();
+                ScreenManager.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 HELPER.DrawHelpGlyphs(ScreenManager.SpriteBatch, strings, helpStringUpperLeft, helpStringVerticalOffset, eFontJusitifcation.Left, fHelpStringBorderWidth, fHelpScaleFactor, Color.White);
                 ScreenManager.SpriteBatch.End();
             }

@@ -313,14 +313,14 @@ namespace GameStateManagement
             if ( false == m_bCurrentlyInCommand )
             {
                 m_Timer = new Timer();
+                // The first parameter is the time to sleep in ms; without a number it is 0.
+                HELPER.TryParse(m_TestCommandList[m_iCurrentCommand].szParam[0], out m_DurationToSleep);
                 m_bCurrentlyInCommand = true;
             }
             else
             {
                 // check to see if it's satisfied
                 int iCurrentTimerMS = m_Timer.GetElapsedMS();
-                // m_DurationToSleep is never assigned here, so it keeps its default of 0 and the
-                // sleep ends on the next Update after it starts.
                 if (iCurrentTimerMS > m_DurationToSleep)
                 {
                     // complete the command, we've waited long enough
@@ -425,10 +425,24 @@ namespace GameStateManagement
         }
 
         //
-        //      AddRandomGenericRecords
-        //          Does nothing.
+        //      AddRandomGenericRecords ( 20 ) ;
+        //          Adds that many random avatars, with random owners, to the generic datastore
+        //          once it exists.
         private void ProcessAddRandomGenericRecords()
         {
+            int iNumToAdd;
+            if (null == GLOBALS.DataStoreGeneric)
+                return;
+            HELPER.TryParse(m_TestCommandList[m_iCurrentCommand].szParam[0], out iNumToAdd);
+            DateTime dtNow = DateTime.UtcNow;
+            for (int i = 0; i < iNumToAdd; i++)
+            {
+                byte[] bRawData = AvatarDescription.CreateRandom().Description;
+                // Real submit times, a second apart: a store only takes an avatar newer than its
+                // empty record, and Housecleaning sorts the avatars by this time.
+                GLOBALS.DataStoreGeneric.AddAvatarAndOwner(new AvatarAndOwner(HELPAVATAR.GetTotallyRandomString(16), "", 0, ref bRawData, dtNow.AddSeconds(-i)));
+            }
+            this.m_iCurrentCommand++;
         }
 
         //
@@ -436,8 +450,11 @@ namespace GameStateManagement
         //          Adds a bunch of records to the user datastore.  Nothing more, nothing less.
         private void ProcessAddRandomUserRecords()
         {
-            // Zero records are requested, so the generator gets a count of 0.
-            int iNumToAdd = 0 ;
+            int iNumToAdd;
+            HELPER.TryParse(m_TestCommandList[m_iCurrentCommand].szParam[0], out iNumToAdd);
+            // Submitting the signed-in gamer's avatar creates the user datastore and gives the
+            // ratings an avatar to rate.
+            HELPER.TryToSubmitAvatarForRating((Microsoft.Xna.Framework.PlayerIndex)0);
 
             // add the avatars to the user datastore
             HELPAVATAR.GenerateTestRatingsUser((Microsoft.Xna.Framework.PlayerIndex)0, GLOBALS.DataStoreUser, iNumToAdd, GLOBALS.TestDataType.TotallyRandom, GLOBALS.TestDataInputMechanism.Filter);
@@ -451,7 +468,9 @@ namespace GameStateManagement
         //              the 30 records are the preview avatars.
         private void ProcessHousecleaning()
         {
-            // Trims the generic datastore down to 30 records, keeping the newest.
+            // Erases the oldest 30 percent of the generic datastore's avatars, once it exists.
+            if (null == GLOBALS.DataStoreGeneric)
+                return;
             GLOBALS.DataStoreGeneric.EraseOldestAvatars ( 30 ) ;
             this.m_iCurrentCommand++ ;
             return;

@@ -75,7 +75,7 @@ namespace GameStateManagement
             SpriteBatch p_SpriteBatch = screenManager.SpriteBatch;
 
             GLOBALS.GraphicsDevice.Clear(Color.Black);
-            p_SpriteBatch.Begin();
+            p_SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             // draw the backdrop
             HELPER.DrawSprite(p_SpriteBatch, SharedGraphics.m_HelpScreen, ScreenMath.m_vLogicalScreenDims.X, Vector2.Zero, 0, SpriteEffects.None, Color.White);
             // Shows the iLoadingPercentage field; the iPercentage argument is not what gets drawn.
@@ -95,7 +95,8 @@ namespace GameStateManagement
             Timer time2 = new Timer();
 
             // Loads synchronously; a missing file or malformed XML throws out of Initialize.
-            XElement k = XElement.Load(m_szXMLFile);
+            // TitleContainer finds the file beside the program and takes the backslashes.
+            XElement k = XElement.Load(TitleContainer.OpenStream(m_szXMLFile));
             IEnumerable<XElement> FULLANIMATIONDATA =
                 from el in k.Elements("FULLANIMATIONDATA")
                 select el;

@@ -88,7 +88,7 @@ namespace GameStateManagement
             // when it closes.
             Vector2 vOffset = new Vector2(-512f * (1 - ms), 0);
 
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             HELPER.DrawSprite(spriteBatch, SharedGraphics.m_HelpScreen, ScreenMath.m_vLogicalScreenDims.X , vOffset, 0f, SpriteEffects.None, Color.White );
             spriteBatch.End();
 

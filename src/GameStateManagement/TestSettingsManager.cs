@@ -137,12 +137,12 @@ namespace GameStateManagement
             if (HELPER.ParseArgumentForSetting(szArg, g_szRefHeightParam, ref m_CommandLineParams.m_iRefHeight))
                 return (true);
 
-            if (HELPER.ParseArgumentForSetting(g_szStorageAbstractionFolderParam, szArg, ref m_CommandLineParams.m_szStorageAbstractionFolder))
+            if (HELPER.ParseArgumentForSetting(szArg, g_szStorageAbstractionFolderParam, ref m_CommandLineParams.m_szStorageAbstractionFolder))
                 return (true);
 
             // There is nothing special locally.  But SystemLink build gives you a valud
             // Note that currently the only way to run as the host is as a command line argument
-            if (HELPER.ParseArgumentForSetting(g_szNetworkSessionTypeParam, szArg, ref szNetworkSession))
+            if (HELPER.ParseArgumentForSetting(szArg, g_szNetworkSessionTypeParam, ref szNetworkSession))
             {
                 // The value is lowered first, so "Local", "LOCAL" and "local" all select Local.
                 switch (szNetworkSession.ToLower())
@@ -248,10 +248,11 @@ namespace GameStateManagement
         //=========================================================================================================================================
         // ParseAndStoreCommandLineParams
         // 
-        // Mark the settings as initialized; the PARAM structure keeps its current values
+        // Read the settings file (or the command line) into the PARAM structure and the test command list
         // weird to have an initialize function, but I don't want the static storage going on while I'm also WANTING to initialize the thing
         public void ParseAndStoreCommandLineParams(string[] szCommandLineArgs)
         {
+            ActuallyReadTheFile(szCommandLineArgs);
             m_bInitialized = true;
         }
 

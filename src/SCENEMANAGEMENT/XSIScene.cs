@@ -10,6 +10,7 @@ using Microsoft.Xna.Framework.Input;
 
 using System.Xml.Linq;
 using XSIXNARuntime;
+using GameStateManagement;
 
 namespace SCENEMANAGEMENT
 {
@@ -88,7 +89,9 @@ namespace SCENEMANAGEMENT
 
         void LoadSceneList(string szPath)
         {
-            XElement EvilXML = XElement.Load(szPath);
+            XElement EvilXML;
+            using (System.IO.Stream xmlStream = TitleContainer.OpenStream(szPath))
+                EvilXML = XElement.Load(xmlStream);
 
             IEnumerable<string> cameraFile = EvilXML.Elements("CameraFile").Select(el => el.Value);
             IEnumerable<string> modelFile = EvilXML.Elements("ModelFile").Select(el => el.Value);
@@ -150,7 +153,7 @@ namespace SCENEMANAGEMENT
         }
         public void UnloadContent()
         {
-            // Unloads everything in the shared ContentManager, not only the assets of this scene.
+            // Unloads everything in this ContentManager, so the scene is given one of its own.
             content.Unload();
         }
 
@@ -320,14 +323,12 @@ namespace SCENEMANAGEMENT
             Matrix ProjectionMatrixSkybox, Matrix ViewMatrixSkybox)
         {
             // ONLY FOR WRAPPING / SKYBOX
-            graphics.SamplerStates[0].AddressU = TextureAddressMode.Wrap;
-            graphics.SamplerStates[0].AddressV = TextureAddressMode.Wrap;
+            graphics.SamplerStates[0] = SamplerState.LinearWrap;
 
-            graphics.RenderState.AlphaBlendEnable = false;
+            graphics.BlendState = BlendState.Opaque;
 
-            graphics.RenderState.DepthBufferEnable = true;
-            graphics.RenderState.DepthBufferWriteEnable = true;
-            graphics.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+            graphics.DepthStencilState = DepthStencilState.Default;
+            graphics.RasterizerState = RasterizerState.CullCounterClockwise;
 
 
             // Update SASData

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GameStateManagement.Tests
+{
+    /// <summary>
+    /// Runs the one game of this test process on a thread of its own (the GL context belongs to
+    /// the thread that made it), started as Program.Main starts it, and steps it frame by frame.
+    /// </summary>
+    static class GameHarness
+    {
+        static readonly BlockingCollection<Action> s_Work = new BlockingCollection<Action>();
+        static GameStateManagementGame s_Game;
+        static readonly object s_Lock = new object();
+        public static readonly string StorageRoot = Path.Combine(Path.GetTempPath(), "dance-tests-" + Environment.ProcessId);
+
+        static void Start()
+        {
+            lock (s_Lock)
+            {
+                if (s_Game != null) return;
+                Environment.SetEnvironmentVariable("DANCE_STORAGE_ROOT", StorageRoot);
+                ManualResetEventSlim started = new ManualResetEventSlim();
+                Thread t = new Thread(() =>
+                {
+                    s_Game = new GameStateManagementGame(new string[0]);
+                    GLOBALS.Game = s_Game;
+                    started.Set();
+                    foreach (Action a in s_Work.GetConsumingEnumerable()) a();
+                });
+                t.IsBackground = true;
+                t.Start();
+                started.Wait();
+            }
+        }
+
+        /// <summary>Runs a on the game's thread and waits for it; its exception is rethrown here.</summary>
+        public static void Do(Action a)
+        {
+            Start();
+            ExceptionDispatchInfo error = null;
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                s_Work.Add(() =>
+                {
+                    try { a(); }
+                    catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+                    done.Set();
+                });
+                done.Wait();
+            }
+            error?.Throw();
+        }
+
+        public static T Get<T>(Func<T> f)
+        {
+            T result = default(T);
+            Do(() => result = f());
+            return result;
+        }
+
+        public static void Frames(int n)
+        {
+            Do(() => { for (int i = 0; i < n; i++) s_Game.RunOneFrame(); });
+        }
+
+        /// <summary>Steps the game until cond holds; fails after maxFrames.</summary>
+        public static void FramesUntil(Func<bool> cond, int maxFrames = 600)
+        {
+            Do(() =>
+            {
+                for (int i = 0; i < maxFrames; i++)
+                {
+                    if (cond()) return;
+                    s_Game.RunOneFrame();
+                }
+                Assert.True(cond(), "condition not met after " + maxFrames + " frames");
+            });
+        }
+
+        public static ScreenManager Screens
+        {
+            get { return s_Game.Components.OfType<ScreenManager>().First(); }
+        }
+
+        public static T Top<T>() where T : GameScreen
+        {
+            return Screens.GetScreens().OfType<T>().LastOrDefault();
+        }
+
+        /// <summary>The game started and went on through LoadingScreen to its DanceScreen.</summary>
+        public static DanceScreen Dance()
+        {
+            FramesUntil(() => s_Game != null && Top<DanceScreen>() != null && Top<DanceScreen>().ScreenState == ScreenState.Active, 3000);
+            return Get(() => Top<DanceScreen>());
+        }
+
+        /// <summary>One press of the buttons on pad One, handed to the top screen that has focus
+        /// as ScreenManager hands its input.</summary>
+        public static void Press(params Buttons[] buttons)
+        {
+            Do(() =>
+            {
+                InputState input = new InputState();
+                input.CurrentGamePadStates[0] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, buttons);
+                GameScreen top = Screens.GetScreens().Last(s => s.ScreenState == ScreenState.Active || s.ScreenState == ScreenState.TransitionOn);
+                top.HandleInput(input);
+            });
+        }
+    }
+}
