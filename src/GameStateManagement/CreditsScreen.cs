@@ -58,7 +58,7 @@ namespace GameStateManagement
 
         public override void LoadContent()
         {
-            XElement creditshd = XElement.Load("Content\\XML\\Credits.xml");
+            XElement creditshd = XElement.Load(TitleContainer.OpenStream("Content\\XML\\Credits.xml"));
 
             m_CS.fDefaultFontSize = (float)creditshd.Element("DEFAULTFONTSIZE");
             m_CS.fLineSpacing = (float)creditshd.Element("LINESPACING");

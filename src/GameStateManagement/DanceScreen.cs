@@ -150,8 +150,8 @@ namespace GameStateManagement
             InitMenu();
 
             // These handlers are attached here and never removed in the code shown.
-            MediaPlayer.ActiveSongChanged += new System.EventHandler(ActiveSongChanged);
-            MediaPlayer.MediaStateChanged += new System.EventHandler(MediaStateChanged);
+            MediaPlayer.ActiveSongChanged += new System.EventHandler<EventArgs>(ActiveSongChanged);
+            MediaPlayer.MediaStateChanged += new System.EventHandler<EventArgs>(MediaStateChanged);
             MediaPlayer.Volume = GLOBALS.fMediaPlayerVolume;
             AutoFadeOut = true;
         }
@@ -1353,13 +1353,11 @@ namespace GameStateManagement
                         // WaitingForLoudness below sets the state instead.
                         SetDanceSpeedCustomMusic(m_iCustomMusicDanceSpeed, false);
                         SetDanceState(DanceState.WaitingForLoudness);
-                        MediaPlayer.IsVisualizationEnabled = true;
                     }
                 }
                 else
                 {
                     m_bIsCustomMusic = bIsCustomMusic;
-                    MediaPlayer.IsVisualizationEnabled = false;
                     // Stops Guide or user music before the canned cue starts, and resets both
                     // speed settings to their defaults.
                     MediaPlayer.Stop();

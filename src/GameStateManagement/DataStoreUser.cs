@@ -298,6 +298,7 @@ namespace GameStateManagement
         {
             lock (m_DataStoreLock)
             {
+                AddDSGamerTagDataInternal(p_DSGamerTagData);
             }
         }
     }

@@ -39,7 +39,7 @@ namespace GameStateManagement
 
             // XElement.Load throws if the file is missing or malformed, so a bad layout file fails
             // the whole screen load.
-            XElement xmlDoc = XElement.Load(m_szXMLFile);
+            XElement xmlDoc = XElement.Load(TitleContainer.OpenStream(m_szXMLFile));
 
             // These are local collections of one type of element in xmlDoc
             var textItems =     from el in xmlDoc.Elements("TEXTITEM")

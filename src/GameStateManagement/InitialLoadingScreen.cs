@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
+using SCENEMANAGEMENT;
 namespace GameStateManagement
 { 
     /// <summary>
@@ -61,6 +62,10 @@ namespace GameStateManagement
                             m_bUserIsSelectingDevice = false;
                             // The abstraction folder is set up before DanceScreen loads.
                             HELPER.SetUpAbstractionFolder();
+                            // The records kept on the device are loaded, then swapped in the background.
+                            GLOBALS.DataStoreGeneric = new DataStoreGeneric();
+                            GLOBALS.DataStoreGeneric.LoadExistingDataFromDisk();
+                            new NETWORKTHREADMANAGER();
                             LoadingScreen.Load(ScreenManager, true, null, new DanceScreen());
                             return;
                         }

@@ -480,8 +480,8 @@ namespace GameStateManagement
             Vector2 vMenuCenter = new Vector2(fMenuCenterX, fMenuCenterY);
 
             // The title fades with the screen transition only, not with the menu's own fade.
-            Color color = new Color(255, 255, 255, TransitionAlpha);
-            Color colorShadow = new Color(0, 0, 0, TransitionAlpha);
+            Color color = new Color(255, 255, 255, (int)TransitionAlpha);
+            Color colorShadow = new Color(0, 0, 0, (int)TransitionAlpha);
 
 
             // Make the menu slide into place during transitions, using a

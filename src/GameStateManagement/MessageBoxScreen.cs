@@ -103,7 +103,7 @@ namespace GameStateManagement
                                                           (int)textSize.Y + vPad * 2);
             // White tint with TransitionAlpha fades both the box and the text as the popup moves
             // in and out.
-            Color color = new Color(255, 255, 255, TransitionAlpha);
+            Color color = new Color(255, 255, 255, (int)TransitionAlpha);
             // Fade the popup alpha during transitions.
 
             // Draw the background rectangle.

@@ -184,6 +184,17 @@ namespace GameStateManagement
                     DATAFILTER.ProcessIncomingGamertagData(IncomingGamerTagDataGenericDatastore[i]);
                 }
             }
+            WriteStoresToDisk();
+        }
+
+        /// <summary>
+        /// Keeps the merged records on the storage device.
+        /// </summary>
+        public static void WriteStoresToDisk()
+        {
+            GLOBALS.DataStoreGeneric.WriteDataToDisk();
+            if (GLOBALS.DataStoreUser != null)
+                GLOBALS.DataStoreUser.WriteDataToDisk();
         }
 
         protected void GamerJoinedEventHandler(object sender, GamerJoinedEventArgs e)

@@ -17,6 +17,9 @@ namespace SCENEMANAGEMENT
 
             m_NetworkingThread = new Thread(ThreadProc);
             m_NetworkingThread.Name = "Networking thread";
+            // The game ends when its window closes; a save under way is finished on the way out.
+            m_NetworkingThread.IsBackground = true;
+            System.AppDomain.CurrentDomain.ProcessExit += delegate { NETWORKBASE.WriteStoresToDisk(); };
             m_NetworkingThread.Start();
         }
         public static void ThreadProc()

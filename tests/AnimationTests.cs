@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using CustomAvatarAnimation;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace GameStateManagement.Tests
+{
+    public class AnimationTests
+    {
+        static AvatarKeyFrame Key(int bone, double seconds, Matrix m)
+        {
+            return new AvatarKeyFrame { Bone = bone, Time = TimeSpan.FromSeconds(seconds), Transform = m };
+        }
+
+        [Fact]
+        public void PlayerInterpolatesEachBoneBetweenItsKeyframes()
+        {
+            List<AvatarKeyFrame> keys = new List<AvatarKeyFrame>
+            {
+                Key(0, 0, Matrix.Identity), Key(3, 0, Matrix.Identity),
+                Key(0, 1, Matrix.CreateTranslation(4, 0, 0)), Key(3, 1, Matrix.CreateRotationY(MathHelper.PiOver2)),
+            };
+            CustomAvatarAnimationPlayer p = new CustomAvatarAnimationPlayer("t", TimeSpan.FromSeconds(2), keys);
+
+            p.Update(TimeSpan.FromSeconds(0.25), true);
+            Assert.Equal(71, p.BoneTransforms.Count);
+            Assert.Equal(1f, p.BoneTransforms[0].Translation.X, 3);
+            Vector3 v = Vector3.Transform(Vector3.UnitX, p.BoneTransforms[3]);
+            Assert.Equal(Math.Cos(MathHelper.PiOver4 / 2), v.X, 3);
+            Assert.Equal(Matrix.Identity, p.BoneTransforms[10]);
+
+            p.Update(TimeSpan.FromSeconds(2), true);
+            Assert.Equal(TimeSpan.FromSeconds(0.25), p.CurrentPosition);
+            p.Update(TimeSpan.FromSeconds(5), false);
+            Assert.Equal(((CustomAvatarAnimationData)p).Length, p.CurrentPosition);
+            Assert.Equal(4f, p.BoneTransforms[0].Translation.X, 3);
+        }
+
+        [Fact]
+        public void MultiPartMoveFromAStartFrameKeepsItsTimesInOrder()
+        {
+            // Two parts of 4 frames, 0.5 s apart, cut from frame 2: frames 2..7 at 0 to 2.5 s.
+            FullAnimation fa = new FullAnimation { szName = "t", iNumSubAnimations = 2, iStartFrame = 2, iEndFrame = 7 };
+            fa.m_CustomAvatarAnimationDataLoaded = new CustomAvatarAnimationData[2];
+            for (int part = 0; part < 2; part++)
+            {
+                List<AvatarKeyFrame> keys = new List<AvatarKeyFrame>();
+                for (int f = 0; f < 4; f++)
+                    for (int b = 0; b < GLOBALS.iAssumedBones; b++)
+                        keys.Add(Key(b, f * 0.5, Matrix.Identity));
+                fa.m_CustomAvatarAnimationDataLoaded[part] = new CustomAvatarAnimationData("t" + part, TimeSpan.FromSeconds(2), keys);
+            }
+            typeof(FullAnimation).GetMethod("ProcessAnimationData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(fa, null);
+
+            CustomAvatarAnimationData d = fa.m_CustomAvatarAnimationDataProcessed;
+            double[] rootTimes = d.Keyframes.Where(k => k.Bone == 0).Select(k => k.Time.TotalSeconds).ToArray();
+            Assert.Equal(new double[] { 0, 0.5, 1, 1.5, 2, 2.5 }, rootTimes);
+            Assert.Equal(TimeSpan.FromSeconds(3), d.Length);
+        }
+    }
+}

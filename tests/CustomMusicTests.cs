@@ -1,0 +1,203 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
+using SCENEMANAGEMENT;
+using Xunit;
+
+namespace GameStateManagement.Tests
+{
+    /// <summary>
+    /// Dancing to the player's own music, as the game joins DanceScreen, DanceChoicesScreen and
+    /// PlayCustomMusicChoicesScreen: a library of two generated 30 s tones, a quiet hum and a
+    /// roaring buzz, laid out as genre/artist/album plus a playlist; the trial switched off.
+    /// Menu entries are picked by their text through the game's own ScreenSelect command.
+    /// </summary>
+    public class CustomMusicTests : IDisposable
+    {
+        const string QUIET = "Quiet Hum";
+        const string LOUD = "Roaring Buzz";
+        static readonly string s_szLibrary = MakeLibrary();
+        readonly bool m_bOldTrial;
+
+        /// <summary>Square waves as 16-bit mono WAV, turned into Ogg Vorbis by Debian's oggenc.</summary>
+        static void WriteTone(string szOgg, double fAmplitude)
+        {
+            const int RATE = 44100, SAMPLES = RATE * 30;
+            string szWav = Path.ChangeExtension(szOgg, ".wav");
+            using (BinaryWriter w = new BinaryWriter(File.Create(szWav)))
+            {
+                w.Write("RIFF"u8); w.Write(36 + SAMPLES * 2); w.Write("WAVEfmt "u8); w.Write(16);
+                w.Write((short)1); w.Write((short)1); w.Write(RATE); w.Write(RATE * 2); w.Write((short)2); w.Write((short)16);
+                w.Write("data"u8); w.Write(SAMPLES * 2);
+                for (int i = 0; i < SAMPLES; i++)
+                {
+                    w.Write((short)(fAmplitude * short.MaxValue * Math.Sign(Math.Sin(2 * Math.PI * 220 * i / RATE))));
+                }
+            }
+            Process p = Process.Start("oggenc", new[] { "-Q", "-o", szOgg, szWav });
+            p.WaitForExit();
+            Assert.Equal(0, p.ExitCode);
+            File.Delete(szWav);
+        }
+
+        static string MakeLibrary()
+        {
+            string szRoot = Path.Combine(Path.GetTempPath(), "dance-music-" + Environment.ProcessId);
+            string szAlbum = Path.Combine(szRoot, "Chiptune", "Synth Lab", "Test Tones");
+            Directory.CreateDirectory(szAlbum);
+            WriteTone(Path.Combine(szAlbum, QUIET + ".ogg"), 0.002);
+            WriteTone(Path.Combine(szAlbum, LOUD + ".ogg"), 0.5);
+            File.WriteAllLines(Path.Combine(szRoot, "Party Mix.m3u"), new[] { "#EXTM3U", "Chiptune/Synth Lab/Test Tones/" + LOUD + ".ogg", "Chiptune/Synth Lab/Test Tones/" + QUIET + ".ogg" });
+            Environment.SetEnvironmentVariable("DANCE_MUSIC_LIBRARY", szRoot);
+            return szRoot;
+        }
+
+        public CustomMusicTests()
+        {
+            GameHarness.Dance();
+            if (GameHarness.Get(() => GameHarness.Top<PlayMusicScreen>()) != null)
+            {
+                GameHarness.Press(Buttons.B);
+            }
+            m_bOldTrial = Guide.SimulateTrialMode;
+            GameHarness.Do(() => Guide.SimulateTrialMode = false);
+            GameHarness.FramesUntil(() => !TrialMode.IsTrialMode && GameHarness.Top<PlayMusicScreen>() == null);
+        }
+
+        public void Dispose()
+        {
+            GameHarness.Do(() =>
+            {
+                MediaPlayer.Stop();
+                foreach (GameScreen s in GameHarness.Screens.GetScreens().Where(s => s is PlayCustomMusicChoicesScreen || s is DanceChoicesScreen))
+                {
+                    s.ExitScreen();
+                }
+                Guide.SimulateTrialMode = m_bOldTrial;
+            });
+            GameHarness.FramesUntil(() => TrialMode.IsTrialMode == m_bOldTrial && GameHarness.Top<PlayCustomMusicChoicesScreen>() == null);
+        }
+
+        /// <summary>Picks the menu entry showing szEntry, as the game's test script would.</summary>
+        static void Choose(string szEntry)
+        {
+            TESTSETTINGSMANAGER tsm = new TESTSETTINGSMANAGER();
+            tsm.ParseAndStoreCommandLineParams(new[] { "ScreenSelect:" + szEntry.Replace(' ', '_') });
+            TestExecutorComponent exec = new TestExecutorComponent(GLOBALS.Game, tsm);
+            TestExecutorComponent old = GLOBALS.TestExecutorComponent;
+            GameHarness.Do(() => GLOBALS.Game.Components.Add(GLOBALS.TestExecutorComponent = exec));
+            try
+            {
+                GameHarness.Frames(1);
+                string s;
+                GameHarness.FramesUntil(() => !exec.ScreenNeedsToMakeSelection(out s), 3000);
+            }
+            finally
+            {
+                GameHarness.Do(() =>
+                {
+                    GLOBALS.Game.Components.Remove(exec);
+                    GLOBALS.TestExecutorComponent = old;
+                });
+            }
+        }
+
+        /// <summary>Music, Browse My Own Music, the library, then the given entries.</summary>
+        static void Browse(params string[] entries)
+        {
+            foreach (string szEntry in new[] { "Music", "[Browse My Own Music...]", Path.GetFileName(s_szLibrary) }.Concat(entries))
+            {
+                Choose(szEntry);
+            }
+        }
+
+        static DanceState State()
+        {
+            DanceScreen dance = GameHarness.Top<DanceScreen>();
+            return (DanceState)typeof(DanceScreen).GetField("m_DanceState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dance);
+        }
+
+        static void AssertPlaying(string szSong)
+        {
+            GameHarness.FramesUntil(() => GameHarness.Top<PlayCustomMusicChoicesScreen>() == null && GameHarness.Top<DanceChoicesScreen>() == null);
+            Assert.Equal(MediaState.Playing, MediaPlayer.State);
+            Assert.Equal(szSong, MediaPlayer.Queue.ActiveSong.Name);
+            Assert.Equal(30, MediaPlayer.Queue.ActiveSong.Duration.TotalSeconds, 0);
+        }
+
+        /// <summary>Runs frames for about the given time, so that the song plays on.</summary>
+        static void Play(double fSeconds)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            GameHarness.FramesUntil(() => sw.Elapsed.TotalSeconds > fSeconds, 100000);
+        }
+
+        [Fact]
+        public void GenreLeadsThroughItsAlbumToASong()
+        {
+            Browse("Genre", "Chiptune", "Test Tones", QUIET);
+            AssertPlaying(QUIET);
+        }
+
+        [Fact]
+        public void ArtistLeadsThroughItsAlbumToASong()
+        {
+            Browse("Artist", "Synth Lab", "Test Tones", LOUD);
+            AssertPlaying(LOUD);
+        }
+
+        [Fact]
+        public void AlbumLeadsToItsSongs()
+        {
+            Browse("Album", "Test Tones", QUIET);
+            AssertPlaying(QUIET);
+        }
+
+        [Fact]
+        public void PlaylistLeadsToItsSongsInItsOwnOrder()
+        {
+            Browse("Playlist", "Party Mix");
+            GameHarness.Press(Buttons.A);
+            AssertPlaying(LOUD);
+        }
+
+        [Fact]
+        public void AvatarsWaitWhileTheQuietSongPlays()
+        {
+            Browse("Album", "Test Tones", QUIET);
+            AssertPlaying(QUIET);
+            Play(1);
+            Assert.Equal(DanceState.WaitingForLoudness, GameHarness.Get(State));
+            Assert.True(GameHarness.Get(HELPER.Volume) < 0.01f * GLOBALS.iVolumeThreshholdHighDefault);
+        }
+
+        [Fact]
+        public void AvatarsGoFromWaitingToDancingOnTheLoudSong()
+        {
+            Browse("Album", "Test Tones", LOUD);
+            Assert.Equal(DanceState.WaitingForLoudness, GameHarness.Get(State));
+            GameHarness.FramesUntil(() => State() == DanceState.Dancing, 3000);
+            Assert.True(GameHarness.Get(HELPER.Volume) > 0.01f * GLOBALS.iVolumeThreshholdHighDefault);
+        }
+
+        [Fact]
+        public void ShouldersMoveBetweenTheSongsOfTheItemPlayed()
+        {
+            Browse("Album");
+            GameHarness.Press(Buttons.Y);
+            AssertPlaying(QUIET);
+            GameHarness.Press(Buttons.RightShoulder);
+            Assert.Equal(LOUD, MediaPlayer.Queue.ActiveSong.Name);
+            GameHarness.FramesUntil(() => State() == DanceState.Dancing, 3000);
+            GameHarness.Press(Buttons.LeftShoulder);
+            Assert.Equal(QUIET, MediaPlayer.Queue.ActiveSong.Name);
+            Play(1);
+            Assert.Equal(DanceState.WaitingForLoudness, GameHarness.Get(State));
+        }
+    }
+}
