@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -15,7 +16,7 @@ namespace GameStateManagement.Tests
     /// Dancing to the player's own music, as the game joins DanceScreen, DanceChoicesScreen and
     /// PlayCustomMusicChoicesScreen: a library of two generated 30 s tones, a quiet hum and a
     /// roaring buzz, laid out as genre/artist/album plus a playlist; the trial switched off.
-    /// Menu entries are picked by their text through the game's own ScreenSelect command.
+    /// Menu entries are found by their text and picked with the d-pad and A, as a player would.
     /// </summary>
     public class CustomMusicTests : IDisposable
     {
@@ -83,28 +84,30 @@ namespace GameStateManagement.Tests
             GameHarness.FramesUntil(() => TrialMode.IsTrialMode == m_bOldTrial && GameHarness.Top<PlayCustomMusicChoicesScreen>() == null);
         }
 
-        /// <summary>Picks the menu entry showing szEntry, as the game's test script would.</summary>
+        static readonly FieldInfo s_SelectedEntry = typeof(MenuScreen).GetField("selectedEntry", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly FieldInfo s_MenuEntries = typeof(MenuScreen).GetField("menuEntries", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        static MenuScreen TopMenu()
+        {
+            return GameHarness.Screens.GetScreens().OfType<MenuScreen>().Last(s => s.ScreenState == ScreenState.Active || s.ScreenState == ScreenState.TransitionOn);
+        }
+
+        static int Selected()
+        {
+            return GameHarness.Get(() => (int)s_SelectedEntry.GetValue(TopMenu()));
+        }
+
+        /// <summary>Waits for the top menu to show szEntry, moves to it with the d-pad and presses A.</summary>
         static void Choose(string szEntry)
         {
-            TESTSETTINGSMANAGER tsm = new TESTSETTINGSMANAGER();
-            tsm.ParseAndStoreCommandLineParams(new[] { "ScreenSelect:" + szEntry.Replace(' ', '_') });
-            TestExecutorComponent exec = new TestExecutorComponent(GLOBALS.Game, tsm);
-            TestExecutorComponent old = GLOBALS.TestExecutorComponent;
-            GameHarness.Do(() => GLOBALS.Game.Components.Add(GLOBALS.TestExecutorComponent = exec));
-            try
+            int iEntry = -1;
+            GameHarness.FramesUntil(() => (iEntry = ((List<MenuEntry>)s_MenuEntries.GetValue(TopMenu())).FindIndex(e => e.Text == szEntry)) >= 0);
+            for (int i = 0; i < 20 && Selected() != iEntry; i++)
             {
-                GameHarness.Frames(1);
-                string s;
-                GameHarness.FramesUntil(() => !exec.ScreenNeedsToMakeSelection(out s), 3000);
+                GameHarness.Press(Selected() < iEntry ? Buttons.DPadDown : Buttons.DPadUp);
             }
-            finally
-            {
-                GameHarness.Do(() =>
-                {
-                    GLOBALS.Game.Components.Remove(exec);
-                    GLOBALS.TestExecutorComponent = old;
-                });
-            }
+            Assert.Equal(iEntry, Selected());
+            GameHarness.Press(Buttons.A);
         }
 
         /// <summary>Music, Browse My Own Music, the library, then the given entries.</summary>

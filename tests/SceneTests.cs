@@ -58,7 +58,12 @@ namespace GameStateManagement.Tests
 
         static object Field(object o, string szName)
         {
-            return o.GetType().GetField(szName, ANY).GetValue(o);
+            Type t = o.GetType();
+            while (t.GetField(szName, ANY) == null)
+            {
+                t = t.BaseType;
+            }
+            return t.GetField(szName, ANY).GetValue(o);
         }
 
         /// <summary>Changes the options as the options menu does, then reports the choice to DanceScreen.</summary>
@@ -83,24 +88,24 @@ namespace GameStateManagement.Tests
             Assert.True(Vector3.Distance(expected, actual) < 0.01f, expected + " != " + actual);
         }
 
-        /// <summary>Holds the pad for some frames: DanceScreen takes it before each frame.</summary>
-        void Hold(GamePadState pad, int iFrames)
+        /// <summary>Holds the pad for some tenths of a second: DanceScreen takes the input, then updates.</summary>
+        void Hold(GamePadState pad, int iTenths)
         {
-            for (int i = 0; i < iFrames; i++)
+            GameHarness.Do(() =>
             {
-                GameHarness.Do(() =>
+                for (int i = 0; i < iTenths; i++)
                 {
                     InputState input = new InputState();
                     input.CurrentGamePadStates[0] = pad;
                     m_Dance.HandleInput(input);
-                });
-                GameHarness.Frames(1);
-            }
+                    m_Dance.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.1)), false, false);
+                }
+            });
         }
 
         static GamePadState Pad(Vector2 left, Vector2 right, float fLeftTrigger = 0, float fRightTrigger = 0)
         {
-            return new GamePadState(left, right, fLeftTrigger, fRightTrigger);
+            return new GamePadState(left, right, fLeftTrigger, fRightTrigger, new Buttons[0]);
         }
 
         static float Elevation(Camera c)
@@ -112,10 +117,10 @@ namespace GameStateManagement.Tests
         [Fact]
         public void OrbitZoomKeepsWithinTheClosestAndFurthestDistance()
         {
-            Hold(Pad(Vector2.Zero, Vector2.Zero, 0, 1), 200);
+            Hold(Pad(Vector2.Zero, Vector2.Zero, 1, 0), 25); // left trigger: out
             Camera c = Cam;
             Assert.Equal(GLOBALS.fFurthestDistanceToAvatar, (c.Position - c.Interest).Length(), 2);
-            Hold(Pad(Vector2.Zero, Vector2.Zero, 1, 0), 200);
+            Hold(Pad(Vector2.Zero, Vector2.Zero, 0, 1), 25); // right trigger: in
             c = Cam;
             Assert.Equal(GLOBALS.fClosestDistanceToAvatar, (c.Position - c.Interest).Length(), 2);
             AssertNear(GLOBALS.vDefaultCameraFocus, c.Interest);
@@ -124,11 +129,11 @@ namespace GameStateManagement.Tests
         [Fact]
         public void OrbitHeightKeepsAboveTheLowestAngleAndHeightAndOffTheTop()
         {
-            Hold(Pad(Vector2.Zero, new Vector2(0, -1)), 150);
+            Hold(Pad(Vector2.Zero, new Vector2(0, -1)), 15);
             Camera c = Cam;
             Assert.Equal(GLOBALS.fLowestCameraAngle, Elevation(c), 3);
             Assert.True(c.Position.Y >= GLOBALS.fLowestCameraY);
-            Hold(Pad(Vector2.Zero, new Vector2(0, 1)), 150);
+            Hold(Pad(Vector2.Zero, new Vector2(0, 1)), 15);
             Assert.Equal(MathHelper.PiOver2 - GLOBALS.fLowestCameraAngle, Elevation(Cam), 3);
         }
 
@@ -136,12 +141,12 @@ namespace GameStateManagement.Tests
         public void OrbitStickTurnsAroundTheCentreAndInvertXTurnsItBack()
         {
             Vector3 vStart = Cam.Position;
-            Hold(Pad(Vector2.Zero, new Vector2(1, 0)), 20);
+            Hold(Pad(Vector2.Zero, new Vector2(1, 0)), 4);
             Vector3 vTurned = Cam.Position;
             Assert.NotEqual(vStart, vTurned);
             Assert.Equal((vStart - GLOBALS.vDefaultCameraFocus).Length(), (vTurned - GLOBALS.vDefaultCameraFocus).Length(), 2);
             Apply(() => GLOBALS.Options.bInvertXAxis = true);
-            Hold(Pad(Vector2.Zero, new Vector2(1, 0)), 20);
+            Hold(Pad(Vector2.Zero, new Vector2(1, 0)), 4);
             AssertNear(vStart, Cam.Position);
         }
 
@@ -181,7 +186,7 @@ namespace GameStateManagement.Tests
             Camera c = Cam;
             Vector3 vLook = Vector3.Normalize(c.Interest - c.Position), vStart = c.Position;
             int iSelected = (int)Field(m_Dance, "selectedEntry");
-            Hold(Pad(new Vector2(0, 1), Vector2.Zero), 30);
+            Hold(Pad(new Vector2(0, 1), Vector2.Zero), 5);
             Vector3 vWalked = Cam.Position - vStart;
             Assert.True(Vector3.Dot(Vector3.Normalize(vWalked), vLook) > 0.99f);
             Assert.Equal(iSelected, (int)Field(m_Dance, "selectedEntry"));

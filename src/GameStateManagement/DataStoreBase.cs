@@ -148,7 +148,7 @@ namespace GameStateManagement
         }
 
         /// <summary>
-        /// Returns false after a completed write and true only when the file could not be opened.
+        /// Returns true after a completed write and false when the file could not be opened.
         /// The storage container is disposed whatever the outcome.
         /// </summary>
         protected bool WriteDataToDiskInternal(string p_szFilename)
@@ -177,7 +177,6 @@ namespace GameStateManagement
                 // Time the write operation and save to file
                 Timer t = new Timer();
                 ActuallyWriteDataToBinaryWriter(binaryWriter);
-                bFailed = false;
 
                 binaryWriter.Close();
             }
@@ -243,6 +242,7 @@ namespace GameStateManagement
 
                 if (bSuccess)
                 {
+                    AddAvatarAndOwnerInternal(avatarAndOwner);
                     int iNumCategories = r.ReadInt32();
                     for (int iCategoryNumber = 0; iCategoryNumber < iNumCategories; ++iCategoryNumber)
                     {
@@ -528,7 +528,7 @@ namespace GameStateManagement
 
         /// <summary>
         /// Removes the oldest avatars by submission time. Example: with 10 entries and 30 percent,
-        /// the index is 3, and because the loop runs through 3 inclusive, four entries are removed.
+        /// the index is 3, and the loop stops before it, so three entries are removed.
         /// </summary>
         public void EraseOldestAvatars(int iPercentageToErase)
         {
@@ -553,7 +553,7 @@ namespace GameStateManagement
                 }
 
                 iOldestDataIndex = m_DSGamerTagDataList.Count<KeyValuePair<string, DSGamerTagData>>() * iPercentageToErase / 100;
-                for (int iDeleteIndex = 0; iDeleteIndex <= iOldestDataIndex; iDeleteIndex++)
+                for (int iDeleteIndex = 0; iDeleteIndex < iOldestDataIndex; iDeleteIndex++)
                 {
                     m_DSGamerTagDataList.Remove(SortedOldestList.ElementAt(iDeleteIndex).Value.m_AvatarAndOwner.m_szGamerTagOwner);
                 }
