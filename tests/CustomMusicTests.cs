@@ -74,7 +74,9 @@ namespace GameStateManagement.Tests
         {
             GameHarness.Do(() =>
             {
+                // Back to canned music, as the dance screen starts.
                 MediaPlayer.Stop();
+                typeof(DanceScreen).GetMethod("SwitchCustomMusicOnOff", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(GameHarness.Top<DanceScreen>(), new object[] { false });
                 foreach (GameScreen s in GameHarness.Screens.GetScreens().Where(s => s is PlayCustomMusicChoicesScreen || s is DanceChoicesScreen))
                 {
                     s.ExitScreen();
@@ -134,7 +136,7 @@ namespace GameStateManagement.Tests
         }
 
         /// <summary>Runs frames for about the given time, so that the song plays on.</summary>
-        static void Play(double fSeconds)
+        static void LetPlay(double fSeconds)
         {
             Stopwatch sw = Stopwatch.StartNew();
             GameHarness.FramesUntil(() => sw.Elapsed.TotalSeconds > fSeconds, 100000);
@@ -174,7 +176,7 @@ namespace GameStateManagement.Tests
         {
             Browse("Album", "Test Tones", QUIET);
             AssertPlaying(QUIET);
-            Play(1);
+            LetPlay(1);
             Assert.Equal(DanceState.WaitingForLoudness, GameHarness.Get(State));
             Assert.True(GameHarness.Get(HELPER.Volume) < 0.01f * GLOBALS.iVolumeThreshholdHighDefault);
         }
@@ -199,7 +201,7 @@ namespace GameStateManagement.Tests
             GameHarness.FramesUntil(() => State() == DanceState.Dancing, 3000);
             GameHarness.Press(Buttons.LeftShoulder);
             Assert.Equal(QUIET, MediaPlayer.Queue.ActiveSong.Name);
-            Play(1);
+            LetPlay(1);
             Assert.Equal(DanceState.WaitingForLoudness, GameHarness.Get(State));
         }
     }

@@ -29,6 +29,11 @@ namespace GameStateManagement.Tests
             {
                 if (s_Game != null) return;
                 Environment.SetEnvironmentVariable("DANCE_STORAGE_ROOT", StorageRoot);
+                // A free loopback port of its own, so the game's record swapping meets no other copy.
+                System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                free.Start();
+                Environment.SetEnvironmentVariable("DANCE_NET_PORT", ((System.Net.IPEndPoint)free.LocalEndpoint).Port.ToString());
+                free.Stop();
                 ManualResetEventSlim started = new ManualResetEventSlim();
                 Thread t = new Thread(() =>
                 {
@@ -70,7 +75,15 @@ namespace GameStateManagement.Tests
 
         public static void Frames(int n)
         {
-            Do(() => { for (int i = 0; i < n; i++) s_Game.RunOneFrame(); });
+            Do(() => { for (int i = 0; i < n; i++) Frame(); });
+        }
+
+        /// <summary>One Update of one fixed step (1/60 s) and one Draw, however long the test
+        /// paused between frames.</summary>
+        static void Frame()
+        {
+            s_Game.ResetElapsedTime();
+            s_Game.RunOneFrame();
         }
 
         /// <summary>Steps the game until cond holds; fails after maxFrames.</summary>
@@ -81,7 +94,7 @@ namespace GameStateManagement.Tests
                 for (int i = 0; i < maxFrames; i++)
                 {
                     if (cond()) return;
-                    s_Game.RunOneFrame();
+                    Frame();
                 }
                 Assert.True(cond(), "condition not met after " + maxFrames + " frames");
             });

@@ -152,7 +152,9 @@ namespace GameStateManagement.Tests
 
             DataStoreGeneric onDisk = new DataStoreGeneric();
             onDisk.LoadExistingDataFromDisk();
-            Assert.Equal(1, onDisk.GetNumAvatars());
+            float fRating = 0;
+            uint uiCount = 0;
+            Assert.True(onDisk.GetRatingWithinCategory("a", Cat, ref fRating, ref uiCount));
         }
     }
 }

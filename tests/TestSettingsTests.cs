@@ -16,11 +16,22 @@ namespace GameStateManagement.Tests
     /// </summary>
     public class TestSettingsTests : IDisposable
     {
-        readonly DataStoreGeneric m_OldGeneric = GLOBALS.DataStoreGeneric;
-        readonly DataStoreUser m_OldUser = GLOBALS.DataStoreUser;
-        readonly StorageDevice m_OldDevice = GLOBALS.StorageDevice;
-        readonly TESTSETTINGSMANAGER.PARAMS m_OldParams = GLOBALS.TestParams;
-        readonly TestExecutorComponent m_OldExecutor = GLOBALS.TestExecutorComponent;
+        readonly DataStoreGeneric m_OldGeneric;
+        readonly DataStoreUser m_OldUser;
+        readonly StorageDevice m_OldDevice;
+        readonly TESTSETTINGSMANAGER.PARAMS m_OldParams;
+        readonly TestExecutorComponent m_OldExecutor;
+
+        /// <summary>The game sets these globals as it starts, so it starts first and Dispose puts its own back.</summary>
+        public TestSettingsTests()
+        {
+            GameHarness.Dance();
+            m_OldGeneric = GLOBALS.DataStoreGeneric;
+            m_OldUser = GLOBALS.DataStoreUser;
+            m_OldDevice = GLOBALS.StorageDevice;
+            m_OldParams = GLOBALS.TestParams;
+            m_OldExecutor = GLOBALS.TestExecutorComponent;
+        }
 
         public void Dispose()
         {

@@ -155,6 +155,7 @@ namespace GameStateManagement
                 // T, T-2s and T-4s and no two share a date.
                 dtCurTime -= TimeSpan.FromSeconds(2);
             }
+            ds.AddDSGamerTagData(gtData);
         }
         #endregion
     }

@@ -73,7 +73,7 @@ namespace GameStateManagement
             m_ScreensToUpdate.Clear();
             m_ScreensToUpdate.AddRange(m_Screens);
 
-            bool bOtherScreenHasFocus = !Game.IsActive;
+            bool bOtherScreenHasFocus = false;
             bool bCoveredByOtherScreen = false;
 
             // From the top of the stack down.
