@@ -177,12 +177,16 @@ namespace GameStateManagement.Tests
         public void ScreenSelectWalksTheMenus()
         {
             GameHarness.Dance();
-            TestExecutorComponent exec = new TestExecutorComponent(GLOBALS.Game, Parse("ScreenSelect:Options", "ScreenSelect:Exit_Without_Saving"));
+            TestExecutorComponent exec = new TestExecutorComponent(GLOBALS.Game, Parse("ScreenSelect:Options", "ScreenSelect:Exit_Without_Saving", "ScreenSelect:Music", "ScreenSelect:The_Sway"));
             GameHarness.Do(() => GLOBALS.Game.Components.Add(GLOBALS.TestExecutorComponent = exec));
             try
             {
                 GameHarness.FramesUntil(() => GameHarness.Top<OptionsMenuScreen>() != null);
                 GameHarness.FramesUntil(() => GameHarness.Top<OptionsMenuScreen>() == null);
+                GameHarness.FramesUntil(() => GameHarness.Top<DanceChoicesScreen>() != null);
+                GameHarness.FramesUntil(() => GameHarness.Top<DanceChoicesScreen>() == null);
+                // The list's handler reads the highlighted entry: the second song, not the first.
+                Assert.Equal(1, typeof(DanceScreen).GetField("m_iCurrentlyPlayingCannedMusic", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameHarness.Top<DanceScreen>()));
             }
             finally
             {

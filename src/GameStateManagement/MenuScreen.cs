@@ -312,7 +312,7 @@ namespace GameStateManagement
 
         /// <summary>
         /// Lets the test executor pick an entry by its text, compared case-insensitively. The first
-        /// match is selected as player one and the executor is told the selection is done. With no
+        /// match is highlighted and selected as player one, and the executor is told the selection is done. With no
         /// match the executor is not told.
         /// </summary>
         void CheckTestExecutorForAutomatedSelection()
@@ -325,6 +325,7 @@ namespace GameStateManagement
                 {
                     if (HELPER.StringsAreIdenticalI(menuEntries[i].Text, szSelection))
                     {
+                        selectedEntry = i;
                         menuEntries[i].OnSelectEntry(PlayerIndex.One);
                         GLOBALS.TestExecutorComponent.ScreenIsDoneMakingSelection();
                         bSelectionMade = true;
