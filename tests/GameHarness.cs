@@ -20,6 +20,7 @@ namespace GameStateManagement.Tests
     {
         static readonly BlockingCollection<Action> s_Work = new BlockingCollection<Action>();
         static GameStateManagementGame s_Game;
+        static Thread s_Thread;
         static readonly object s_Lock = new object();
         public static readonly string StorageRoot = Path.Combine(Path.GetTempPath(), "dance-tests-" + Environment.ProcessId);
 
@@ -43,15 +44,22 @@ namespace GameStateManagement.Tests
                     foreach (Action a in s_Work.GetConsumingEnumerable()) a();
                 });
                 t.IsBackground = true;
+                s_Thread = t;
                 t.Start();
                 started.Wait();
             }
         }
 
-        /// <summary>Runs a on the game's thread and waits for it; its exception is rethrown here.</summary>
+        /// <summary>Runs a on the game's thread and waits for it; its exception is rethrown here.
+        /// Called on the game's thread (from inside Do), it runs a at once.</summary>
         public static void Do(Action a)
         {
             Start();
+            if (Thread.CurrentThread == s_Thread)
+            {
+                a();
+                return;
+            }
             ExceptionDispatchInfo error = null;
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
@@ -118,14 +126,14 @@ namespace GameStateManagement.Tests
         }
 
         /// <summary>One press of the buttons on pad One, handed to the top screen that has focus
-        /// as ScreenManager hands its input.</summary>
+        /// (not one already leaving) as ScreenManager hands its input.</summary>
         public static void Press(params Buttons[] buttons)
         {
             Do(() =>
             {
                 InputState input = new InputState();
                 input.CurrentGamePadStates[0] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, buttons);
-                GameScreen top = Screens.GetScreens().Last(s => s.ScreenState == ScreenState.Active || s.ScreenState == ScreenState.TransitionOn);
+                GameScreen top = Screens.GetScreens().Last(s => !s.IsExiting && (s.ScreenState == ScreenState.Active || s.ScreenState == ScreenState.TransitionOn));
                 top.HandleInput(input);
             });
         }

@@ -79,9 +79,8 @@ namespace GameStateManagement
                     m_iAvatarsToAdd = GLOBALS.iLastAvatarCountChoice;
                 }
 
-                // This tests the stored choice, not m_iAvatarsToAdd, so a default above the
-                // maximum is not clamped here until the count is first changed.
-                if(GLOBALS.iLastAvatarCountChoice > m_iMaxAvailableAvatars)
+                // Either count, stored or default, is clamped to the room left.
+                if(m_iAvatarsToAdd > m_iMaxAvailableAvatars)
                 {
                     m_iAvatarsToAdd = m_iMaxAvailableAvatars;
                 }

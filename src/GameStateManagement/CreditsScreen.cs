@@ -189,7 +189,9 @@ namespace GameStateManagement
             {
                 if (this.ScreenState == GameStateManagement.ScreenState.Active || this.ScreenState == GameStateManagement.ScreenState.TransitionOn)
                 {
+                    ScreenManager.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                     DrawStuffs(gameTime);
+                    ScreenManager.SpriteBatch.End();
                 }
             }
         }

@@ -109,10 +109,11 @@ namespace GameStateManagement
         private void CustomMusicSelected(object sender, GenericMenuChoiceEventArgs args)
         {
             // -1 from the custom music screen means cancel; this menu stays open and reports
-            // nothing.
+            // nothing, and Browse's index comes off the choices again.
             if (args.ChoiceIndex == -1)
             {
                 // Canceled
+                m_PreviousChoices.RemoveAt(m_PreviousChoices.Count - 1);
                 return;
             }
             List<int> choices = new List<int>();
@@ -136,7 +137,7 @@ namespace GameStateManagement
             }
 
             // The selected index is added even when Browse leads to the buy screen or to the
-            // custom music popup.
+            // custom music popup; cancelling the popup removes it.
             m_PreviousChoices.Add(selectedEntry);
 
             switch (m_szTitle)

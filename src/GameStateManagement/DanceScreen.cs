@@ -1560,7 +1560,8 @@ namespace GameStateManagement
                  (input.IsNewButtonPress(Buttons.DPadDown, ControllingPlayer, out p))   ||
                  (input.IsNewButtonPress(Buttons.DPadLeft, ControllingPlayer, out p))   ||
                  (input.IsNewButtonPress(Buttons.DPadRight, ControllingPlayer, out p))  ||
-                 (input.IsNewButtonPress(Buttons.DPadUp, ControllingPlayer, out p)) )
+                 (input.IsNewButtonPress(Buttons.DPadUp, ControllingPlayer, out p))     ||
+                 (input.IsNewKeyPress(Keys.Up, ControllingPlayer, out p)) || (input.IsNewKeyPress(Keys.Down, ControllingPlayer, out p)) )
             {
                 bRetVal = true;
             }
@@ -1603,7 +1604,7 @@ namespace GameStateManagement
             // B is ignored here; every other action is reached only when B was not newly pressed.
             if (!input.IsNewButtonPress(Buttons.B, ControllingPlayer, out p))
             {
-                if (input.IsNewButtonPress(Buttons.Back, ControllingPlayer, out p))
+                if (input.IsNewButtonPress(Buttons.Back, ControllingPlayer, out p) || input.IsNewKeyPress(Keys.Escape, ControllingPlayer, out p))
                 {
                     bPopExitMenu = true;
                 }

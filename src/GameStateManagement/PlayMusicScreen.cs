@@ -5,8 +5,8 @@ using Microsoft.Xna.Framework.Input;
 namespace GameStateManagement
 {
     /// <summary>
-    /// Confirm/cancel screen laid out from XML; A raises Accepted and B raises Cancelled, then the
-    /// screen closes.
+    /// Confirm/cancel screen laid out from XML; A (or Enter) raises Accepted and B (or Esc) raises
+    /// Cancelled, then the screen closes.
     /// </summary>
     internal class PlayMusicScreen : DisplayXMLScreen
     {
@@ -29,7 +29,7 @@ namespace GameStateManagement
         public override void HandleInput(InputState input)
         {
             PlayerIndex playerIndex;
-            if (input.IsNewButtonPress(Buttons.A, ControllingPlayer, out playerIndex))
+            if (input.IsMenuSelect(ControllingPlayer, out playerIndex))
             {
                 PlayerIndexEventArgs e = new PlayerIndexEventArgs(playerIndex);
                 // Raised with no null check, so a subscriber must be attached before A is pressed
@@ -37,7 +37,7 @@ namespace GameStateManagement
                 Accepted(this, e);
                 ExitScreen();
             }
-            else if (input.IsNewButtonPress(Buttons.B, ControllingPlayer, out playerIndex))
+            else if (input.IsMenuCancel(ControllingPlayer, out playerIndex))
             {
                 PlayerIndexEventArgs arg = new PlayerIndexEventArgs(playerIndex);
                 // Like Accepted, this throws if nothing has subscribed.
