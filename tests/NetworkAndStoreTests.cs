@@ -22,9 +22,8 @@ namespace GameStateManagement.Tests
 
         public NetworkAndStoreTests()
         {
-            Environment.SetEnvironmentVariable("DANCE_STORAGE_ROOT", Path.Combine(Path.GetTempPath(), "dance-net-tests-" + Environment.ProcessId));
-            GLOBALS.StorageDevice = Guide.EndShowStorageDeviceSelector(Guide.BeginShowStorageDeviceSelector(null, null));
-            GLOBALS.TestParams = GLOBALS.TestParams ?? new TESTSETTINGSMANAGER.PARAMS();
+            // The stores use the storage device and settings of the game started as the program starts.
+            GameHarness.Dance();
         }
 
         // The avatar stand-in reads the body type from the first byte: 0 male, 1 female.
