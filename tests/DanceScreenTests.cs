@@ -102,18 +102,13 @@ namespace GameStateManagement.Tests
         static void Fresh()
         {
             GameHarness.Do(() => LoadingScreen.Load(GameHarness.Screens, true, null, new DanceScreen()));
-            GameHarness.FramesUntil(() => TopScreen() is PlayMusicScreen && TopScreen().ScreenState == ScreenState.Active, 3000);
+            GameHarness.FramesUntil(() => GameHarness.TopScreen() is PlayMusicScreen && GameHarness.TopScreen().ScreenState == ScreenState.Active, 3000);
         }
 
-        /// <summary>The screen Press hands its input to.</summary>
-        static GameScreen TopScreen()
-        {
-            return GameHarness.Screens.GetScreens().Last(s => !s.IsExiting && (s.ScreenState == ScreenState.Active || s.ScreenState == ScreenState.TransitionOn));
-        }
 
         static MenuScreen TopMenu()
         {
-            return (MenuScreen)TopScreen();
+            return (MenuScreen)GameHarness.TopScreen();
         }
 
         static List<MenuEntry> Entries()
@@ -131,7 +126,7 @@ namespace GameStateManagement.Tests
         static void MoveTo(string szEntry)
         {
             int iEntry = -1;
-            GameHarness.FramesUntil(() => TopScreen() is MenuScreen && (iEntry = Entries().FindIndex(e => e.Text.StartsWith(szEntry))) >= 0);
+            GameHarness.FramesUntil(() => GameHarness.TopScreen() is MenuScreen && (iEntry = Entries().FindIndex(e => e.Text.StartsWith(szEntry))) >= 0);
             if (GameHarness.Get(TopMenu) is DanceScreen)
             {
                 GameHarness.Press(Buttons.B);
@@ -154,14 +149,14 @@ namespace GameStateManagement.Tests
 
         static T Shown<T>() where T : GameScreen
         {
-            GameHarness.FramesUntil(() => TopScreen() is T);
-            return GameHarness.Get(() => (T)TopScreen());
+            GameHarness.FramesUntil(() => GameHarness.TopScreen() is T);
+            return GameHarness.Get(() => (T)GameHarness.TopScreen());
         }
 
         /// <summary>Closes the top screen with B and steps until it is gone.</summary>
         static void Back()
         {
-            GameScreen top = GameHarness.Get(TopScreen);
+            GameScreen top = GameHarness.Get(GameHarness.TopScreen);
             GameHarness.Press(Buttons.B);
             GameHarness.FramesUntil(() => !GameHarness.Screens.GetScreens().Contains(top));
         }
@@ -445,7 +440,7 @@ namespace GameStateManagement.Tests
             {
                 InputState input = new InputState();
                 input.CurrentKeyboardStates[0] = new KeyboardState(key);
-                TopScreen().HandleInput(input);
+                GameHarness.TopScreen().HandleInput(input);
             });
         }
 

@@ -125,6 +125,12 @@ namespace GameStateManagement.Tests
             return Get(() => Top<DanceScreen>());
         }
 
+        /// <summary>The top screen that has focus and isn't already leaving: the one input goes to.</summary>
+        public static GameScreen TopScreen()
+        {
+            return Screens.GetScreens().Last(s => !s.IsExiting && (s.ScreenState == ScreenState.Active || s.ScreenState == ScreenState.TransitionOn));
+        }
+
         /// <summary>One press of the buttons on pad One, handed to the top screen that has focus
         /// (not one already leaving) as ScreenManager hands its input.</summary>
         public static void Press(params Buttons[] buttons)
@@ -133,8 +139,7 @@ namespace GameStateManagement.Tests
             {
                 InputState input = new InputState();
                 input.CurrentGamePadStates[0] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, buttons);
-                GameScreen top = Screens.GetScreens().Last(s => !s.IsExiting && (s.ScreenState == ScreenState.Active || s.ScreenState == ScreenState.TransitionOn));
-                top.HandleInput(input);
+                TopScreen().HandleInput(input);
             });
         }
     }

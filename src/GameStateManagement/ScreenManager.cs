@@ -36,11 +36,6 @@ namespace GameStateManagement
             get { return SharedFonts.m_Fonts[(int)eFonts.Miramonte_Bold]; }
         }
 
-        public InputState Input
-        {
-            get { return m_Input; }
-        }
-
         public override void Initialize()
         {
             base.Initialize();
