@@ -16,7 +16,7 @@ namespace Microsoft.Xna.Framework.GamerServices
     public class AvatarDescription
     {
         /// <summary>Length of a packed description on the console.</summary>
-        const int ciDescriptionLength = 1021;
+        internal const int ciDescriptionLength = 1021;
         static readonly Random m_Random = new Random();
 
         public AvatarDescription(byte[] data)

@@ -140,7 +140,16 @@ namespace Microsoft.Xna.Framework.GamerServices
             {
                 if (m_Avatar == null)
                 {
-                    m_Avatar = AvatarDescription.CreateRandom();
+                    // A gamer keeps the same avatar from start to start: the bytes come from a
+                    // seed made from the gamertag (string.GetHashCode changes with each run).
+                    int iSeed = 0;
+                    foreach (char c in Gamertag)
+                    {
+                        iSeed = iSeed * 31 + c;
+                    }
+                    byte[] data = new byte[AvatarDescription.ciDescriptionLength];
+                    new Random(iSeed).NextBytes(data);
+                    m_Avatar = new AvatarDescription(data);
                 }
                 return m_Avatar;
             }

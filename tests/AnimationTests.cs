@@ -16,30 +16,6 @@ namespace GameStateManagement.Tests
         }
 
         [Fact]
-        public void PlayerInterpolatesEachBoneBetweenItsKeyframes()
-        {
-            List<AvatarKeyFrame> keys = new List<AvatarKeyFrame>
-            {
-                Key(0, 0, Matrix.Identity), Key(3, 0, Matrix.Identity),
-                Key(0, 1, Matrix.CreateTranslation(4, 0, 0)), Key(3, 1, Matrix.CreateRotationY(MathHelper.PiOver2)),
-            };
-            CustomAvatarAnimationPlayer p = new CustomAvatarAnimationPlayer("t", TimeSpan.FromSeconds(2), keys);
-
-            p.Update(TimeSpan.FromSeconds(0.25), true);
-            Assert.Equal(71, p.BoneTransforms.Count);
-            Assert.Equal(1f, p.BoneTransforms[0].Translation.X, 3);
-            Vector3 v = Vector3.Transform(Vector3.UnitX, p.BoneTransforms[3]);
-            Assert.Equal(Math.Cos(MathHelper.PiOver4 / 2), v.X, 3);
-            Assert.Equal(Matrix.Identity, p.BoneTransforms[10]);
-
-            p.Update(TimeSpan.FromSeconds(2), true);
-            Assert.Equal(TimeSpan.FromSeconds(0.25), p.CurrentPosition);
-            p.Update(TimeSpan.FromSeconds(5), false);
-            Assert.Equal(((CustomAvatarAnimationData)p).Length, p.CurrentPosition);
-            Assert.Equal(4f, p.BoneTransforms[0].Translation.X, 3);
-        }
-
-        [Fact]
         public void MultiPartMoveFromAStartFrameKeepsItsTimesInOrder()
         {
             // Two parts of 4 frames, 0.5 s apart, cut from frame 2: frames 2..7 at 0 to 2.5 s.

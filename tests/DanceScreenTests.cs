@@ -6,6 +6,7 @@ using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using SCENEMANAGEMENT;
@@ -330,8 +331,10 @@ namespace GameStateManagement.Tests
             Choose("Synchronize", "The Shuffle");
             GameHarness.Frames(2);
             AssertDancing(0, 3);
+            List<Vector3> before = Dancers().Select(af => af.Position).ToList();
             Choose("Mix It Up");
             AssertDancing(0, MIXED);
+            Assert.All(Dancers().Select(af => af.Position), v => Assert.DoesNotContain(v, before));
         }
 
         static void AssertSpeed(int iSpeed)
@@ -342,7 +345,10 @@ namespace GameStateManagement.Tests
             Assert.Equal(iSpeed == 0, Cue.IsPaused);
             if (iSpeed != 0)
             {
-                Assert.Equal(Math.Max(0.5f, Math.Abs(iSpeed) / 100f), GameHarness.Get(() => SharedSounds.GetGlobalVariable("Pitch")), 3);
+                // the playing sound's pitch on the next frame, through the "Pitch" curve: 0.5 .. 1 .. 2 to -1 .. 0 .. +1
+                GameHarness.Frames(1);
+                float fPitch = Math.Max(0.5f, Math.Abs(iSpeed) / 100f);
+                Assert.Equal(fPitch < 1 ? (fPitch - 1) * 2 : fPitch - 1, GameHarness.Get(() => ((SoundEffectInstance)F(F(Cue, "_curSound"), "_wave")).Pitch), 3);
             }
         }
 
@@ -370,6 +376,27 @@ namespace GameStateManagement.Tests
                 iWant = Math.Clamp(iWant + (bRight ? 10 : -10), -100, 200);
                 AssertSpeed(iWant);
             }
+        }
+
+        [Fact]
+        public void SpeedEntryDrawsItsBarFilledToTheSpeedOverTheMaximum()
+        {
+            MoveTo("Speed");
+            // the pixels that turn to the bar's solid white as the speed goes up from 0
+            Func<int, Color[]> shot = iSpeed => GameHarness.Get(() =>
+            {
+                typeof(DanceScreen).GetField("m_iCustomMusicDanceSpeed", ANY).SetValue(Dance, iSpeed);
+                GameHarness.Frames(1);
+                PresentationParameters pp = GLOBALS.Game.GraphicsDevice.PresentationParameters;
+                Color[] pixels = new Color[pp.BackBufferWidth * pp.BackBufferHeight];
+                GLOBALS.Game.GraphicsDevice.GetBackBufferData(pixels);
+                return pixels;
+            });
+            Color[] empty = shot(0);
+            Func<int, int> filled = iSpeed => shot(iSpeed).Where((c, i) => c == Color.White && empty[i] != Color.White).Count();
+            float fArea = GLOBALS.vSpeedBarSize.X * GLOBALS.vSpeedBarSize.Y * ScreenMath.ScaleFactorVs640() * ScreenMath.ScaleFactorVs640();
+            Assert.InRange(filled(GLOBALS.iMaxDanceSpeedCustom), 0.9f * fArea, fArea);
+            Assert.InRange(filled(GLOBALS.iMaxDanceSpeedCustom / 2), 0.45f * fArea, 0.5f * fArea);
         }
 
         [Fact]
@@ -448,9 +475,10 @@ namespace GameStateManagement.Tests
         public void ExitOffersResumeOrTheDashboardAndInTheTrialTheBuyScreenOnTop()
         {
             Func<MenuVisibilityState> menu = () => GameHarness.Get(() => ((MENUVISIBILITYSTATE)F(Dance, "m_MenuVisibilityState")).GetState());
+            Key(Keys.Down); // wakes a menu that faded after 5 s, so Y hides it however slow the run
             GameHarness.Press(Buttons.Y);
             Assert.Equal(MenuVisibilityState.Invisible, menu());
-            Key(Keys.Down); // wakes the hidden menu, as the pad's d-pad does
+            Key(Keys.Right); // wakes the hidden menu, as the pad's d-pad does
             Assert.Equal(MenuVisibilityState.Visible, menu());
             Key(Keys.Escape);
             Shown<BuyScreen>();

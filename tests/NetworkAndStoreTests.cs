@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Threading;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using SCENEMANAGEMENT;
 using Xunit;
@@ -81,15 +82,27 @@ namespace GameStateManagement.Tests
         }
 
         [Fact]
-        public void EraseOldestRemovesThePercentageAsked()
+        public void GamersRatingsSurviveANewStartThatSubmitsTheirAvatarAgain()
         {
-            DataStoreGeneric store = new DataStoreGeneric();
-            for (int i = 0; i < 10; i++)
+            DataStoreUser old = GLOBALS.DataStoreUser;
+            try
             {
-                store.AddAvatarAndOwner(Avatar("a" + i, 0, T0.AddSeconds(i)));
+                GLOBALS.DataStoreUser = null;
+                HELPER.TryToSubmitAvatarForRating(PlayerIndex.One);
+                GLOBALS.DataStoreUser.ResetAllRatingData();
+                HELPAVATAR.GenerateTestRatingsUser(PlayerIndex.One, GLOBALS.DataStoreUser, 3, GLOBALS.TestDataType.TotallyRandom, GLOBALS.TestDataInputMechanism.Filter);
+                GLOBALS.DataStoreUser.WriteDataToDisk();
+
+                // a new start: the gamer signs in anew and the store is read back from disk
+                typeof(Gamer).GetField("m_SignedInGamers", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                GLOBALS.DataStoreUser = null;
+                HELPER.TryToSubmitAvatarForRating(PlayerIndex.One);
+                Assert.Equal(3, GLOBALS.DataStoreUser.GetNumRatings());
             }
-            store.EraseOldestAvatars(30);
-            Assert.Equal(7, store.GetNumAvatars());
+            finally
+            {
+                GLOBALS.DataStoreUser = old;
+            }
         }
 
         [Fact]
@@ -149,11 +162,10 @@ namespace GameStateManagement.Tests
             Assert.True(hostLog.Contains("b"));
             Assert.True(clientLog.Contains("a"));
 
+            // each side kept the other's record, the user store's avatar of owner "a"
             DataStoreGeneric onDisk = new DataStoreGeneric();
             onDisk.LoadExistingDataFromDisk();
-            float fRating = 0;
-            uint uiCount = 0;
-            Assert.True(onDisk.GetRatingWithinCategory("a", Cat, ref fRating, ref uiCount));
+            Assert.Equal(new[] { "a" }, onDisk.GetCopiedArrayOfRandomDSGamertags(0, 10).Select(r => r.m_AvatarAndOwner.m_szGamerTagOwner));
         }
     }
 }

@@ -145,10 +145,12 @@ namespace GameStateManagement.Tests
         [Fact]
         public void AddRandomUserRecordsRatesTheGamersSubmittedAvatar()
         {
-            TestExecutorComponent exec = Executor("AddRandomUserRecords:4");
+            TestExecutorComponent exec = Executor("AddRandomUserRecords:4", "AddRandomUserRecords");
             Frames(exec, 1);
             Assert.True(GLOBALS.DataStoreUser.IsThereACurrentSubmittedAvatarAndOwner());
             Assert.Equal(4, GLOBALS.DataStoreUser.GetNumRatings());
+            Frames(exec, 1); // no count: TotallyRandom's own
+            Assert.Equal(4 + GLOBALS.iNumTestRatingsTotallyRandom, GLOBALS.DataStoreUser.GetNumRatings());
         }
 
         [Fact]

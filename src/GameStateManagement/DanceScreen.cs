@@ -1014,6 +1014,7 @@ namespace GameStateManagement
             if (PrecludedFromDancingToCustomMusic()) return;
             
             SetMixItUp(true);
+            m_SceneManagerDance.RandomlyPlaceAvatarsOnScreen();
             m_SceneManagerDance.SetRandomDanceAnimationsAtRandomTimes();
         }
 
@@ -1561,7 +1562,8 @@ namespace GameStateManagement
                  (input.IsNewButtonPress(Buttons.DPadLeft, ControllingPlayer, out p))   ||
                  (input.IsNewButtonPress(Buttons.DPadRight, ControllingPlayer, out p))  ||
                  (input.IsNewButtonPress(Buttons.DPadUp, ControllingPlayer, out p))     ||
-                 (input.IsNewKeyPress(Keys.Up, ControllingPlayer, out p)) || (input.IsNewKeyPress(Keys.Down, ControllingPlayer, out p)) )
+                 (input.IsNewKeyPress(Keys.Up, ControllingPlayer, out p)) || (input.IsNewKeyPress(Keys.Down, ControllingPlayer, out p)) ||
+                 (input.IsNewKeyPress(Keys.Left, ControllingPlayer, out p)) || (input.IsNewKeyPress(Keys.Right, ControllingPlayer, out p)) )
             {
                 bRetVal = true;
             }

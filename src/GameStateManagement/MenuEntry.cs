@@ -267,6 +267,22 @@ namespace GameStateManagement
             SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, TrueText, position, color, fShadowScale,
                 justification);
 
+            // A MENUENTRYISBAR tag draws its bar after the text, centred on the line: the filled
+            // fraction in SolidColor and the rest in BackgroundColor, faded with the entry.
+            if (Tag is MENUENTRYISBAR)
+            {
+                MENUENTRYISBAR bar = (MENUENTRYISBAR)Tag;
+                Vector2 vText = SharedFonts.m_Fonts[(int)eFonts.Miramonte_Bold].MeasureString(TrueText) * fShadowScale;
+                Vector2 vBar = bar.vBarSize * ScreenMath.ScaleFactorVs640();
+                Vector2 vCorner = ScreenMath.LogicalToScreenPoint(position) + new Vector2(vText.X + vBar.Y, (vText.Y - vBar.Y) / 2);
+                int iFilled = (int)(vBar.X * bar.fPercentage);
+                Color solid = bar.SolidColor, background = bar.BackgroundColor;
+                solid.A = (byte)(solid.A * color.A / 255);
+                background.A = (byte)(background.A * color.A / 255);
+                spriteBatch.Draw(SharedGraphics.m_WhitePixel, new Rectangle((int)vCorner.X, (int)vCorner.Y, iFilled, (int)vBar.Y), solid);
+                spriteBatch.Draw(SharedGraphics.m_WhitePixel, new Rectangle((int)vCorner.X + iFilled, (int)vCorner.Y, (int)vBar.X - iFilled, (int)vBar.Y), background);
+            }
+
             if (isSelected)
             {
                 Color p_Color = Color.White;

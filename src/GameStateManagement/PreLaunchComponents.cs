@@ -452,6 +452,11 @@ namespace GameStateManagement
         {
             int iNumToAdd;
             HELPER.TryParse(m_TestCommandList[m_iCurrentCommand].szParam[0], out iNumToAdd);
+            if (iNumToAdd == 0)
+            {
+                // no count given: the count that goes with TotallyRandom ratings
+                iNumToAdd = GLOBALS.iNumTestRatingsTotallyRandom;
+            }
             // Submitting the signed-in gamer's avatar creates the user datastore and gives the
             // ratings an avatar to rate.
             HELPER.TryToSubmitAvatarForRating((Microsoft.Xna.Framework.PlayerIndex)0);

@@ -63,6 +63,7 @@ namespace GameStateManagement
         public override void Update(GameTime gameTime)
         {
             m_Input.Update();
+            SharedSounds.Update();
 
             // A copy, since screens add and remove screens while they update.
             m_ScreensToUpdate.Clear();

@@ -66,6 +66,16 @@ namespace GameStateManagement
             m_SoundBank.PlayCue(szCue);
         }
 
+        /// <summary>
+        /// Applies the global variables (the "Pitch" curve) to the playing cues and retires
+        /// finished ones; called every frame.
+        /// </summary>
+        public static void Update()
+        {
+            if (!m_bContentLoaded) return;
+            m_Engine.Update();
+        }
+
         public static Cue GetCue(string szCue)
         {
             if (!m_bContentLoaded) return null;
