@@ -14,19 +14,22 @@ namespace GameStateManagement.Tests
 {
     /// <summary>
     /// Dancing to the player's own music, as the game joins DanceScreen, DanceChoicesScreen and
-    /// PlayCustomMusicChoicesScreen: a library of two generated 30 s tones, a quiet hum and a
-    /// roaring buzz, laid out as genre/artist/album plus a playlist; the trial switched off.
+    /// PlayCustomMusicChoicesScreen: a library of generated 30 s tones, a quiet hum, a roaring
+    /// buzz and a buzz after silence, laid out as genre/artist/album plus a playlist; the trial switched off.
     /// Menu entries are found by their text and picked with the d-pad and A, as a player would.
     /// </summary>
     public class CustomMusicTests : IDisposable
     {
         const string QUIET = "Quiet Hum";
         const string LOUD = "Roaring Buzz";
+        const string LATE = "Buzz After Silence";
+        const int SILENT_SECONDS = 4;
         static readonly string s_szLibrary = MakeLibrary();
         readonly bool m_bOldTrial;
 
-        /// <summary>Square waves as 16-bit mono WAV, turned into Ogg Vorbis by Debian's oggenc.</summary>
-        static void WriteTone(string szOgg, double fAmplitude)
+        /// <summary>Square waves as 16-bit mono WAV, after iSilentSeconds of silence, turned into
+        /// Ogg Vorbis by Debian's oggenc.</summary>
+        static void WriteTone(string szOgg, double fAmplitude, int iSilentSeconds = 0)
         {
             const int RATE = 44100, SAMPLES = RATE * 30;
             string szWav = Path.ChangeExtension(szOgg, ".wav");
@@ -37,7 +40,7 @@ namespace GameStateManagement.Tests
                 w.Write("data"u8); w.Write(SAMPLES * 2);
                 for (int i = 0; i < SAMPLES; i++)
                 {
-                    w.Write((short)(fAmplitude * short.MaxValue * Math.Sign(Math.Sin(2 * Math.PI * 220 * i / RATE))));
+                    w.Write((short)(i < iSilentSeconds * RATE ? 0 : fAmplitude * short.MaxValue * Math.Sign(Math.Sin(2 * Math.PI * 220 * i / RATE))));
                 }
             }
             Process p = Process.Start("oggenc", new[] { "-Q", "-o", szOgg, szWav });
@@ -53,6 +56,8 @@ namespace GameStateManagement.Tests
             Directory.CreateDirectory(szAlbum);
             WriteTone(Path.Combine(szAlbum, QUIET + ".ogg"), 0.002);
             WriteTone(Path.Combine(szAlbum, LOUD + ".ogg"), 0.5);
+            Directory.CreateDirectory(Path.Combine(szRoot, "Chiptune", "Synth Lab", "Wait For It"));
+            WriteTone(Path.Combine(szRoot, "Chiptune", "Synth Lab", "Wait For It", LATE + ".ogg"), 0.5, SILENT_SECONDS);
             File.WriteAllLines(Path.Combine(szRoot, "Party Mix.m3u"), new[] { "#EXTM3U", "Chiptune/Synth Lab/Test Tones/" + LOUD + ".ogg", "Chiptune/Synth Lab/Test Tones/" + QUIET + ".ogg" });
             Environment.SetEnvironmentVariable("DANCE_MUSIC_LIBRARY", szRoot);
             return szRoot;
@@ -188,6 +193,18 @@ namespace GameStateManagement.Tests
             Assert.Equal(DanceState.WaitingForLoudness, GameHarness.Get(State));
             GameHarness.FramesUntil(() => State() == DanceState.Dancing, 3000);
             Assert.True(GameHarness.Get(HELPER.Volume) > 0.01f * GLOBALS.iVolumeThreshholdHighDefault);
+        }
+
+        [Fact]
+        public void AvatarsDanceWhenTheLoudPartIsHeardNotBefore()
+        {
+            Browse("Album", "Wait For It", LATE);
+            AssertPlaying(LATE);
+            LetPlay(SILENT_SECONDS - 1);
+            Assert.Equal(DanceState.WaitingForLoudness, GameHarness.Get(State));
+            Stopwatch sw = Stopwatch.StartNew();
+            GameHarness.FramesUntil(() => State() == DanceState.Dancing || sw.Elapsed.TotalSeconds > 5, 100000);
+            Assert.Equal(DanceState.Dancing, GameHarness.Get(State));
         }
 
         [Fact]

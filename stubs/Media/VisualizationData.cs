@@ -1,7 +1,9 @@
 // Stands in for the Xbox 360's music visualization in Microsoft.Xna.Framework.Media
 // (VisualizationData and MediaPlayer.GetVisualizationData), which MonoGame lacks. The playing
-// song's file is decoded with NVorbis at MediaPlayer.PlayPosition, and a 512-sample DFT gives
-// 256 frequency bands, each in 0..1 on a 60 dB scale (1 is a full-scale sine).
+// song's file is decoded with NVorbis at the time it has been playing, and a 512-sample DFT gives
+// 256 frequency bands, each in 0..1 on a 60 dB scale (1 is a full-scale sine). That time is a
+// clock of its own, started with the song and held while it is paused, since MonoGame's
+// MediaPlayer.PlayPosition runs seconds ahead of what is heard.
 using System;
 using System.Collections.ObjectModel;
 using NVorbis;
@@ -24,6 +26,7 @@ namespace Microsoft.Xna.Framework.Media
         static Song s_Song;
         static VorbisReader s_Reader;
         static readonly double[] s_Cos = new double[N];
+        static readonly System.Diagnostics.Stopwatch s_Clock = new System.Diagnostics.Stopwatch();
 
         static MediaPlayerVisualization()
         {
@@ -42,10 +45,17 @@ namespace Microsoft.Xna.Framework.Media
                 Song song = MediaPlayer.Queue.ActiveSong;
                 if (MediaPlayer.State != MediaState.Playing || song == null)
                 {
+                    s_Clock.Stop();
+                    if (MediaPlayer.State == MediaState.Stopped)
+                    {
+                        s_Song = null; // played again, it starts from its beginning
+                    }
                     return;
                 }
+                s_Clock.Start();
                 if (song != s_Song)
                 {
+                    s_Clock.Restart();
                     s_Song = song;
                     s_Reader?.Dispose();
                     string szPath = MediaLibrary.PathOf(song);
@@ -56,7 +66,7 @@ namespace Microsoft.Xna.Framework.Media
                     return;
                 }
                 int iChannels = s_Reader.Channels;
-                long lStart = (long)(MediaPlayer.PlayPosition.TotalSeconds * s_Reader.SampleRate);
+                long lStart = (long)(s_Clock.Elapsed.TotalSeconds * s_Reader.SampleRate);
                 s_Reader.SamplePosition = Math.Max(0, Math.Min(lStart, s_Reader.TotalSamples - N));
                 float[] samples = new float[N * iChannels];
                 int iCount = s_Reader.ReadSamples(samples, 0, samples.Length);
