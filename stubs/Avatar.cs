@@ -102,7 +102,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public AvatarAnimation(AvatarAnimationPreset preset)
         {
-            Preset = preset;
             // Stands are slow idles of 4 to 7.5 seconds; the happy presets are 2 seconds.
             int iPreset = (int)preset;
             bool bStand = preset >= AvatarAnimationPreset.Stand0 && preset <= AvatarAnimationPreset.Stand7;
@@ -111,7 +110,6 @@ namespace Microsoft.Xna.Framework.GamerServices
             CurrentPosition = TimeSpan.Zero;
         }
 
-        public AvatarAnimationPreset Preset { get; private set; }
         public TimeSpan Length { get; private set; }
         public ReadOnlyCollection<Matrix> BoneTransforms { get; private set; }
 

@@ -162,23 +162,5 @@ namespace Microsoft.Xna.Framework.GamerServices
             : base(gamers)
         {
         }
-
-        /// <summary>
-        /// The gamer at that controller, or null when none is signed in there.
-        /// </summary>
-        public SignedInGamer this[PlayerIndex index]
-        {
-            get
-            {
-                foreach (SignedInGamer gamer in this)
-                {
-                    if (gamer.PlayerIndex == index)
-                    {
-                        return gamer;
-                    }
-                }
-                return null;
-            }
-        }
     }
 }

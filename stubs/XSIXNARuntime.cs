@@ -1,7 +1,7 @@
 // Stands in for XSIXNARuntime, the runtime library of the Softimage XSI (Crosswalk) exporter, a 3D
 // authoring tool's runtime that no registry serves. It holds the shader semantics data (SAS) and the
-// clip data the scene code calls. Models built by MonoGame's pipeline carry no XSI animation data, so
-// the animation classes only play what a caller puts in them.
+// clip types the scene code calls. Models built by MonoGame's pipeline carry no XSI animation data, so
+// the clip types hold nothing and move no bone.
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -72,87 +72,34 @@ namespace XSIXNARuntime
     }
 
     /// <summary>
-    /// One clip: keyframed bone transforms by bone name, each list sorted by time. A zero elapsed time
-    /// rewinds the clip to its start; any other value moves it on.
+    /// One clip. Nothing fills a clip, so playing it moves no bone.
     /// </summary>
     public class XSIAnimationContent
     {
-        public TimeSpan Duration;
-        public bool Loop = true;
-        public Dictionary<string, List<KeyValuePair<TimeSpan, Matrix>>> Channels = new Dictionary<string, List<KeyValuePair<TimeSpan, Matrix>>>();
-
-        TimeSpan m_Time;
-        Model m_Model;
-
         public void BindModelBones(Model model)
         {
-            m_Model = model;
         }
 
         public void PlayBack(TimeSpan elapsed, float fBlend)
         {
-            m_Time = (elapsed == TimeSpan.Zero) ? TimeSpan.Zero : m_Time + elapsed;
-            if (Duration > TimeSpan.Zero)
-            {
-                m_Time = Loop ? TimeSpan.FromTicks(((m_Time.Ticks % Duration.Ticks) + Duration.Ticks) % Duration.Ticks)
-                              : (m_Time > Duration ? Duration : (m_Time < TimeSpan.Zero ? TimeSpan.Zero : m_Time));
-            }
-            foreach (KeyValuePair<string, List<KeyValuePair<TimeSpan, Matrix>>> channel in Channels)
-            {
-                ModelBone bone;
-                if (m_Model == null || channel.Value.Count == 0 || !m_Model.Bones.TryGetValue(channel.Key, out bone))
-                {
-                    continue;
-                }
-                bone.Transform = Matrix.Lerp(bone.Transform, Sample(channel.Value), MathHelper.Clamp(fBlend, 0, 1));
-            }
-        }
-
-        Matrix Sample(List<KeyValuePair<TimeSpan, Matrix>> keys)
-        {
-            int i = 0;
-            while (i < keys.Count - 1 && keys[i + 1].Key <= m_Time)
-            {
-                i++;
-            }
-            if (i == keys.Count - 1 || m_Time <= keys[i].Key)
-            {
-                return keys[i].Value;
-            }
-            float f = (float)((m_Time - keys[i].Key).Ticks / (double)(keys[i + 1].Key - keys[i].Key).Ticks);
-            return Matrix.Lerp(keys[i].Value, keys[i + 1].Value, f);
         }
     }
 
     /// <summary>
-    /// A model's clips and skin: the skinning bones by name with their inverse bind poses, in the order
-    /// of a skinned effect's Bones array.
+    /// A model's clips and skinning bones. With no skin to resolve, BoneTransforms stays empty, so
+    /// the scene draws the model unskinned.
     /// </summary>
     public class XSIAnimationData
     {
         public Dictionary<string, XSIAnimationContent> RuntimeAnimationContentDictionary = new Dictionary<string, XSIAnimationContent>();
-        public List<string> SkinBoneNames = new List<string>();
-        public List<Matrix> InverseBindPoses = new List<Matrix>();
         public Matrix[] BoneTransforms = new Matrix[0];
-
-        int[] m_BoneIndices = new int[0];
 
         public void ResolveBones(Model model)
         {
-            m_BoneIndices = new int[SkinBoneNames.Count];
-            for (int i = 0; i < m_BoneIndices.Length; i++)
-            {
-                m_BoneIndices[i] = model.Bones[SkinBoneNames[i]].Index;
-            }
-            BoneTransforms = new Matrix[m_BoneIndices.Length];
         }
 
         public void ComputeBoneTransforms(Matrix[] absoluteTransforms)
         {
-            for (int i = 0; i < m_BoneIndices.Length; i++)
-            {
-                BoneTransforms[i] = InverseBindPoses[i] * absoluteTransforms[m_BoneIndices[i]];
-            }
         }
     }
 }

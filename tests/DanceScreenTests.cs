@@ -511,7 +511,16 @@ namespace GameStateManagement.Tests
             {
                 Assert.False(Entries().Find(e => e.Text == szEntry).Enabled);
                 Choose(szEntry);
-                Shown<BuyScreen>();
+                BuyScreen buy = Shown<BuyScreen>();
+                Vector2 vHalf = ScreenMath.m_vLogicalScreenDims / 2;
+                foreach (BITMAPITEM b in GameHarness.Get(() => (List<BITMAPITEM>)F(buy, "m_BitMapItemList")))
+                {
+                    Assert.InRange(Math.Abs(b.vPos.Y) + b.fSize * b.tex.Height / b.tex.Width / 2, 0, vHalf.Y);
+                }
+                foreach (TEXTITEM t in GameHarness.Get(() => (List<TEXTITEM>)F(buy, "m_TextItemList")))
+                {
+                    Assert.InRange(Math.Abs(t.vPos.Y) + SharedFonts.GetTextHeight(t.font, t.fSize) / 2, 0, vHalf.Y);
+                }
                 GameHarness.Press(Buttons.A);
                 Assert.True(Guide.IsVisible);
                 GameHarness.FramesUntil(() => !Guide.IsVisible);

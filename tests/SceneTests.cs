@@ -53,7 +53,7 @@ namespace GameStateManagement.Tests
 
         Camera Cam
         {
-            get { return GameHarness.Get(() => Scene.Camera); }
+            get { return GameHarness.Get(() => (Camera)Field(Scene, "m_Camera")); }
         }
 
         static object Field(object o, string szName)

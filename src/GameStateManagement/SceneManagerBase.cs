@@ -52,11 +52,6 @@ namespace GameStateManagement
             SetOrbitFromCamera();
         }
 
-        public Camera Camera
-        {
-            get { return m_Camera; }
-        }
-
         void LoadScene(string szSceneListFile)
         {
             m_XSIScene = new XSIScene();

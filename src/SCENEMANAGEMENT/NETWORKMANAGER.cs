@@ -51,8 +51,9 @@ namespace SCENEMANAGEMENT
                     }
                     iCounter++;
 
-                    // The end flag is checked only after a host or join attempt returns, so
-                    // shutdown waits for the current attempt to finish.
+                    // The end flag is checked only after a host or join attempt returns. The
+                    // thread is a background one, so the game's exit doesn't wait for the attempt:
+                    // the process ends with it, and the stores are saved on the way out.
                     if (GLOBALS.bGameEnded)
                     {
                         break;
