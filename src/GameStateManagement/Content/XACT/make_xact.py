@@ -71,7 +71,7 @@ def xwb(bank_name, seconds):
 def main():
     engine, rpc_offset = xgs()
     files = {"Dance.xgs": engine, "All.xsb": xsb(rpc_offset),
-             "Music.xwb": xwb(b"Music", 10.0), "SoundEffects.xwb": xwb(b"SoundEffects", 0.05)}
+             "Music.xwb": xwb(b"Music", 30.0), "SoundEffects.xwb": xwb(b"SoundEffects", 0.05)}
     for name, data in files.items():
         with open(os.path.join(HERE, name), "wb") as f:
             f.write(data)
