@@ -16,7 +16,7 @@ namespace Microsoft.Xna.Framework.GamerServices
     public class AvatarDescription
     {
         /// <summary>Length of a packed description on the console.</summary>
-        internal const int ciDescriptionLength = 1021;
+        const int ciDescriptionLength = 1021;
         static readonly Random m_Random = new Random();
 
         public AvatarDescription(byte[] data)
@@ -40,11 +40,17 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static AvatarDescription CreateRandom()
         {
-            byte[] data = new byte[ciDescriptionLength];
             lock (m_Random)
             {
-                m_Random.NextBytes(data);
+                return CreateRandom(m_Random);
             }
+        }
+
+        /// <summary>A description whose bytes come from the given generator.</summary>
+        internal static AvatarDescription CreateRandom(Random random)
+        {
+            byte[] data = new byte[ciDescriptionLength];
+            random.NextBytes(data);
             return new AvatarDescription(data);
         }
     }

@@ -147,9 +147,7 @@ namespace Microsoft.Xna.Framework.GamerServices
                     {
                         iSeed = iSeed * 31 + c;
                     }
-                    byte[] data = new byte[AvatarDescription.ciDescriptionLength];
-                    new Random(iSeed).NextBytes(data);
-                    m_Avatar = new AvatarDescription(data);
+                    m_Avatar = AvatarDescription.CreateRandom(new Random(iSeed));
                 }
                 return m_Avatar;
             }
