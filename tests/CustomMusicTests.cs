@@ -91,29 +91,10 @@ namespace GameStateManagement.Tests
             GameHarness.FramesUntil(() => TrialMode.IsTrialMode == m_bOldTrial && GameHarness.Top<PlayCustomMusicChoicesScreen>() == null);
         }
 
-        static readonly FieldInfo s_SelectedEntry = typeof(MenuScreen).GetField("selectedEntry", BindingFlags.NonPublic | BindingFlags.Instance);
-        static readonly FieldInfo s_MenuEntries = typeof(MenuScreen).GetField("menuEntries", BindingFlags.NonPublic | BindingFlags.Instance);
-
-        static MenuScreen TopMenu()
-        {
-            return GameHarness.Screens.GetScreens().OfType<MenuScreen>().Last(s => s.ScreenState == ScreenState.Active || s.ScreenState == ScreenState.TransitionOn);
-        }
-
-        static int Selected()
-        {
-            return GameHarness.Get(() => (int)s_SelectedEntry.GetValue(TopMenu()));
-        }
-
         /// <summary>Waits for the top menu to show szEntry, moves to it with the d-pad and presses A.</summary>
         static void Choose(string szEntry)
         {
-            int iEntry = -1;
-            GameHarness.FramesUntil(() => (iEntry = ((List<MenuEntry>)s_MenuEntries.GetValue(TopMenu())).FindIndex(e => e.Text == szEntry)) >= 0);
-            for (int i = 0; i < 20 && Selected() != iEntry; i++)
-            {
-                GameHarness.Press(Selected() < iEntry ? Buttons.DPadDown : Buttons.DPadUp);
-            }
-            Assert.Equal(iEntry, Selected());
+            GameHarness.MoveTo(GameHarness.Find(e => e.Text == szEntry));
             GameHarness.Press(Buttons.A);
         }
 
@@ -128,8 +109,7 @@ namespace GameStateManagement.Tests
 
         static DanceState State()
         {
-            DanceScreen dance = GameHarness.Top<DanceScreen>();
-            return (DanceState)typeof(DanceScreen).GetField("m_DanceState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dance);
+            return (DanceState)GameHarness.Field(GameHarness.Top<DanceScreen>(), "m_DanceState");
         }
 
         static void AssertPlaying(string szSong)

@@ -32,7 +32,7 @@ namespace GameStateManagement.Tests
                 GameHarness.Press(Buttons.B);
             }
             GameHarness.FramesUntil(() => GameHarness.Top<DanceScreen>().IsActive);
-            if (!Entries().Exists(e => e.Text == "Purchase Full Version"))
+            if (!GameHarness.Entries().Exists(e => e.Text == "Purchase Full Version"))
             {
                 Dispose(); // a trial change took the entry off: start as the game starts
             }
@@ -47,16 +47,6 @@ namespace GameStateManagement.Tests
             GameHarness.FramesUntil(() => GameHarness.Top<DanceScreen>().IsActive);
         }
 
-        static object F(object o, string szName)
-        {
-            Type t = o.GetType();
-            while (t.GetField(szName, ANY) == null)
-            {
-                t = t.BaseType;
-            }
-            return t.GetField(szName, ANY).GetValue(o);
-        }
-
         static DanceScreen Dance
         {
             get { return GameHarness.Get(() => GameHarness.Top<DanceScreen>()); }
@@ -64,17 +54,17 @@ namespace GameStateManagement.Tests
 
         static DanceState State
         {
-            get { return GameHarness.Get(() => (DanceState)F(Dance, "m_DanceState")); }
+            get { return GameHarness.Get(() => (DanceState)GameHarness.Field(Dance, "m_DanceState")); }
         }
 
         static Cue Cue
         {
-            get { return GameHarness.Get(() => (Cue)F(Dance, "m_MusicCue")); }
+            get { return GameHarness.Get(() => (Cue)GameHarness.Field(Dance, "m_MusicCue")); }
         }
 
         static List<AvatarFrame> Dancers()
         {
-            return GameHarness.Get(() => new List<AvatarFrame>((List<AvatarFrame>)F(F(Dance, "m_SceneManagerDance"), "m_AvatarFrame")));
+            return GameHarness.Get(() => new List<AvatarFrame>((List<AvatarFrame>)GameHarness.Field(GameHarness.Field(Dance, "m_SceneManagerDance"), "m_AvatarFrame")));
         }
 
         /// <summary>The dance each avatar plays (-1 while it stands) and where it is in it.</summary>
@@ -82,9 +72,9 @@ namespace GameStateManagement.Tests
         {
             return GameHarness.Get(() => Dancers().Select(af =>
             {
-                object w = F(af, "m_AvatarWrapperCustom");
-                if ((AnimationSource)F(w, "currentSource") != AnimationSource.Custom) return (-1, TimeSpan.Zero);
-                return ((int)F(w, "iCurrentAnimationIndex"), ((CustomAvatarAnimation.CustomAvatarAnimationPlayer)F(w, "CurrentCustomAnimation")).CurrentPosition);
+                object w = GameHarness.Field(af, "m_AvatarWrapperCustom");
+                if ((AnimationSource)GameHarness.Field(w, "currentSource") != AnimationSource.Custom) return (-1, TimeSpan.Zero);
+                return ((int)GameHarness.Field(w, "iCurrentAnimationIndex"), ((CustomAvatarAnimation.CustomAvatarAnimationPlayer)GameHarness.Field(w, "CurrentCustomAnimation")).CurrentPosition);
             }).ToList());
         }
 
@@ -107,36 +97,16 @@ namespace GameStateManagement.Tests
         }
 
 
-        static MenuScreen TopMenu()
-        {
-            return (MenuScreen)GameHarness.TopScreen();
-        }
-
-        static List<MenuEntry> Entries()
-        {
-            return GameHarness.Get(() => (List<MenuEntry>)F(TopMenu(), "menuEntries"));
-        }
-
-        static int Selected()
-        {
-            return GameHarness.Get(() => (int)F(TopMenu(), "selectedEntry"));
-        }
-
         /// <summary>Waits for the top menu to show an entry starting with szEntry and moves to it
         /// with the d-pad (a first press only wakes a faded dance menu).</summary>
         static void MoveTo(string szEntry)
         {
-            int iEntry = -1;
-            GameHarness.FramesUntil(() => GameHarness.TopScreen() is MenuScreen && (iEntry = Entries().FindIndex(e => e.Text.StartsWith(szEntry))) >= 0);
-            if (GameHarness.Get(TopMenu) is DanceScreen)
+            int iEntry = GameHarness.Find(e => e.Text.StartsWith(szEntry));
+            if (GameHarness.Get(GameHarness.TopScreen) is DanceScreen)
             {
                 GameHarness.Press(Buttons.B);
             }
-            for (int i = 0; i < 20 && Selected() != iEntry; i++)
-            {
-                GameHarness.Press(Selected() < iEntry ? Buttons.DPadDown : Buttons.DPadUp);
-            }
-            Assert.Equal(iEntry, Selected());
+            GameHarness.MoveTo(iEntry);
         }
 
         static void Choose(params string[] entries)
@@ -198,7 +168,7 @@ namespace GameStateManagement.Tests
             {
                 GameHarness.Press(i < iRight ? Buttons.DPadRight : Buttons.DPadLeft);
             }
-            int iCount = int.Parse(Entries()[0].Text.Trim('<', '>'));
+            int iCount = int.Parse(GameHarness.Entries()[0].Text.Trim('<', '>'));
             GameHarness.Press(Buttons.A);
             GameHarness.FramesUntil(() => GameHarness.Top<AddAvatarChoices>() == null);
             return iCount;
@@ -224,7 +194,7 @@ namespace GameStateManagement.Tests
         public void BoogieBringsTenToFourteenDancersToANewSongAlternatingSharedAndMixedMoves()
         {
             Trial(false);
-            bool bMix = GameHarness.Get(() => (bool)F(Dance, "m_bBoogieMixItUp"));
+            bool bMix = GameHarness.Get(() => (bool)GameHarness.Field(Dance, "m_bBoogieMixItUp"));
             string szLastCue = null;
             for (int i = 0; i < 2; i++, bMix = !bMix)
             {
@@ -232,7 +202,7 @@ namespace GameStateManagement.Tests
                 Assert.InRange(Dancers().Count, 10, 14);
                 Assert.NotEqual(szLastCue, Cue.Name);
                 szLastCue = Cue.Name;
-                int iSong = GameHarness.Get(() => (int)F(Dance, "m_iCurrentlyPlayingCannedMusic"));
+                int iSong = GameHarness.Get(() => (int)GameHarness.Field(Dance, "m_iCurrentlyPlayingCannedMusic"));
                 AssertDancing(iSong, bMix ? MIXED : iSong);
             }
         }
@@ -241,7 +211,7 @@ namespace GameStateManagement.Tests
         public void MusicPlaysEachDancesCueAndTheTrialOnlyTheFirstTwo()
         {
             Choose("Music");
-            Assert.Equal(new[] { true, true, false, false, false }, Entries().Select(e => e.Enabled));
+            Assert.Equal(new[] { true, true, false, false, false }, GameHarness.Entries().Select(e => e.Enabled));
             Choose("The Sway");
             GameHarness.FramesUntil(() => GameHarness.Top<DanceChoicesScreen>() == null);
             AssertDancing(1, 1);
@@ -253,7 +223,7 @@ namespace GameStateManagement.Tests
             for (int i = 0; i < 4; i++)
             {
                 Choose("Music");
-                Assert.All(Entries(), e => Assert.True(e.Enabled));
+                Assert.All(GameHarness.Entries(), e => Assert.True(e.Enabled));
                 if (i == 0)
                 {
                     // backing out of the player's own music leaves the list as it was
@@ -275,7 +245,7 @@ namespace GameStateManagement.Tests
             int iBefore = Dancers().Count;
             Choose("Avatars", "Choose Avatar...");
             AddAvatarPickAvatar pick = Shown<AddAvatarPickAvatar>();
-            Func<AvatarFrame[]> slots = () => GameHarness.Get(() => (AvatarFrame[])F(pick, "m_AvatarFrame"));
+            Func<AvatarFrame[]> slots = () => GameHarness.Get(() => (AvatarFrame[])GameHarness.Field(pick, "m_AvatarFrame"));
             AvatarFrame left = slots()[0];
             GameHarness.Press(Buttons.DPadRight);
             Assert.Same(left, slots()[1]);
@@ -339,8 +309,8 @@ namespace GameStateManagement.Tests
 
         static void AssertSpeed(int iSpeed)
         {
-            Assert.Equal(iSpeed == 0 ? "Speed: < Paused >" : "Speed: < " + iSpeed + "% >", Entries()[Selected()].Text);
-            Assert.Equal(iSpeed / 100f, GameHarness.Get(() => (float)F(F(Dance, "m_SceneManagerDance"), "m_fAnimationSpeed")), 3);
+            Assert.Equal(iSpeed == 0 ? "Speed: < Paused >" : "Speed: < " + iSpeed + "% >", GameHarness.Entries()[GameHarness.Selected()].Text);
+            Assert.Equal(iSpeed / 100f, GameHarness.Get(() => (float)GameHarness.Field(GameHarness.Field(Dance, "m_SceneManagerDance"), "m_fAnimationSpeed")), 3);
             Assert.Equal(iSpeed == 0 ? DanceState.Paused : DanceState.Dancing, State);
             Assert.Equal(iSpeed == 0, Cue.IsPaused);
             if (iSpeed != 0)
@@ -348,7 +318,7 @@ namespace GameStateManagement.Tests
                 // the playing sound's pitch on the next frame, through the "Pitch" curve: 0.5 .. 1 .. 2 to -1 .. 0 .. +1
                 GameHarness.Frames(1);
                 float fPitch = Math.Max(0.5f, Math.Abs(iSpeed) / 100f);
-                Assert.Equal(fPitch < 1 ? (fPitch - 1) * 2 : fPitch - 1, GameHarness.Get(() => ((SoundEffectInstance)F(F(Cue, "_curSound"), "_wave")).Pitch), 3);
+                Assert.Equal(fPitch < 1 ? (fPitch - 1) * 2 : fPitch - 1, GameHarness.Get(() => ((SoundEffectInstance)GameHarness.Field(GameHarness.Field(Cue, "_curSound"), "_wave")).Pitch), 3);
             }
         }
 
@@ -447,7 +417,7 @@ namespace GameStateManagement.Tests
             Back();
             Choose("Credits");
             CreditsScreen credits = Shown<CreditsScreen>();
-            Assert.NotEmpty((System.Collections.IList)F(credits, "m_CreditsList"));
+            Assert.NotEmpty((System.Collections.IList)GameHarness.Field(credits, "m_CreditsList"));
             GameHarness.Frames(120);
             Back();
             Choose("Exit Without Saving");
@@ -457,7 +427,7 @@ namespace GameStateManagement.Tests
         /// <summary>0 until Game.Exit asks MonoGame's run loop (Program.Main's game.Run) to end.</summary>
         static int Exiting
         {
-            get { return GameHarness.Get(() => (int)F(F(GLOBALS.Game, "Platform"), "_isExiting")); }
+            get { return GameHarness.Get(() => (int)GameHarness.Field(GameHarness.Field(GLOBALS.Game, "Platform"), "_isExiting")); }
         }
 
         /// <summary>One key press handed to the top screen, as Press hands a pad press.</summary>
@@ -474,7 +444,7 @@ namespace GameStateManagement.Tests
         [Fact]
         public void ExitOffersResumeOrTheDashboardAndInTheTrialTheBuyScreenOnTop()
         {
-            Func<MenuVisibilityState> menu = () => GameHarness.Get(() => ((MENUVISIBILITYSTATE)F(Dance, "m_MenuVisibilityState")).GetState());
+            Func<MenuVisibilityState> menu = () => GameHarness.Get(() => ((MENUVISIBILITYSTATE)GameHarness.Field(Dance, "m_MenuVisibilityState")).GetState());
             Key(Keys.Down); // wakes a menu that faded after 5 s, so Y hides it however slow the run
             GameHarness.Press(Buttons.Y);
             Assert.Equal(MenuVisibilityState.Invisible, menu());
@@ -484,7 +454,7 @@ namespace GameStateManagement.Tests
             Shown<BuyScreen>();
             Back();
             Shown<PopListOfChoicesScreen>();
-            Assert.Equal(new[] { "Resume Dancing", "Exit To Dashboard" }, Entries().Select(e => e.Text));
+            Assert.Equal(new[] { "Resume Dancing", "Exit To Dashboard" }, GameHarness.Entries().Select(e => e.Text));
             Choose("Resume Dancing");
             GameHarness.FramesUntil(() => GameHarness.Top<DanceScreen>().IsActive);
             Assert.Equal(0, Exiting);
@@ -500,7 +470,7 @@ namespace GameStateManagement.Tests
             }
             finally
             {
-                GameHarness.Do(() => F(GLOBALS.Game, "Platform").GetType().GetField("_isExiting", ANY).SetValue(F(GLOBALS.Game, "Platform"), 0));
+                GameHarness.Do(() => GameHarness.Field(GLOBALS.Game, "Platform").GetType().GetField("_isExiting", ANY).SetValue(GameHarness.Field(GLOBALS.Game, "Platform"), 0));
             }
         }
 
@@ -509,15 +479,15 @@ namespace GameStateManagement.Tests
         {
             foreach (string szEntry in new[] { "Boogie!", "Avatars", "Dance Floor", "Mix It Up", "Synchronize" })
             {
-                Assert.False(Entries().Find(e => e.Text == szEntry).Enabled);
+                Assert.False(GameHarness.Entries().Find(e => e.Text == szEntry).Enabled);
                 Choose(szEntry);
                 BuyScreen buy = Shown<BuyScreen>();
                 Vector2 vHalf = ScreenMath.m_vLogicalScreenDims / 2;
-                foreach (BITMAPITEM b in GameHarness.Get(() => (List<BITMAPITEM>)F(buy, "m_BitMapItemList")))
+                foreach (BITMAPITEM b in GameHarness.Get(() => (List<BITMAPITEM>)GameHarness.Field(buy, "m_BitMapItemList")))
                 {
                     Assert.InRange(Math.Abs(b.vPos.Y) + b.fSize * b.tex.Height / b.tex.Width / 2, 0, vHalf.Y);
                 }
-                foreach (TEXTITEM t in GameHarness.Get(() => (List<TEXTITEM>)F(buy, "m_TextItemList")))
+                foreach (TEXTITEM t in GameHarness.Get(() => (List<TEXTITEM>)GameHarness.Field(buy, "m_TextItemList")))
                 {
                     Assert.InRange(Math.Abs(t.vPos.Y) + SharedFonts.GetTextHeight(t.font, t.fSize) / 2, 0, vHalf.Y);
                 }
@@ -533,7 +503,7 @@ namespace GameStateManagement.Tests
             GameHarness.FramesUntil(() => !Guide.IsVisible);
             GameHarness.Frames(2);
             Assert.True(Guide.IsTrialMode && TrialMode.IsTrialMode);
-            Assert.Contains(Entries(), e => e.Text == "Purchase Full Version");
+            Assert.Contains(GameHarness.Entries(), e => e.Text == "Purchase Full Version");
         }
     }
 }

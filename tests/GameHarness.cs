@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
@@ -129,6 +131,49 @@ namespace GameStateManagement.Tests
         public static GameScreen TopScreen()
         {
             return Screens.GetScreens().Last(s => !s.IsExiting && (s.ScreenState == ScreenState.Active || s.ScreenState == ScreenState.TransitionOn));
+        }
+
+        /// <summary>The value of o's field szName, declared by o's class or by a base class.</summary>
+        public static object Field(object o, string szName)
+        {
+            const BindingFlags ANY = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+            Type t = o.GetType();
+            while (t.GetField(szName, ANY) == null)
+            {
+                t = t.BaseType;
+            }
+            return t.GetField(szName, ANY).GetValue(o);
+        }
+
+        /// <summary>The entries of the top screen, a menu.</summary>
+        public static List<MenuEntry> Entries()
+        {
+            return Get(() => (List<MenuEntry>)Field(TopScreen(), "menuEntries"));
+        }
+
+        /// <summary>The index of the top menu's selected entry.</summary>
+        public static int Selected()
+        {
+            return Get(() => (int)Field(TopScreen(), "selectedEntry"));
+        }
+
+        /// <summary>Steps the game until the top screen is a menu with an entry that fits, and
+        /// returns that entry's index.</summary>
+        public static int Find(Predicate<MenuEntry> fits)
+        {
+            int iEntry = -1;
+            FramesUntil(() => TopScreen() is MenuScreen && (iEntry = Entries().FindIndex(fits)) >= 0);
+            return iEntry;
+        }
+
+        /// <summary>Moves the top menu's selection to iEntry with the d-pad.</summary>
+        public static void MoveTo(int iEntry)
+        {
+            for (int i = 0; i < 20 && Selected() != iEntry; i++)
+            {
+                Press(Selected() < iEntry ? Buttons.DPadDown : Buttons.DPadUp);
+            }
+            Assert.Equal(iEntry, Selected());
         }
 
         /// <summary>One press of the buttons on pad One, handed to the top screen that has focus

@@ -48,22 +48,12 @@ namespace GameStateManagement.Tests
 
         SceneManagerDance Scene
         {
-            get { return (SceneManagerDance)typeof(DanceScreen).GetField("m_SceneManagerDance", ANY).GetValue(m_Dance); }
+            get { return (SceneManagerDance)GameHarness.Field(m_Dance, "m_SceneManagerDance"); }
         }
 
         Camera Cam
         {
-            get { return GameHarness.Get(() => (Camera)Field(Scene, "m_Camera")); }
-        }
-
-        static object Field(object o, string szName)
-        {
-            Type t = o.GetType();
-            while (t.GetField(szName, ANY) == null)
-            {
-                t = t.BaseType;
-            }
-            return t.GetField(szName, ANY).GetValue(o);
+            get { return GameHarness.Get(() => (Camera)GameHarness.Field(Scene, "m_Camera")); }
         }
 
         /// <summary>Changes the options as the options menu does, then reports the choice to DanceScreen.</summary>
@@ -80,7 +70,7 @@ namespace GameStateManagement.Tests
         /// <summary>Runs frames until the camera's timed moves (about a second) are over.</summary>
         void WaitForCameraMove()
         {
-            GameHarness.FramesUntil(() => !(bool)Field(Scene, "m_bMovingInterest") && !(bool)Field(Scene, "m_bRotating"), 3000);
+            GameHarness.FramesUntil(() => !(bool)GameHarness.Field(Scene, "m_bMovingInterest") && !(bool)GameHarness.Field(Scene, "m_bRotating"), 3000);
         }
 
         static void AssertNear(Vector3 expected, Vector3 actual)
@@ -185,11 +175,11 @@ namespace GameStateManagement.Tests
             Apply(() => GLOBALS.Options.cct = CameraControlType.FreeRoam);
             Camera c = Cam;
             Vector3 vLook = Vector3.Normalize(c.Interest - c.Position), vStart = c.Position;
-            int iSelected = (int)Field(m_Dance, "selectedEntry");
+            int iSelected = (int)GameHarness.Field(m_Dance, "selectedEntry");
             Hold(Pad(new Vector2(0, 1), Vector2.Zero), 5);
             Vector3 vWalked = Cam.Position - vStart;
             Assert.True(Vector3.Dot(Vector3.Normalize(vWalked), vLook) > 0.99f);
-            Assert.Equal(iSelected, (int)Field(m_Dance, "selectedEntry"));
+            Assert.Equal(iSelected, (int)GameHarness.Field(m_Dance, "selectedEntry"));
             Apply(() => GLOBALS.Options.cct = CameraControlType.OrbitManual);
             AssertNear(GLOBALS.vDefaultCameraFocus, Cam.Interest);
         }
@@ -234,11 +224,11 @@ namespace GameStateManagement.Tests
             GameHarness.FramesUntil(() => !TrialMode.IsTrialMode);
             for (int i = 1; i <= GLOBALS.szDanceFloors.Length; i++)
             {
-                XSIScene old = (XSIScene)Field(Scene, "m_XSIScene");
+                XSIScene old = (XSIScene)GameHarness.Field(Scene, "m_XSIScene");
                 int iFloor = GLOBALS.Options.iDanceFloor;
                 GameHarness.Do(() => typeof(DanceScreen).GetMethod("meDanceFloorSelected", ANY).Invoke(m_Dance, new object[] { null, new PlayerIndexEventArgs(PlayerIndex.One) }));
                 Assert.Equal((iFloor + 1) % GLOBALS.szDanceFloors.Length, GLOBALS.Options.iDanceFloor);
-                XSIScene now = (XSIScene)Field(Scene, "m_XSIScene");
+                XSIScene now = (XSIScene)GameHarness.Field(Scene, "m_XSIScene");
                 Assert.NotSame(old, now);
                 Assert.True(old.Models[0].CrosswalkModel.Meshes[0].MeshParts[0].VertexBuffer.IsDisposed);
                 Assert.Equal("Skybox", now.Models[1].Name);
@@ -254,8 +244,8 @@ namespace GameStateManagement.Tests
         {
             return GameHarness.Get(() =>
             {
-                object wrapper = Field(((List<AvatarFrame>)Field(Scene, "m_AvatarFrame"))[0], "m_AvatarWrapperCustom");
-                object anim = (AnimationSource)Field(wrapper, "currentSource") == AnimationSource.Preset ? Field(wrapper, "PresetAnimation") : Field(wrapper, "CurrentCustomAnimation");
+                object wrapper = GameHarness.Field(((List<AvatarFrame>)GameHarness.Field(Scene, "m_AvatarFrame"))[0], "m_AvatarWrapperCustom");
+                object anim = (AnimationSource)GameHarness.Field(wrapper, "currentSource") == AnimationSource.Preset ? GameHarness.Field(wrapper, "PresetAnimation") : GameHarness.Field(wrapper, "CurrentCustomAnimation");
                 return (TimeSpan)anim.GetType().GetProperty("CurrentPosition").GetValue(anim);
             });
         }

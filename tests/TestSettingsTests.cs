@@ -188,7 +188,7 @@ namespace GameStateManagement.Tests
                 GameHarness.FramesUntil(() => GameHarness.Top<DanceChoicesScreen>() != null);
                 GameHarness.FramesUntil(() => GameHarness.Top<DanceChoicesScreen>() == null);
                 // The list's handler reads the highlighted entry: the second song, not the first.
-                Assert.Equal(1, typeof(DanceScreen).GetField("m_iCurrentlyPlayingCannedMusic", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameHarness.Top<DanceScreen>()));
+                Assert.Equal(1, GameHarness.Field(GameHarness.Top<DanceScreen>(), "m_iCurrentlyPlayingCannedMusic"));
             }
             finally
             {
