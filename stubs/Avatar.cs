@@ -83,6 +83,11 @@ namespace Microsoft.Xna.Framework.GamerServices
         public void Draw(IList<Matrix> bones, AvatarExpression expression)
         {
         }
+
+        // Nothing is loaded for a renderer here, so there is nothing to release.
+        public void Dispose()
+        {
+        }
     }
 
     public enum AvatarAnimationPreset

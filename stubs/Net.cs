@@ -191,11 +191,23 @@ namespace Microsoft.Xna.Framework.Net
         public string HostGamertag { get; private set; }
     }
 
-    public class AvailableNetworkSessionCollection : ReadOnlyCollection<AvailableNetworkSession>
+    public class AvailableNetworkSessionCollection : ReadOnlyCollection<AvailableNetworkSession>, IDisposable
     {
         internal AvailableNetworkSessionCollection(IList<AvailableNetworkSession> sessions)
             : base(sessions)
         {
+        }
+
+        // Closes the connections of the found sessions that were not joined.
+        public void Dispose()
+        {
+            foreach (AvailableNetworkSession availableSession in this)
+            {
+                if (availableSession.m_Connection != null)
+                {
+                    availableSession.m_Connection.Close();
+                }
+            }
         }
     }
 
@@ -304,6 +316,7 @@ namespace Microsoft.Xna.Framework.Net
             try
             {
                 session.m_Connection = availableSession.m_Connection;
+                availableSession.m_Connection = null;
                 session.m_Connection.ReceiveTimeout = 0;
                 session.WriteFrame(FrameGamertag, System.Text.Encoding.UTF8.GetBytes(session.m_LocalGamer.Gamertag));
             }

@@ -15,11 +15,10 @@ namespace GameStateManagement.Tests
             return new AvatarKeyFrame { Bone = bone, Time = TimeSpan.FromSeconds(seconds), Transform = m };
         }
 
-        [Fact]
-        public void MultiPartMoveFromAStartFrameKeepsItsTimesInOrder()
+        /// <summary>Two parts of 4 frames, 0.5 s apart, cut from frame iStart to frame 7.</summary>
+        static CustomAvatarAnimationData Cut(int iStart)
         {
-            // Two parts of 4 frames, 0.5 s apart, cut from frame 2: frames 2..7 at 0 to 2.5 s.
-            FullAnimation fa = new FullAnimation { szName = "t", iNumSubAnimations = 2, iStartFrame = 2, iEndFrame = 7 };
+            FullAnimation fa = new FullAnimation { szName = "t", iNumSubAnimations = 2, iStartFrame = iStart, iEndFrame = 7 };
             fa.m_CustomAvatarAnimationDataLoaded = new CustomAvatarAnimationData[2];
             for (int part = 0; part < 2; part++)
             {
@@ -30,11 +29,26 @@ namespace GameStateManagement.Tests
                 fa.m_CustomAvatarAnimationDataLoaded[part] = new CustomAvatarAnimationData("t" + part, TimeSpan.FromSeconds(2), keys);
             }
             typeof(FullAnimation).GetMethod("ProcessAnimationData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(fa, null);
+            return fa.m_CustomAvatarAnimationDataProcessed;
+        }
 
-            CustomAvatarAnimationData d = fa.m_CustomAvatarAnimationDataProcessed;
-            double[] rootTimes = d.Keyframes.Where(k => k.Bone == 0).Select(k => k.Time.TotalSeconds).ToArray();
-            Assert.Equal(new double[] { 0, 0.5, 1, 1.5, 2, 2.5 }, rootTimes);
+        static double[] RootTimes(CustomAvatarAnimationData d)
+        {
+            return d.Keyframes.Where(k => k.Bone == 0).Select(k => k.Time.TotalSeconds).ToArray();
+        }
+
+        [Fact]
+        public void MultiPartMoveFromAStartFrameKeepsItsTimesInOrder()
+        {
+            // frames 2..7 at 0 to 2.5 s
+            CustomAvatarAnimationData d = Cut(2);
+            Assert.Equal(new double[] { 0, 0.5, 1, 1.5, 2, 2.5 }, RootTimes(d));
             Assert.Equal(TimeSpan.FromSeconds(3), d.Length);
+
+            // a start in the second part: frames 5..7 at 0 to 1 s
+            d = Cut(5);
+            Assert.Equal(new double[] { 0, 0.5, 1 }, RootTimes(d));
+            Assert.Equal(TimeSpan.FromSeconds(1.5), d.Length);
         }
     }
 }

@@ -146,6 +146,14 @@ namespace GameStateManagement.Tests
         {
             Browse("Album", "Test Tones", QUIET);
             AssertPlaying(QUIET);
+
+            // Browse cancelled: the same menu's next pick is the game's own song
+            Choose("Music");
+            Choose("[Browse My Own Music...]");
+            GameHarness.Press(Buttons.B);
+            Choose("The Bounce");
+            GameHarness.FramesUntil(() => GameHarness.Top<DanceChoicesScreen>() == null);
+            Assert.Equal("The Bounce", GLOBALS.SharedAnimations.m_FullAnimationData[GameHarness.Get(() => (int)GameHarness.Field(GameHarness.Top<DanceScreen>(), "m_iCurrentlyPlayingCannedMusic"))].szMenuName);
         }
 
         [Fact]

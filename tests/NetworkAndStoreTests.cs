@@ -6,6 +6,8 @@ using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Net;
+using Microsoft.Xna.Framework.Storage;
 using SCENEMANAGEMENT;
 using Xunit;
 
@@ -67,6 +69,12 @@ namespace GameStateManagement.Tests
         }
 
         [Fact]
+        public void AvatarsOfTheSameTimeHashByTheirBytes()
+        {
+            Assert.NotEqual(Avatar("a", 0, T0).m_uiHash, Avatar("a", 1, T0).m_uiHash);
+        }
+
+        [Fact]
         public void StoreSavedAndLoadedBackKeepsItsRatings()
         {
             DataStoreGeneric store = new DataStoreGeneric();
@@ -79,6 +87,20 @@ namespace GameStateManagement.Tests
             uint uiCount;
             Assert.Equal(7f, Rating(loaded, "a", out uiCount));
             Assert.Equal(1u, uiCount);
+
+            // a file that can't be opened is no save
+            StorageContainer container;
+            string szPath = HELPER.GetFullPathFromFilename(GLOBALS.szDataStoreGeneric, out container);
+            File.Delete(szPath);
+            Directory.CreateDirectory(szPath);
+            try
+            {
+                Assert.False(store.WriteDataToDisk());
+            }
+            finally
+            {
+                Directory.Delete(szPath);
+            }
         }
 
         [Fact]
@@ -123,16 +145,22 @@ namespace GameStateManagement.Tests
             return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(e => e.Port == Port);
         }
 
-        [Fact]
-        public void HostAndClientSwapRecordsAndKeepThemOnDisk()
+        /// <summary>The tests' own port, once the game started by another test has stopped
+        /// swapping records there too: it stops after its current attempt.</summary>
+        static void QuietPort()
         {
-            // A game started by another test swaps records too: it stops after its current attempt.
             GLOBALS.bGameEnded = true;
             Environment.SetEnvironmentVariable("DANCE_NET_PORT", Port.ToString());
             for (int iQuiet = 0; iQuiet < 5; Thread.Sleep(100))
             {
                 iQuiet = IsListening() ? 0 : iQuiet + 1;
             }
+        }
+
+        [Fact]
+        public void HostAndClientSwapRecordsAndKeepThemOnDisk()
+        {
+            QuietPort();
 
             GLOBALS.DataStoreGeneric = new DataStoreGeneric();
             GLOBALS.DataStoreGeneric.DeleteDataFromDisk();
@@ -166,6 +194,30 @@ namespace GameStateManagement.Tests
             DataStoreGeneric onDisk = new DataStoreGeneric();
             onDisk.LoadExistingDataFromDisk();
             Assert.Equal(new[] { "a" }, onDisk.GetCopiedArrayOfRandomDSGamertags(0, 10).Select(r => r.m_AvatarAndOwner.m_szGamerTagOwner));
+        }
+
+        [Fact]
+        public void AnAckIsTakenOnlyWhenItIsTheOneExpected()
+        {
+            QuietPort();
+            try
+            {
+                NetworkSession host = NetworkSession.Create(NetworkSessionType.SystemLink, 1, 2);
+                Thread hosting = new Thread(() => SpinWait.SpinUntil(() => { host.Update(); return host.RemoteGamers.Count > 0; }, 5000));
+                hosting.Start();
+                NetworkSession client = NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, 1, null)[0]);
+                hosting.Join();
+                HELPER.SendAckString(client, client.LocalGamers[0], client.RemoteGamers[0], "ack_sentsomeratings");
+                Assert.False(HELPER.VerifyGotAckString(host, host.LocalGamers[0], 2000, "ack_numgamertags"));
+                HELPER.SendAckString(client, client.LocalGamers[0], client.RemoteGamers[0], "ack_numgamertags");
+                Assert.True(HELPER.VerifyGotAckString(host, host.LocalGamers[0], 2000, "ack_numgamertags"));
+                client.Dispose();
+                host.Dispose();
+            }
+            finally
+            {
+                GLOBALS.bGameEnded = false;
+            }
         }
     }
 }

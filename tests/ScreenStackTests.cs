@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -95,6 +96,54 @@ namespace GameStateManagement.Tests
 
             GameHarness.Press(Buttons.A);
             Assert.Equal(0, chosen);
+            GameHarness.FramesUntil(() => !GameHarness.Screens.GetScreens().Contains(list), 60);
+
+            // an empty list takes the moves and a cancel
+            PopListOfChoicesScreen empty = new PopListOfChoicesScreen("Nothing");
+            empty.MenuItemChosen += (s, e) => chosen = e.ChoiceIndex;
+            GameHarness.Do(() => GameHarness.Screens.AddScreen(empty, null));
+            GameHarness.Press(Buttons.DPadDown);
+            GameHarness.Press(Buttons.DPadUp);
+            GameHarness.Press(Buttons.B);
+            Assert.Equal(-1, chosen);
+            GameHarness.FramesUntil(() => !GameHarness.Screens.GetScreens().Contains(empty), 60);
+        }
+
+        /// <summary>The pixels that draw lights on a black back buffer.</summary>
+        static int Lit(Action draw)
+        {
+            return GameHarness.Get(() =>
+            {
+                GraphicsDevice device = GLOBALS.Game.GraphicsDevice;
+                device.Clear(Color.Black);
+                draw();
+                Color[] pixels = new Color[device.PresentationParameters.BackBufferWidth * device.PresentationParameters.BackBufferHeight];
+                device.GetBackBufferData(pixels);
+                return pixels.Count(c => c.R + c.G + c.B > 0);
+            });
+        }
+
+        [Fact]
+        public void AMenuSlidesOutAsItTransitionsOffAndItsOwnFadeEndsAtNothing()
+        {
+            GameHarness.Dance();
+            PopListOfChoicesScreen list = new PopListOfChoicesScreen("Pick");
+            list.AddMenuEntry("Entry", "help");
+            GameHarness.Do(() => GameHarness.Screens.AddScreen(list, null));
+            GameHarness.FramesUntil(() => list.ScreenState == ScreenState.Active, 60);
+            GameHarness.Do(() => list.ExitScreen());
+            GameHarness.Frames(3);
+            Assert.Equal(ScreenState.TransitionOff, list.ScreenState);
+            Assert.InRange(list.TransitionAlpha, 1, 254);
+
+            Assert.True(Lit(() => list.Draw(new GameTime())) > 0);
+            SpriteBatch sb = list.ScreenManager.SpriteBatch;
+            Assert.Equal(0, Lit(() =>
+            {
+                sb.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
+                ((System.Collections.Generic.List<MenuEntry>)GameHarness.Field(list, "menuEntries"))[0].Draw(list, Vector2.Zero, 0f, false, new GameTime());
+                sb.End();
+            }));
             GameHarness.FramesUntil(() => !GameHarness.Screens.GetScreens().Contains(list), 60);
         }
     }

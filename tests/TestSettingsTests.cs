@@ -162,6 +162,13 @@ namespace GameStateManagement.Tests
             HELPER.TryToSubmitAvatarForRating(PlayerIndex.One);
             Frames(exec, 2);
             Assert.Equal(1, Generic());
+
+            // no avatar in its time: the wait ends at the timeout
+            exec = Executor("WaitForUserDatastore:200", "AddRandomGenericRecords:1");
+            Frames(exec, 2);
+            Thread.Sleep(250);
+            Frames(exec, 2);
+            Assert.Equal(1, Generic());
         }
 
         [Fact]
@@ -171,6 +178,13 @@ namespace GameStateManagement.Tests
             Frames(exec, 3);
             Assert.Equal(0, Generic());
             GLOBALS.TestParams.m_NetworkSessionType = NetworkSessionType.SystemLink;
+            Frames(exec, 2);
+            Assert.Equal(1, Generic());
+
+            // no gamer in its time: the wait ends at the timeout
+            exec = Executor("NetworkSessionType:Local", "WaitForEligibleGamer:200", "AddRandomGenericRecords:1");
+            Frames(exec, 2);
+            Thread.Sleep(250);
             Frames(exec, 2);
             Assert.Equal(1, Generic());
         }

@@ -114,6 +114,7 @@ namespace GameStateManagement
         {
             Description = desc;
 
+            m_Renderer.Dispose();
             m_Renderer = new AvatarRenderer(desc, true);
 
             m_Renderer.View = View;
@@ -242,7 +243,7 @@ namespace GameStateManagement
                 // Nothing is drawn until the first update has set the bone transforms.
                 if (currentBoneTransforms != null)
                 {
-                    m_Renderer.Draw(currentBoneTransforms, customExpression);
+                    m_Renderer.Draw(currentBoneTransforms, expression);
                 }
             }
         }

@@ -149,9 +149,12 @@ namespace GameStateManagement
         /// </summary>
         public void AddRating(AvatarAndOwner avatarAndOwner, GLOBALS.eRatingCategory eCategory, string szGamerTagRater, int iRating, DateTime dtRatingTimestamp)
         {
-            // If the avatar is newer, the old ratings are cleared before this one is added; the
-            // return value is ignored, so a rating for an older avatar is still added.
-            SubmitAvatarAndOwner(avatarAndOwner);
+            // If the avatar is newer, the old ratings are cleared before this one is added; a
+            // rating for an older avatar than the one kept is not added.
+            if (SubmitAvatarAndOwner(avatarAndOwner) == false)
+            {
+                return;
+            }
             CategoryData cd;
 
             //try to get the category, if it does not exist, create it

@@ -329,6 +329,7 @@ namespace GameStateManagement
             MENUENTRYISBAR entryisbar = new MENUENTRYISBAR(fLength, GLOBALS.vSpeedBarSize, GLOBALS.cSpeedBarBackground, Color.White);
 
             meDanceSpeed.Tag = entryisbar;
+            meDanceSpeedCustomMusic.Tag = entryisbar;
         }
 
         private void UpdateDynamicMenuText()
@@ -1263,7 +1264,7 @@ namespace GameStateManagement
                             {
                                 m_SceneManagerDance.DisableFrameAdvanceMode();
                             }
-                            if (GLOBALS.iDanceSpeedsCannedMusic[m_iDanceSpeedMenuIndex] != 0)
+                            if (!m_bIsCustomMusic && GLOBALS.iDanceSpeedsCannedMusic[m_iDanceSpeedMenuIndex] != 0)
                             {
                                 m_SceneManagerDance.DisableFrameAdvanceMode();
                             }
@@ -1368,6 +1369,7 @@ namespace GameStateManagement
 
                     int iTempIndex = MenuEntries.IndexOf(meDanceSpeedCustomMusic);
                     MenuEntries[iTempIndex] = meDanceSpeed;
+                    UpdateDynamicMenuText();
                 }
             }
         }

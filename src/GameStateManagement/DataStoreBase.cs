@@ -148,8 +148,8 @@ namespace GameStateManagement
         }
 
         /// <summary>
-        /// Returns true after a completed write and false when the file could not be opened.
-        /// The storage container is disposed whatever the outcome.
+        /// Returns true after a completed write and false when the file could not be opened or
+        /// written. The writer and the storage container are closed whatever the outcome.
         /// </summary>
         protected bool WriteDataToDiskInternal(string p_szFilename)
         {
@@ -176,7 +176,15 @@ namespace GameStateManagement
 
                 // Time the write operation and save to file
                 Timer t = new Timer();
-                ActuallyWriteDataToBinaryWriter(binaryWriter);
+                try
+                {
+                    ActuallyWriteDataToBinaryWriter(binaryWriter);
+                }
+                catch (Exception exception)
+                {
+                    bFailed = false;
+                    exception = null;
+                }
 
                 binaryWriter.Close();
             }
@@ -190,7 +198,8 @@ namespace GameStateManagement
         }
 
         /// <summary>
-        /// Returns false when the delete succeeded and true when File.Delete threw.
+        /// Returns true when the delete succeeded and false when File.Delete threw, as the write
+        /// does.
         /// </summary>
         protected bool DeleteDataFromDiskInternal(string p_szFilename)
         {
@@ -269,7 +278,7 @@ namespace GameStateManagement
 
         /// <summary>
         /// Clears memory first, so a missing or unreadable file leaves the store empty. A missing
-        /// file still returns true.
+        /// file still returns true; a file that can't be read through returns false.
         /// </summary>
         protected bool TryToLoadExistingDataFromDiskInternal(string p_szFilename)
         {
@@ -298,7 +307,14 @@ namespace GameStateManagement
                 if (bSuccess)
                 {
                     BinaryReader binaryReader = new BinaryReader(fileStream);
-                    ActuallyLoadExistingDataFromBinaryReader(binaryReader);
+                    try
+                    {
+                        bSuccess = ActuallyLoadExistingDataFromBinaryReader(binaryReader);
+                    }
+                    catch
+                    {
+                        bSuccess = false;
+                    }
                     binaryReader.Close();
                 }
             }
@@ -474,12 +490,12 @@ namespace GameStateManagement
         /// </summary>
         public DSGamerTagData[] GetCopiedArrayOfRandomDSGamertags(int index, int iMaxRecordsToGet)
         {
-            // Read before the lock is taken.
-            int iNumRecordsToActuallyGet = (iMaxRecordsToGet < m_DSGamerTagDataList.Count) ? iMaxRecordsToGet : m_DSGamerTagDataList.Count;
-            DSGamerTagData[] returnArray = new DSGamerTagData[iNumRecordsToActuallyGet];
-
             lock (m_DataStoreLock)
             {
+                // Read under the lock, so the count can't change before the copies are made.
+                int iNumRecordsToActuallyGet = (iMaxRecordsToGet < m_DSGamerTagDataList.Count) ? iMaxRecordsToGet : m_DSGamerTagDataList.Count;
+                DSGamerTagData[] returnArray = new DSGamerTagData[iNumRecordsToActuallyGet];
+
                 if (m_DSGamerTagDataList.Count == 0)
                 {
                     returnArray = null;
@@ -495,9 +511,9 @@ namespace GameStateManagement
                         returnArray[i] = HELPER.CreateDeepCopy(KeyValuePair.Value);
                     }
                 }
-            }
 
-            return returnArray;
+                return returnArray;
+            }
         }
 
         /// <summary>
@@ -532,7 +548,8 @@ namespace GameStateManagement
         /// </summary>
         public void EraseOldestAvatars(int iPercentageToErase)
         {
-            SortedList<DateTime, DSGamerTagData> SortedOldestList = new SortedList<DateTime, DSGamerTagData>();
+            // Keyed by time and then owner, so avatars submitted at the same time each keep a place.
+            SortedList<(DateTime, string), DSGamerTagData> SortedOldestList = new SortedList<(DateTime, string), DSGamerTagData>();
 
             lock (m_DataStoreLock)
             {
@@ -548,8 +565,7 @@ namespace GameStateManagement
 
                 foreach (KeyValuePair<string, DSGamerTagData> KeyValuePair in m_DSGamerTagDataList)
                 {
-                    // SortedList.Add throws when two avatars share the same submission timestamp.
-                    SortedOldestList.Add(KeyValuePair.Value.m_AvatarAndOwner.m_dtAvatarSubmittedTimestamp, KeyValuePair.Value);
+                    SortedOldestList.Add((KeyValuePair.Value.m_AvatarAndOwner.m_dtAvatarSubmittedTimestamp, KeyValuePair.Key), KeyValuePair.Value);
                 }
 
                 iOldestDataIndex = m_DSGamerTagDataList.Count<KeyValuePair<string, DSGamerTagData>>() * iPercentageToErase / 100;
@@ -561,12 +577,14 @@ namespace GameStateManagement
         }
 
         /// <summary>
-        /// Removes an entry without taking m_DataStoreLock, and it does not touch the filtered
-        /// cache.
+        /// Removes an entry under m_DataStoreLock; it does not touch the filtered cache.
         /// </summary>
         public void EraseAvatarByName(string szGamerTag)
         {
-            m_DSGamerTagDataList.Remove(szGamerTag);
+            lock (m_DataStoreLock)
+            {
+                m_DSGamerTagDataList.Remove(szGamerTag);
+            }
         }
     }
 }

@@ -93,11 +93,18 @@ namespace GameStateManagement
 
                 Timer TheTime = new Timer();
                 
-                // write the user ID first.
-                WriteUserDatastoreHeader(w);
+                try
+                {
+                    // write the user ID first.
+                    WriteUserDatastoreHeader(w);
 
-                // Then ratings and user ratings
-                ActuallyWriteDataToBinaryWriter(w);
+                    // Then ratings and user ratings
+                    ActuallyWriteDataToBinaryWriter(w);
+                }
+                catch (Exception e)
+                {
+                    bRet = false;
+                }
 
                 w.Close();
             }
@@ -125,6 +132,10 @@ namespace GameStateManagement
             if (File.Exists(szFullPathToFile) == false)
             {
                 // WE just initialize to nothing but the gamertag ID.
+                if (container != null)
+                {
+                    container.Dispose();
+                }
                 return true;
             }
 
@@ -143,11 +154,18 @@ namespace GameStateManagement
             {
                 BinaryReader r = new BinaryReader(fileStream);
 
-                // read UserHeader
-                ReadUserDatastoreHeader(r);
+                try
+                {
+                    // read UserHeader
+                    ReadUserDatastoreHeader(r);
 
-                // read out our ratings
-                bRet = ActuallyLoadExistingDataFromBinaryReader(r);
+                    // read out our ratings
+                    bRet = ActuallyLoadExistingDataFromBinaryReader(r);
+                }
+                catch (Exception e)
+                {
+                    bRet = false;
+                }
 
                 r.Close();
             }

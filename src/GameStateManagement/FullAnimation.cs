@@ -27,7 +27,7 @@ namespace GameStateManagement
 
         public CustomAvatarAnimationData[] m_CustomAvatarAnimationDataLoaded;
         public CustomAvatarAnimationData m_CustomAvatarAnimationDataProcessed;
-        public bool bIsLoaded = false;
+        public volatile bool bIsLoaded = false;
         private Thread m_Thread = null;
         /// <summary>
         /// Marks which of the three worker slots are taken, so at most three load threads run at
@@ -62,13 +62,16 @@ namespace GameStateManagement
             // other animations.
             while (m_MyCPUIndex == -1)
             {
-                for (int i = 0; i < m_bCPUsInUse.Length; i++)
+                lock (m_bCPUsInUse)
                 {
-                    if (m_bCPUsInUse[i] == false)
+                    for (int i = 0; i < m_bCPUsInUse.Length; i++)
                     {
-                        m_bCPUsInUse[i] = true;
-                        m_MyCPUIndex = i;
-                        break;
+                        if (m_bCPUsInUse[i] == false)
+                        {
+                            m_bCPUsInUse[i] = true;
+                            m_MyCPUIndex = i;
+                            break;
+                        }
                     }
                 }
                 Thread.Sleep(50);
@@ -254,9 +257,12 @@ namespace GameStateManagement
                     }
                     iCountFrames++;
                 }
-                // The next part starts one frame after the last kept keyframe; this fails if no
-                // keyframe has been kept by the end of the first part.
-                tsRunningDuration = outputKeyFrames[outputKeyFrames.Count-1].Time + tsAnimationDuration;
+                // The next part starts one frame after the last kept keyframe; while none is kept
+                // yet, it starts at zero.
+                if (outputKeyFrames.Count > 0)
+                {
+                    tsRunningDuration = outputKeyFrames[outputKeyFrames.Count-1].Time + tsAnimationDuration;
+                }
                 tsStartTime = TimeSpan.Zero;
             }
 

@@ -254,6 +254,7 @@ namespace GameStateManagement
         public static uint GenerateHashForBytesAndTimestamp(byte[] bArray, DateTime timeStamp)
         {
             byte[] bNew = new byte[bArray.Length + sizeof(ulong)];
+            bArray.CopyTo(bNew, 0);
 
             ulong temp;
 
@@ -683,6 +684,7 @@ namespace GameStateManagement
             if (bRet)
             {
                 string r = packetReader.ReadString();
+                bRet = (r == szExpected);
             }
 
             return bRet;

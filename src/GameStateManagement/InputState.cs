@@ -112,7 +112,7 @@ namespace GameStateManagement
                     // The timer was last set on an update when the button was up, so this is
                     // roughly how long it has stayed down.
                     TimeSpan t = DateTime.Now - dtLastDPadLeftHeld[i];
-                    if (t.Milliseconds > fDelayLR)
+                    if (t.TotalMilliseconds > fDelayLR)
                         bDPadLeftHeld[i] = true;
                 }
                 else
@@ -125,7 +125,7 @@ namespace GameStateManagement
                 if (HELPER.IsButtonDown(ref CurrentGamePadStates[i], Buttons.DPadRight))
                 {
                     TimeSpan t = DateTime.Now - dtLastDPadRightHeld[i];
-                    if (t.Milliseconds > fDelayLR)
+                    if (t.TotalMilliseconds > fDelayLR)
                         bDPadRightHeld[i] = true;
                 }
                 else
@@ -137,7 +137,7 @@ namespace GameStateManagement
                 if (HELPER.IsButtonDown(ref CurrentGamePadStates[i], Buttons.LeftThumbstickLeft))
                 {
                     TimeSpan t = DateTime.Now - dtLastLStickLeftHeld[i];
-                    if (t.Milliseconds > fDelayLR)
+                    if (t.TotalMilliseconds > fDelayLR)
                         bLStickLeftHeld[i] = true;
                 }
                 else
@@ -148,7 +148,7 @@ namespace GameStateManagement
                 if (HELPER.IsButtonDown(ref CurrentGamePadStates[i], Buttons.LeftThumbstickRight))
                 {
                     TimeSpan t = DateTime.Now - dtLastLStickRightHeld[i];
-                    if (t.Milliseconds > fDelayLR)
+                    if (t.TotalMilliseconds > fDelayLR)
                         bLStickRightHeld[i] = true;
                 }
                 else

@@ -46,6 +46,11 @@ namespace GameStateManagement
 
             //  Coerce the value to a valid one
             float fTemp = vSpinPoint.Y / fDist;
+            // real close to 0, then theta is 0, as phi is
+            if (fabsvDist < 0.000001)
+            {
+                fTemp = 1.0f;
+            }
 
             //now due to lot of rounding, we may exceed -1, 1 which returns NaN horizontal line as theta, so check first
             if (fTemp < -1.0f)

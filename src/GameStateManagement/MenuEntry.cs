@@ -234,10 +234,8 @@ namespace GameStateManagement
                     color = isSelected ? GLOBALS.MenuColorSelectedDisabled : GLOBALS.MenuColorUnselectedDisabled;
                 }
 
-                color.A = screen.TransitionAlpha;
-                // Byte subtraction on Color.A is unchecked, so it wraps if bAlpha exceeds the
-                // transition alpha.
-                color.A -= bAlpha;
+                // The menu's own fade comes off the transition alpha, down to 0 and not below.
+                color.A = (byte)Math.Max(screen.TransitionAlpha - bAlpha, 0);
 
                 // Grow the selected menu entry.
                 fScale = m_fScale +
@@ -257,7 +255,7 @@ namespace GameStateManagement
 
             // Draw text, centered on the middle of each line.
             Color ShadowColor = new Color((byte)(0), (byte)(0), (byte)(0), screen.TransitionAlpha);
-            ShadowColor.A -= bAlpha;
+            ShadowColor.A = (byte)Math.Max(ShadowColor.A - bAlpha, 0);
             Vector2 NewPosition = position + GLOBALS.vMenuShadowOffset;
             float fShadowScale = fScale * ScreenMath.ScaleFactorVs640();
             // The shadow is drawn first with the same scale, so the main text lands on top of it.

@@ -156,11 +156,11 @@ namespace GameStateManagement
             {
                 bool bShouldBeep = true;
                 //make sure that the move is valid
-                if (HELPER.StringsAreIdenticalI(menuEntries[0].Text, "Dummy"))
+                if (menuEntries.Count > 0 && HELPER.StringsAreIdenticalI(menuEntries[0].Text, "Dummy"))
                 {
                     bShouldBeep = false;
                 }
-                if (HELPER.StringsAreIdenticalI(menuEntries[0].Text, ""))
+                if (menuEntries.Count > 0 && HELPER.StringsAreIdenticalI(menuEntries[0].Text, ""))
                 {
                     bShouldBeep = false;
                 }
@@ -388,8 +388,8 @@ namespace GameStateManagement
                 return;
             }
 
-            // While the screen is not active the menu is not drawn at all.
-            if (IsActive == false)
+            // While the screen is not active the menu is not drawn, except as it transitions off.
+            if (IsActive == false && ScreenState != ScreenState.TransitionOff)
             {
                 return;
             }

@@ -182,6 +182,7 @@ namespace GameStateManagement
                 if ( availableSessions.Count == 0 )
                 {
                     // Returns without ResetForNewSession, unlike the failure paths below.
+                    availableSessions.Dispose();
                     return;
                 }
             }
@@ -206,6 +207,7 @@ namespace GameStateManagement
                 {
                     session = null ;
                 }
+                availableSessions.Dispose();
                 if ( null != session )
                 {
                     // remember this guy

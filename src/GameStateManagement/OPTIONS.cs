@@ -146,10 +146,11 @@ namespace GameStateManagement
                 catch (Exception e)
                 {
                     bOpenedOK = false;
+                    fs.Close();
                 }
 
             }
-            // The container is disposed on every path, after the writer has been closed.
+            // The container is disposed on every path, after the file has been closed.
             if (null != container)
                 container.Dispose();
             

@@ -92,9 +92,8 @@ namespace GameStateManagement
             // Pressing back or escape will cancel the choice, but not select anything
             if (input.IsMenuCancel(ControllingPlayer, out playerIndex))
             {
-                // A cancel is reported as index -1. The player is ControllingPlayer, not the
-                // playerIndex that pressed cancel.
-                GenericMenuChoiceEventArgs ev = new GenericMenuChoiceEventArgs(ControllingPlayer, -1);
+                // A cancel is reported as index -1, with the player that pressed cancel.
+                GenericMenuChoiceEventArgs ev = new GenericMenuChoiceEventArgs(playerIndex, -1);
                 MenuItemChosen(this,ev);
 
                 ExitScreen();

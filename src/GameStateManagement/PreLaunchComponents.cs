@@ -352,20 +352,20 @@ namespace GameStateManagement
             {
                 int iCurrentTimerMS = m_Timer.GetElapsedMS();
 
-                // Finishes only when a submitted avatar exists; without a datastore it keeps
-                // waiting on later Updates.
+                // Finishes when a submitted avatar exists; until then it keeps waiting on later
+                // Updates, up to the timeout.
                 if ( null != GLOBALS.DataStoreUser )
                 {
                     if ( GLOBALS.DataStoreUser.IsThereACurrentSubmittedAvatarAndOwner() )
                     {
                         // that's it, we're done.
                     }
-                    else
+                    else if ( iCurrentTimerMS < m_TimeoutValue )
                     {
                         return ;
                     }
                 }
-                else
+                else if ( iCurrentTimerMS < m_TimeoutValue )
                 {
                     return ;
                 }
@@ -390,8 +390,7 @@ namespace GameStateManagement
             if (false == m_bCurrentlyInCommand)
             {
                 m_Timer = new Timer();
-                // Same 10000 ms fallback as WaitForUserDatastore; the value is stored but the wait
-                // has no deadline.
+                // Same 10000 ms fallback and timeout as WaitForUserDatastore.
                 if (!HELPER.TryParse(m_TestCommandList[m_iCurrentCommand].szParam[0], out m_TimeoutValue))
                 {
                     m_TimeoutValue = 10000;
@@ -408,7 +407,7 @@ namespace GameStateManagement
                 {
                     // that's it, we're done.
                 }
-                else
+                else if ( iCurrentTimerMS < m_TimeoutValue )
                 {
                     return;
                 }

@@ -105,10 +105,9 @@ namespace GameStateManagement
         {
             Vector2 vRet = Vector2.Zero;
 
-            // Scales only and does not remove the half-size offset, so it inverts
-            // LogicalToScreenSize but not LogicalToScreenPoint.
-            vRet.X = v.X * m_vLogicalScreenDims.X / m_vRealScreenDimensions.X;
-            vRet.Y = v.Y * m_vLogicalScreenDims.Y / m_vRealScreenDimensions.Y;
+            // Scales, then removes the half-size offset, so it inverts LogicalToScreenPoint.
+            vRet.X = v.X * m_vLogicalScreenDims.X / m_vRealScreenDimensions.X - m_vLogicalScreenDims.X / 2;
+            vRet.Y = v.Y * m_vLogicalScreenDims.Y / m_vRealScreenDimensions.Y - m_vLogicalScreenDims.Y / 2;
 
             return vRet;
         }
