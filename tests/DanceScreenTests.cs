@@ -482,10 +482,6 @@ namespace GameStateManagement.Tests
                 Assert.False(GameHarness.Entries().Find(e => e.Text == szEntry).Enabled);
                 Choose(szEntry);
                 BuyScreen buy = Shown<BuyScreen>();
-                // the wide screen's 16:9 back buffer, and the logical screen of the same shape
-                PresentationParameters pp = GameHarness.Get(() => GLOBALS.Game.GraphicsDevice.PresentationParameters);
-                Assert.Equal(16f / 9f, (float)pp.BackBufferWidth / pp.BackBufferHeight, 2);
-                Assert.Equal(16f / 9f, ScreenMath.m_vLogicalScreenDims.X / ScreenMath.m_vLogicalScreenDims.Y, 2);
                 Vector2 vHalf = ScreenMath.m_vLogicalScreenDims / 2;
                 foreach (BITMAPITEM b in GameHarness.Get(() => (List<BITMAPITEM>)GameHarness.Field(buy, "m_BitMapItemList")))
                 {

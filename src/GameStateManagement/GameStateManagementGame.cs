@@ -110,7 +110,7 @@ namespace GameStateManagement
             
             if ( m_bIsWidescreen )
             {
-                m_GDMManager.SetPreferredBackBufferSizes(1280, 720);
+                m_GDMManager.SetPreferredBackBufferSizes(1920, 1280);
             }
             else
             {
