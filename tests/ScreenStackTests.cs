@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
@@ -141,7 +142,7 @@ namespace GameStateManagement.Tests
             Assert.Equal(0, Lit(() =>
             {
                 sb.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
-                ((System.Collections.Generic.List<MenuEntry>)GameHarness.Field(list, "menuEntries"))[0].Draw(list, Vector2.Zero, 0f, false, new GameTime());
+                Field<List<MenuEntry>>(list, "menuEntries")[0].Draw(list, Vector2.Zero, 0f, false, new GameTime());
                 sb.End();
             }));
             GameHarness.FramesUntil(() => !GameHarness.Screens.GetScreens().Contains(list), 60);
