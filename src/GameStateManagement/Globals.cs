@@ -186,10 +186,9 @@ namespace GameStateManagement
         /// </summary>
         public static readonly int iMaxTrialDanceSpeedCannedIndex = 25; // 150%
         /// <summary>
-        /// Holds an index despite the f prefix; it must point at the 0 entry of
-        /// iDanceSpeedsCannedMusic.
+        /// Must point at the 0 entry of iDanceSpeedsCannedMusic.
         /// </summary>
-        public static readonly int fZeroDanceSpeedCannedIndex = 10; // position in above array that is "0%"
+        public static readonly int iZeroDanceSpeedCannedIndex = 10; // position in above array that is "0%"
         public static readonly int iMaxDanceSpeedCannedIndex = 30; // 200%
         public static readonly int iDefaultDanceSpeedCannedIndex = 20; // 100%
 
