@@ -1075,7 +1075,7 @@ namespace GameStateManagement
             // half the safe-area height minus one button size per line. With a 720 height, 0.9
             // safe area, a 40 button and 3 lines, yTop = 324 - 120 = 204.
             float yTop = (GLOBALS.fLogicalScreenHeight * GLOBALS.fSafeAreaPercentage) / 2 - p_fButtonSize * iNumLines;
-            float xStart = (200f * GLOBALS.fSafeAreaPercentage / 2) - (p_fButtonSize) / 2;
+            float xStart = (GLOBALS.fLogicalScreenWidth * GLOBALS.fSafeAreaPercentage / 2) - (p_fButtonSize) / 2;
 
             Vector2 vStartPosition = new Vector2(xStart - fLeft, yTop);
 
@@ -1123,8 +1123,8 @@ namespace GameStateManagement
                     // Rows step by 1.2 button sizes, so there is a gap of a fifth of a button
                     // between glyphs. Texture and text positions advance together so each label
                     // stays beside its button on both passes.
-                    vCurrentPos.Y += fButtonSize * 1.2f;
-                    vCurrentTextPos.Y += fButtonSize * 1.2f;
+                    vCurrentPos.Y += fButtonSize * GLOBALS.fHelpGlyphExtraSpacingFactor;
+                    vCurrentTextPos.Y += fButtonSize * GLOBALS.fHelpGlyphExtraSpacingFactor;
                 }
             }
         }

@@ -439,7 +439,7 @@ namespace GameStateManagement
                 byte[] bRawData = AvatarDescription.CreateRandom().Description;
                 // Real submit times, a second apart: a store only takes an avatar newer than its
                 // empty record, and Housecleaning sorts the avatars by this time.
-                GLOBALS.DataStoreGeneric.AddAvatarAndOwner(new AvatarAndOwner(HELPAVATAR.GetTotallyRandomString(16), "", 0, ref bRawData, dtNow.AddSeconds(-i)));
+                GLOBALS.DataStoreGeneric.AddAvatarAndOwner(new AvatarAndOwner(HELPAVATAR.GetTotallyRandomString(GLOBALS.uiGamerTagLength), "", 0, ref bRawData, dtNow.AddSeconds(-i)));
             }
             this.m_iCurrentCommand++;
         }
@@ -458,10 +458,10 @@ namespace GameStateManagement
             }
             // Submitting the signed-in gamer's avatar creates the user datastore and gives the
             // ratings an avatar to rate.
-            HELPER.TryToSubmitAvatarForRating((Microsoft.Xna.Framework.PlayerIndex)0);
+            HELPER.TryToSubmitAvatarForRating(PlayerIndex.One);
 
             // add the avatars to the user datastore
-            HELPAVATAR.GenerateTestRatingsUser((Microsoft.Xna.Framework.PlayerIndex)0, GLOBALS.DataStoreUser, iNumToAdd, GLOBALS.TestDataType.TotallyRandom, GLOBALS.TestDataInputMechanism.Filter);
+            HELPAVATAR.GenerateTestRatingsUser(PlayerIndex.One, GLOBALS.DataStoreUser, iNumToAdd, GLOBALS.TestDataType.TotallyRandom, GLOBALS.TestDataInputMechanism.Filter);
             this.m_iCurrentCommand ++ ;
             return ;
         }
@@ -475,7 +475,7 @@ namespace GameStateManagement
             // Erases the oldest 30 percent of the generic datastore's avatars, once it exists.
             if (null == GLOBALS.DataStoreGeneric)
                 return;
-            GLOBALS.DataStoreGeneric.EraseOldestAvatars ( 30 ) ;
+            GLOBALS.DataStoreGeneric.EraseOldestAvatars ( GLOBALS.iHousecleaningPercentage ) ;
             this.m_iCurrentCommand++ ;
             return;
         }

@@ -106,7 +106,7 @@ namespace SCENEMANAGEMENT
             int iCounter = 0;
 
             // iCounter is always 0 here, so yAdjust is always -46.
-            float yAdjust = -(46f) + (5 * iCounter); // kinda hacky. -46 is half the debug screen size , 5 is font desired line spacing bla bla
+            float yAdjust = GLOBALS.fDebugTextY + (GLOBALS.fDebugTextSpacing * iCounter); // kinda hacky. -46 is half the debug screen size , 5 is font desired line spacing bla bla
             Color textColor;
             textColor = new Color();
 
@@ -138,7 +138,7 @@ namespace SCENEMANAGEMENT
             {
                 if (m_szDebugMessages[idx] != null)
                 {
-                    SharedFonts.DrawString(this.spriteBatch, eFonts.Miramonte_Bold, m_szDebugMessages[idx], new Vector2(0, yAdjust + (5 * idx)), textColor, 0.25f, eFontJusitifcation.Left);
+                    SharedFonts.DrawString(this.spriteBatch, eFonts.Miramonte_Bold, m_szDebugMessages[idx], new Vector2(GLOBALS.fDebugTextX, yAdjust + (GLOBALS.fDebugTextSpacing * idx)), textColor, GLOBALS.fDebugTextSize, eFontJusitifcation.Left);
                 }
             }
         }
