@@ -352,8 +352,7 @@ namespace GameStateManagement
         /// </summary>
         string ToString(eRatingCategory cat)
         {
-            int iRatingCategory = (int)cat;
-            return szRatingCategories[iRatingCategory];
+            return szRatingCategories[(int)cat];
         }
         #endregion
 

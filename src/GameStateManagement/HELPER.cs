@@ -37,8 +37,7 @@ namespace GameStateManagement
 
         public static float GetRandomFloatAbs(float fMax)
         {
-            float fRet = (float)(m_Random.NextDouble() * fMax);
-            return fRet;
+            return (float)(m_Random.NextDouble() * fMax);
         }
 
         public static Vector2 GetRandomVector2Signed(float fMax)
@@ -53,8 +52,7 @@ namespace GameStateManagement
 
         public static float GetRandomFloatSigned(float fMax)
         {
-            float fRet = (float)(m_Random.NextDouble() * fMax * 2 - fMax);
-            return fRet;
+            return (float)(m_Random.NextDouble() * fMax * 2 - fMax);
         }
 
         public static void RandomUpdateFloatWithinRangeSigned(ref float f, float fMax, float fRange)
@@ -311,9 +309,7 @@ namespace GameStateManagement
 
         public static string CharArrayToString(char[] cArray, uint uiSize)
         {
-            string sArray = new string(cArray, 0, (int)uiSize);
-
-            return sArray;
+            return new string(cArray, 0, (int)uiSize);
         }
 
         public static SortedList<string, SpecificRating> CreateDeepCopy(ref SortedList<string, SpecificRating> p_SpecificRatingList)
@@ -354,8 +350,6 @@ namespace GameStateManagement
             {
                 kvp = iterator.Current;
                 eRatingCategory = kvp.Value.m_Category;
-                temp = new SortedList<string, SpecificRating>();
-                // The list allocated just above is replaced at once by the recursive copy.
                 temp = HELPER.CreateDeepCopy(ref iterator.Current.Value.m_SpecificRatingList);
 
                 cd = new CategoryData(eRatingCategory);
@@ -374,8 +368,7 @@ namespace GameStateManagement
         {
             DSGamerTagData finalRetVal = new DSGamerTagData();
 
-            SortedList<GLOBALS.eRatingCategory, CategoryData> temp = new SortedList<GLOBALS.eRatingCategory,CategoryData>();
-            temp = HELPER.CreateDeepCopy(ref p_DSGamerTagData.m_CategoryListKeyValuePair);
+            SortedList<GLOBALS.eRatingCategory, CategoryData> temp = HELPER.CreateDeepCopy(ref p_DSGamerTagData.m_CategoryListKeyValuePair);
 
             finalRetVal.InitializeAllMembersDirectly(p_DSGamerTagData.GetCopyOfAvatarAndOwner(), temp);
 
@@ -810,8 +803,7 @@ namespace GameStateManagement
 
         public static float Lerp(float f1, float f2, float interpolant)
         {
-            float retVal = f1 + ((f2 - f1) * interpolant);
-            return retVal;
+            return f1 + ((f2 - f1) * interpolant);
         }
 
         public static float SnappyLerp(float f1, float f2, float interpolant)
@@ -820,8 +812,7 @@ namespace GameStateManagement
             // 25% of the way, t = 0.5 is about 94%, and it never quite reaches f2.
             interpolant *= 10;
             float interp = (float)(Math.Pow(0.75, interpolant));
-            float retVal = f1 + ((f2 - f1) * (1.0f - interp));
-            return retVal;
+            return f1 + ((f2 - f1) * (1.0f - interp));
         }
 
         public static Vector3 SnappyLerp(Vector3 v1, Vector3 v2, float interpolant)
@@ -1050,9 +1041,7 @@ namespace GameStateManagement
                 }
             }
 
-            string sReturn = new string(cArray);
-
-            return sReturn;
+            return new string(cArray);
         }
 
         public static void DrawHelpGlyphs(SpriteBatch sb, List<TEXTUREANDSTRING> p_TextureAndString, float p_fButtonSize, float p_fHelpTextScale, float fAlpha)

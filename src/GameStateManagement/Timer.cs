@@ -31,8 +31,7 @@ namespace GameStateManagement
 
         public TimeSpan GetElapsed()
         {
-            TimeSpan dtSpan = DateTime.UtcNow - m_dtStart;
-            return dtSpan;
+            return DateTime.UtcNow - m_dtStart;
         }
 
         public int GetElapsedMS()
