@@ -73,13 +73,13 @@ namespace GameStateManagement
         /// </summary>
         private void InitGraphics()
         {
-            GDMTTYPE gvmt;            
+            GDMTTYPE gdmType;            
             if (GLOBALS.TestParams.m_bUseRefRast)
-                gvmt = GDMTTYPE.RefRast;
+                gdmType = GDMTTYPE.RefRast;
             else
-                gvmt = GDMTTYPE.Hal;
+                gdmType = GDMTTYPE.Hal;
 
-            m_GDMManager = new GraphicsDeviceManagerManager(this, gvmt);
+            m_GDMManager = new GraphicsDeviceManagerManager(this, gdmType);
 
 
             // Example: 1280x720 gives 1.78, which counts as widescreen, while 800x600 gives 1.33,

@@ -218,35 +218,35 @@ namespace GameStateManagement
         
         public static uint GenerateHashForString(string s)
         {
-            byte[] szNew = new byte[s.Length];
+            byte[] bNew = new byte[s.Length];
 
             for (int i = 0; i < s.Length; i++)
             {
                 // Each char is truncated to its low byte, so characters beyond 0xFF collide with
                 // other characters. For example, U+0141 hashes like U+0041 'A'.
-                szNew[i] = (byte)(s[i]);
+                bNew[i] = (byte)(s[i]);
             }
 
-            return GenerateHashForBytes(szNew);
+            return GenerateHashForBytes(bNew);
         }
 
         public static uint GenerateHashForBytes(byte[] bArray)
         {
-            uint temp = 0;
+            uint uiHash = 0;
 
             for(int i = 0; i < bArray.Length; i++)
             {
                 // Captures the top five bits before the shift discards them.
-                uint uiTop = temp & 0xF8000000;
-                temp <<= 5;
+                uint uiTop = uiHash & 0xF8000000;
+                uiHash <<= 5;
                 // Rotates the 32-bit hash left by five bits before mixing in the next byte: the
                 // five bits shifted out at the top come back in at the bottom. For example,
                 // 0x80000001 becomes 0x00000030 before the XOR.
-                temp ^= uiTop >> 27;
-                temp ^= bArray[i];
+                uiHash ^= uiTop >> 27;
+                uiHash ^= bArray[i];
             }
 
-            return temp;
+            return uiHash;
         }
 
         public static uint GenerateHashForBytesAndTimestamp(byte[] bArray, DateTime timeStamp)

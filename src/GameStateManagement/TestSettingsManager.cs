@@ -217,30 +217,30 @@ namespace GameStateManagement
             // This method is Conditional on DEBUG, so calls to it are removed from other builds.
             // An empty file name from the command line falls back to the default settings file.
             string szFilename = HELPER.FindParamValueFromCommandLine(szCommandLineArgs, g_szSettingsFilenameParam);
-            string[] szOutA;
+            string[] szLines;
 
             if (szFilename == "")
                 szFilename = g_szDefaultSettingsFilename;
 
             // If we have a file to parse, pass its lines to the tester, otherwise, pass the command line arguments
             if (File.Exists(szFilename))
-                szOutA = HELPER.ReadAllLines(szFilename);
+                szLines = HELPER.ReadAllLines(szFilename);
             else
-                szOutA = szCommandLineArgs;
+                szLines = szCommandLineArgs;
 
             // Each line is tried as a known setting first and as a test command only otherwise, so
             // setting lines never land in the command list. Lines with too many colons are
             // dropped.
-            for (int i = 0; i < szOutA.Length; i++)
+            for (int i = 0; i < szLines.Length; i++)
             {
                 TESTCOMMAND tc;
 
                 // Check to see if the line in question has something we expect..
-                if (CheckAnArgForKnownValue(szOutA[i]))
+                if (CheckAnArgForKnownValue(szLines[i]))
                     continue;
  
                 //...or some other test type we know
-                if (TurnArgumentIntoTestCommand(szOutA[i], out tc))
+                if (TurnArgumentIntoTestCommand(szLines[i], out tc))
                     m_TestCommandList.Add(tc);
             }
         }
