@@ -66,7 +66,7 @@ namespace GameStateManagement
                 MENUENTRYINFO entryInfo = new MENUENTRYINFO(
                         GLOBALS.vLargeAvatarCount,
                         GLOBALS.fLargeAvatarCountSize,
-                        Color.Red, eFontJusitifcation.Center);
+                        Color.Red, eFontJustification.Center);
 
                 // A stored value of -1 means no count was ever chosen, so the initial default is
                 // used instead.

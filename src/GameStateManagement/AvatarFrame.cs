@@ -214,7 +214,7 @@ namespace GameStateManagement
         /// avatar's projected screen point, so five lines stack without overlapping at this font
         /// size.
         /// </summary>
-        private void DrawAvatarTextForSingleRating(SpriteBatch spriteBatch, AvatarAndOwner avatarAndOwner, float fAverageRating, UInt32 uiCount, Vector2 vAvatarPosition, eFonts font, Color color, float fFontSize, eFontJusitifcation fontJustification)
+        private void DrawAvatarTextForSingleRating(SpriteBatch spriteBatch, AvatarAndOwner avatarAndOwner, float fAverageRating, UInt32 uiCount, Vector2 vAvatarPosition, eFonts font, Color color, float fFontSize, eFontJustification fontJustification)
         {
                 /// Owner stuf
                 SharedFonts.DrawString(spriteBatch,
@@ -386,7 +386,7 @@ namespace GameStateManagement
         
         void DrawAvatarExtents(SpriteBatch spriteBatch)
         {
-           SharedFonts.DrawString(spriteBatch, eFonts.Gamefont, "C", m_vScreenPositionOfAvatar2D + new Vector2(0, 0), Color.Red, 0.25f, eFontJusitifcation.Center);
+           SharedFonts.DrawString(spriteBatch, eFonts.Gamefont, "C", m_vScreenPositionOfAvatar2D + new Vector2(0, 0), Color.Red, 0.25f, eFontJustification.Center);
         }
 
 
@@ -394,11 +394,11 @@ namespace GameStateManagement
         {
             if (m_AvatarStats.IsValid())
             {
-                DrawAvatarTextForSingleRating(spriteBatch, m_AvatarAndOwner, m_AvatarStats.fRating, m_AvatarStats.uiCount, m_vScreenPositionOfAvatar2D, eFonts.Gamefont, Color.White, 0.5f, eFontJusitifcation.Left);
+                DrawAvatarTextForSingleRating(spriteBatch, m_AvatarAndOwner, m_AvatarStats.fRating, m_AvatarStats.uiCount, m_vScreenPositionOfAvatar2D, eFonts.Gamefont, Color.White, 0.5f, eFontJustification.Left);
             }
             else
             {
-                SharedFonts.DrawString(spriteBatch, eFonts.Gamefont, "NO STATS FOR THIS AVATARS", m_vScreenPositionOfAvatar2D + new Vector2(0, 1), Color.White, 0.5f, eFontJusitifcation.Left);
+                SharedFonts.DrawString(spriteBatch, eFonts.Gamefont, "NO STATS FOR THIS AVATARS", m_vScreenPositionOfAvatar2D + new Vector2(0, 1), Color.White, 0.5f, eFontJustification.Left);
             }
         }
 

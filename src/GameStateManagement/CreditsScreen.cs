@@ -77,10 +77,10 @@ namespace GameStateManagement
                 switch (sz.ToLower())
                 {
                     case "left":
-                        cc.eJust = eFontJusitifcation.Left;
+                        cc.eJust = eFontJustification.Left;
                         break;
                     case "center":
-                        cc.eJust = eFontJusitifcation.Center;
+                        cc.eJust = eFontJustification.Center;
                         break;
                     default:
                         break;
@@ -156,7 +156,7 @@ namespace GameStateManagement
 
             for (int nCounter =0; nCounter < m_CreditsList.Count; nCounter++)
             {
-                if (m_CreditsList[nCounter].eJust == eFontJusitifcation.Center)
+                if (m_CreditsList[nCounter].eJust == eFontJustification.Center)
                 {
                     vPos.X = 0;
                 }

@@ -54,10 +54,10 @@ namespace GameStateManagement
                 switch (szJust.ToLower())
                 {
                     case "left":
-                        TextItem.eJust = eFontJusitifcation.Left;
+                        TextItem.eJust = eFontJustification.Left;
                         break;
                     case "center":
-                        TextItem.eJust = eFontJusitifcation.Center;
+                        TextItem.eJust = eFontJustification.Center;
                         break;
                 };
 

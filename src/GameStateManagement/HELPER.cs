@@ -1078,13 +1078,13 @@ namespace GameStateManagement
             // c is a struct, so there is no need to reinitialize it
             c.A = (byte)fAlpha;
 
-            DrawHelpGlyphs(sb, p_TextureAndString, vStartPosition, vHelpTextOffset, eFontJusitifcation.Left, p_fButtonSize, p_fHelpTextScale, c);
+            DrawHelpGlyphs(sb, p_TextureAndString, vStartPosition, vHelpTextOffset, eFontJustification.Left, p_fButtonSize, p_fHelpTextScale, c);
             
             sb.End();
         }
 
         public static void DrawHelpGlyphs(SpriteBatch sb, List<TEXTUREANDSTRING> p_TextureAndString,
-            Vector2 vStartPosition, Vector2 vHelpTextOffset, eFontJusitifcation eJust,
+            Vector2 vStartPosition, Vector2 vHelpTextOffset, eFontJustification eJust,
             float fButtonSize, float fHelpTextScale, Color c)
         {
             // First Pass (j == 0): textures for all buttons
@@ -1128,10 +1128,10 @@ namespace GameStateManagement
             DrawSprite(spriteBatch, SharedGraphics.m_HelpScreen, ScreenMath.m_vLogicalScreenDims.X, Vector2.Zero, 0f, SpriteEffects.None, Color.White);
 
             SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, szLine1, new Vector2(0, -40),
-                                                Color.White, 0.25f * ScreenMath.ScaleFactorVs640(), eFontJusitifcation.Center, false);
+                                                Color.White, 0.25f * ScreenMath.ScaleFactorVs640(), eFontJustification.Center, false);
 
             SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, szLine2, new Vector2(0, -30),
-                                                Color.White, 0.25f * ScreenMath.ScaleFactorVs640(), eFontJusitifcation.Center, false);
+                                                Color.White, 0.25f * ScreenMath.ScaleFactorVs640(), eFontJustification.Center, false);
             spriteBatch.End();
             GLOBALS.GraphicsDevice.Present();
         }

@@ -46,7 +46,7 @@ namespace GameStateManagement
     internal struct CREDITLINE
     {
         public string sz;
-        public eFontJusitifcation eJust;
+        public eFontJustification eJust;
         public float fSize;
     }
     internal struct CREDITSETTINGS
@@ -134,15 +134,11 @@ namespace GameStateManagement
         public Vector2 vPos;
         public float fSize;
         public eFonts font;
-        public eFontJusitifcation eJust;
+        public eFontJustification eJust;
         public string szText;        
     }
 
-    /// <summary>
-    /// The spelling of this name is used as-is by every caller; renaming it means changing all
-    /// uses.
-    /// </summary>
-    public enum eFontJusitifcation
+    public enum eFontJustification
     {
         Center,
         Left

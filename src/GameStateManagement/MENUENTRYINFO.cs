@@ -31,7 +31,7 @@ namespace GameStateManagement
         /// <summary>
         /// Specific justification to use for the text in the menu item.
         /// </summary>
-        public eFontJusitifcation j;
+        public eFontJustification j;
 
         /// <summary>
         /// constructor
@@ -40,7 +40,7 @@ namespace GameStateManagement
         /// <param name="p_f"></param>
         /// <param name="p_c"></param>
         /// <param name="p_j"></param>
-        public MENUENTRYINFO(Vector2 p_v, float p_f, Color p_c, eFontJusitifcation p_j)
+        public MENUENTRYINFO(Vector2 p_v, float p_f, Color p_c, eFontJustification p_j)
         {
             // Used in the menu draw to replace the entry's computed position, scale, colour and
             // justification for one entry.

@@ -205,7 +205,7 @@ namespace GameStateManagement
 
             Color color;
             float fScale;
-            eFontJusitifcation justification;
+            eFontJustification justification;
 
             // For example, fAlpha 1 gives 0 to subtract and fAlpha 0.5 gives 127; both colour
             // alphas below drop by this amount.
@@ -241,7 +241,7 @@ namespace GameStateManagement
                 fScale = m_fScale +
                     GLOBALS.fMenuScaleAddForSelected * selectionFade;
 
-                justification = eFontJusitifcation.Left;
+                justification = eFontJustification.Left;
 
             }
 

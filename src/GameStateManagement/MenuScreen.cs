@@ -493,8 +493,8 @@ namespace GameStateManagement
             Vector2 vMenuCenterShadow = vMenuCenter + GLOBALS.vMenuShadowOffset;
 
             // The shadow is drawn first so the title text lands on top of it.
-            SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, menuTitle, vMenuCenterShadow, colorShadow, GLOBALS.fTitleMenuScale * ScreenMath.ScaleFactorVs640(), eFontJusitifcation.Center, false); 
-            SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, menuTitle, vMenuCenter, color, GLOBALS.fTitleMenuScale * ScreenMath.ScaleFactorVs640() , eFontJusitifcation.Center, false); 
+            SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, menuTitle, vMenuCenterShadow, colorShadow, GLOBALS.fTitleMenuScale * ScreenMath.ScaleFactorVs640(), eFontJustification.Center, false); 
+            SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, menuTitle, vMenuCenter, color, GLOBALS.fTitleMenuScale * ScreenMath.ScaleFactorVs640() , eFontJustification.Center, false); 
 
             spriteBatch.End();
         }

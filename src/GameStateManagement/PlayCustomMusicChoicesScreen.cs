@@ -510,7 +510,7 @@ namespace GameStateManagement
             {
                 strings.Add(new TEXTUREANDSTRING(SharedGraphics.m_texButtonY, "Play All Songs In Selected Item"));
                 ScreenManager.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
-                HELPER.DrawHelpGlyphs(ScreenManager.SpriteBatch, strings, helpStringUpperLeft, helpStringVerticalOffset, eFontJusitifcation.Left, fHelpStringBorderWidth, fHelpScaleFactor, Color.White);
+                HELPER.DrawHelpGlyphs(ScreenManager.SpriteBatch, strings, helpStringUpperLeft, helpStringVerticalOffset, eFontJustification.Left, fHelpStringBorderWidth, fHelpScaleFactor, Color.White);
                 ScreenManager.SpriteBatch.End();
             }
         }

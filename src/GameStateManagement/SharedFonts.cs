@@ -24,7 +24,7 @@ namespace GameStateManagement
         /// vPos is the logical position of the text's top edge: its left end, or its middle when
         /// centred. fScale is in screen pixels per font pixel (callers fold in ScaleFactorVs640).
         /// </summary>
-        public static void DrawString(SpriteBatch sb, eFonts font, string sz, Vector2 vPos, Color color, float fScale, eFontJusitifcation eJust)
+        public static void DrawString(SpriteBatch sb, eFonts font, string sz, Vector2 vPos, Color color, float fScale, eFontJustification eJust)
         {
             DrawString(sb, font, sz, vPos, color, fScale, eJust, false);
         }
@@ -32,12 +32,12 @@ namespace GameStateManagement
         /// <summary>
         /// With bShadow, a black copy is drawn first at GLOBALS.vMenuShadowOffset.
         /// </summary>
-        public static void DrawString(SpriteBatch sb, eFonts font, string sz, Vector2 vPos, Color color, float fScale, eFontJusitifcation eJust, bool bShadow)
+        public static void DrawString(SpriteBatch sb, eFonts font, string sz, Vector2 vPos, Color color, float fScale, eFontJustification eJust, bool bShadow)
         {
             SpriteFont sf = m_Fonts[(int)font];
             Vector2 vScreen = ScreenMath.LogicalToScreenPoint(vPos);
 
-            if (eJust == eFontJusitifcation.Center)
+            if (eJust == eFontJustification.Center)
             {
                 vScreen.X -= sf.MeasureString(sz).X * fScale / 2;
             }
@@ -63,7 +63,7 @@ namespace GameStateManagement
 
             foreach (string sz in lines)
             {
-                DrawString(sb, font, sz, vPos, color, fScale, eFontJusitifcation.Center, bShadow);
+                DrawString(sb, font, sz, vPos, color, fScale, eFontJustification.Center, bShadow);
                 vPos.Y += fLineHeight;
             }
         }

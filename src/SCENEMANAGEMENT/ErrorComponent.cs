@@ -138,7 +138,7 @@ namespace SCENEMANAGEMENT
             {
                 if (m_szDebugMessages[idx] != null)
                 {
-                    SharedFonts.DrawString(this.spriteBatch, eFonts.Miramonte_Bold, m_szDebugMessages[idx], new Vector2(GLOBALS.fDebugTextX, yAdjust + (GLOBALS.fDebugTextSpacing * idx)), textColor, GLOBALS.fDebugTextSize, eFontJusitifcation.Left);
+                    SharedFonts.DrawString(this.spriteBatch, eFonts.Miramonte_Bold, m_szDebugMessages[idx], new Vector2(GLOBALS.fDebugTextX, yAdjust + (GLOBALS.fDebugTextSpacing * idx)), textColor, GLOBALS.fDebugTextSize, eFontJustification.Left);
                 }
             }
         }
