@@ -92,7 +92,7 @@ namespace GameStateManagement
             }
 
             DisplayMode dm = g.CurrentDisplayMode;
-            float fAspectRatio = ((float)dm.Width) / ((float)dm.Height);
+            float fAspectRatio = ((float)dm.Width) / dm.Height;
 
             if ( fAspectRatio > fMinimumAspectRatioForWidescreen )
             {
@@ -150,7 +150,7 @@ namespace GameStateManagement
             // The logical height comes from the preferred back buffer shape, not the actual
             // viewport. Example: with 800x600 the ratio is 1.33, so the logical height is the
             // logical width times 0.75.
-            float fPreferedAspectRatio = ((float)m_GDMManager.PreferredBackBufferWidth) / ((float)m_GDMManager.PreferredBackBufferHeight);
+            float fPreferedAspectRatio = ((float)m_GDMManager.PreferredBackBufferWidth) / m_GDMManager.PreferredBackBufferHeight;
             GLOBALS.fLogicalScreenHeight = GLOBALS.fLogicalScreenWidth / fPreferedAspectRatio;
             ScreenMath.Init(GLOBALS.fLogicalScreenWidth,
                 GLOBALS.fLogicalScreenHeight,

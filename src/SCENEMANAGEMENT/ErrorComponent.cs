@@ -124,7 +124,7 @@ namespace SCENEMANAGEMENT
                 case ErrorComponentState.Fading:
                     {
                         textColor = Color.White;
-                        float fTime = (float)m_TimerSinceLastUpdated.GetElapsedMS() - (float)iMessageDurationMS;
+                        float fTime = (float)m_TimerSinceLastUpdated.GetElapsedMS() - iMessageDurationMS;
                         // Worked example: 750 ms into the fade gives 1 - 750/1500 = 0.5, so alpha
                         // is 127. The clamp stops alpha going negative if Draw runs after the fade
                         // but before Update resets the state.
