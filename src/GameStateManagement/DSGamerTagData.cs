@@ -38,7 +38,7 @@ namespace GameStateManagement
         //Send the object over the network
         public bool SendOverNetwork(NetworkSession session, LocalNetworkGamer gamer, NetworkGamer gamerTo, uint uiTimeout)
         {
-            bool bIssueSendingData = false;
+            bool bSent = false;
             PacketWriter writer = new PacketWriter();
 
 
@@ -48,37 +48,37 @@ namespace GameStateManagement
             //Write the number of categories we have.
             writer.Write(m_CategoryListKeyValuePair.Count);
 
-            bIssueSendingData = HELPER.GamerSendData(gamer, writer, SendDataOptions.ReliableInOrder, gamerTo);
+            bSent = HELPER.GamerSendData(gamer, writer, SendDataOptions.ReliableInOrder, gamerTo);
 
-            if (bIssueSendingData)
+            if (bSent)
             {
-                bIssueSendingData = HELPER.VerifyGotAckString(session, gamer, uiTimeout, "ack_avatarandowner");
+                bSent = HELPER.VerifyGotAckString(session, gamer, uiTimeout, "ack_avatarandowner");
             }
 
-            if (bIssueSendingData)
+            if (bSent)
             {
-                for (int i = 0; i < m_CategoryListKeyValuePair.Count && bIssueSendingData != false; i++)
+                for (int i = 0; i < m_CategoryListKeyValuePair.Count && bSent != false; i++)
                 {
-                    bIssueSendingData = m_CategoryListKeyValuePair.ElementAt(i).Value.SendOverNetwork(session, gamer, gamerTo, uiTimeout);
+                    bSent = m_CategoryListKeyValuePair.ElementAt(i).Value.SendOverNetwork(session, gamer, gamerTo, uiTimeout);
                 }
             }
 
             //at the end guys!
-            return bIssueSendingData;
+            return bSent;
         }
 
         //Read the object from the network
         public bool ReceiveOverNetwork(NetworkSession session, LocalNetworkGamer gamer, NetworkGamer gamerTo, uint uiTimeout)
         {
             int iNumBytesRead = 0;
-            bool bIssueSendingData = false;
+            bool bReceived = false;
             int iCountCategories = 0;
 
             PacketReader reader = new PacketReader();
             //read the AvatarAndOwner filled object
-            bIssueSendingData = HELPER.ReceiveDataWithTimeout(session, gamer, reader, uiTimeout, out iNumBytesRead);
+            bReceived = HELPER.ReceiveDataWithTimeout(session, gamer, reader, uiTimeout, out iNumBytesRead);
 
-            if (bIssueSendingData)
+            if (bReceived)
             {
                 HELPER.SendAckString(session, gamer, gamerTo, "ack_avatarandowner");
                 m_AvatarAndOwner.ReadFromPacket(reader);
@@ -86,22 +86,22 @@ namespace GameStateManagement
             }
 
             //Get all of the other info.
-            for (int i = 0; i < iCountCategories && bIssueSendingData != false; i++)
+            for (int i = 0; i < iCountCategories && bReceived != false; i++)
             {
                 CategoryData cd = new CategoryData(GLOBALS.eRatingCategory.Unset);
-                bIssueSendingData = cd.ReceiveOverNetwork(session, gamer, gamerTo, uiTimeout);
+                bReceived = cd.ReceiveOverNetwork(session, gamer, gamerTo, uiTimeout);
 
                 // Add throws if two received categories have the same value.
                 m_CategoryListKeyValuePair.Add(cd.m_Category, cd);
             }
 
             //Set the status to be inialized
-            if (bIssueSendingData)
+            if (bReceived)
             {
                 m_bInitialized = true;
             }
 
-            return bIssueSendingData;
+            return bReceived;
         }
         #endregion
 
