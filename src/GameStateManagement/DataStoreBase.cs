@@ -157,7 +157,7 @@ namespace GameStateManagement
             StorageContainer storageContainer = null;
             string szFilename = HELPER.GetFullPathFromFilename(p_szFilename, out storageContainer);
 
-            bool bFailed = true;
+            bool bSuccess = true;
             try
             {
                 // FileMode.Create truncates an existing file, so a save always replaces the
@@ -166,11 +166,11 @@ namespace GameStateManagement
             }
             catch (Exception exception)
             {
-                bFailed = false;
+                bSuccess = false;
                 exception = null;
             }
 
-            if (bFailed)
+            if (bSuccess)
             {
                 BinaryWriter binaryWriter = new BinaryWriter(fileStream);
 
@@ -182,7 +182,7 @@ namespace GameStateManagement
                 }
                 catch (Exception exception)
                 {
-                    bFailed = false;
+                    bSuccess = false;
                     exception = null;
                 }
 
@@ -194,7 +194,7 @@ namespace GameStateManagement
                 storageContainer.Dispose();
             }
 
-            return bFailed;
+            return bSuccess;
         }
 
         /// <summary>
@@ -206,14 +206,14 @@ namespace GameStateManagement
             StorageContainer storageContainer = null;
             string szFilename = HELPER.GetFullPathFromFilename(p_szFilename, out storageContainer);
 
-            bool bFailed = true;
+            bool bSuccess = true;
             try
             {
                 File.Delete(szFilename);
             }
             catch (Exception exception)
             {
-                bFailed = false;
+                bSuccess = false;
                 exception = null;
             }
 
@@ -222,7 +222,7 @@ namespace GameStateManagement
                 storageContainer.Dispose();
             }
 
-            return bFailed;
+            return bSuccess;
         }
         
         /// <summary>
@@ -454,7 +454,7 @@ namespace GameStateManagement
         /// </summary>
         public AvatarAndOwner GetRandomAvatarAndOwnerFiltered(GLOBALS.eGender GenderFilter, GLOBALS.eRatingCategory CategoryFilter)
         {
-            AvatarAndOwner iReturn = null;
+            AvatarAndOwner aoReturn = null;
 
             lock (m_DataStoreLock)
             {
@@ -469,18 +469,18 @@ namespace GameStateManagement
 
                 if (m_DSGamerTagDataListFilteredCached.Count == 0)
                 {
-                    iReturn = null;
+                    aoReturn = null;
                 }
                 else
                 {
                     int Count = m_DSGamerTagDataListFilteredCached.Count;
                     int randIndex = HELPER.m_Random.Next(Count);
                     KeyValuePair<string, DSGamerTagData> KeyValuePair = m_DSGamerTagDataListFilteredCached.ElementAt(randIndex);
-                    iReturn = KeyValuePair.Value.GetCopyOfAvatarAndOwner();
+                    aoReturn = KeyValuePair.Value.GetCopyOfAvatarAndOwner();
                 }
             }
 
-            return iReturn;
+            return aoReturn;
         }
 
         /// <summary>
