@@ -174,8 +174,7 @@ namespace GameStateManagement
             {
                 BinaryWriter binaryWriter = new BinaryWriter(fileStream);
 
-                // Time the write operation and save to file
-                Timer t = new Timer();
+                // Save to file
                 try
                 {
                     ActuallyWriteDataToBinaryWriter(binaryWriter);
@@ -293,8 +292,6 @@ namespace GameStateManagement
 
             if (File.Exists(szFilename))
             {
-                Timer t = new Timer();
-
                 try
                 {
                     fileStream = File.Open(szFilename, FileMode.Open);
@@ -461,7 +458,6 @@ namespace GameStateManagement
                 if (GenderFilter != m_GenderFilterCached || CategoryFilter != m_CategoryFilterCached)
                 {
                     // Update our cached list
-                    Timer t = new Timer();
                     UpdateCachedList(GenderFilter, CategoryFilter);
                     m_GenderFilterCached = GenderFilter;
                     m_CategoryFilterCached = CategoryFilter;

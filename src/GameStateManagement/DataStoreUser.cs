@@ -91,8 +91,6 @@ namespace GameStateManagement
             {
                 BinaryWriter w = new BinaryWriter(fileStream);
 
-                Timer TheTime = new Timer();
-                
                 try
                 {
                     // write the user ID first.
@@ -139,7 +137,6 @@ namespace GameStateManagement
                 return true;
             }
 
-            Timer TheTime = new Timer();
             try
             {
                 fileStream = File.Open(szFullPathToFile, FileMode.Open);

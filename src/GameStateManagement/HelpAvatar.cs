@@ -79,7 +79,6 @@ namespace GameStateManagement
 
         public static AvatarAndOwner GetRandomAvatarAndOwner()
         {
-            Timer t = new Timer();
             byte[] bRawData = AvatarDescription.CreateRandom().Description;
             
             // Avatars built from a description carry the placeholder name, an empty second field,
@@ -90,7 +89,6 @@ namespace GameStateManagement
         }
         public static AvatarAndOwner GetAvatarAndOwner(AvatarDescription ad)
         {
-            Timer t = new Timer();
             byte[] bRawData = ad.Description;
             AvatarAndOwner ao = new AvatarAndOwner(GLOBALS.szRandomAvatarName, "", 0, ref bRawData, DateTime.MinValue);
             return (ao);
