@@ -106,7 +106,7 @@ namespace GameStateManagement
             PacketWriter outgoingPacket = new PacketWriter();
 
             outgoingPacket.Write((int)m_Category);
-            outgoingPacket.Write( (int) m_SpecificRatingList.Count() );
+            outgoingPacket.Write( m_SpecificRatingList.Count() );
             bSuccess = HELPER.GamerSendData( gamer, outgoingPacket, SendDataOptions.ReliableInOrder, gamerTo );
             if (bSuccess)
             {
@@ -127,25 +127,25 @@ namespace GameStateManagement
             }
 
 
-		    const int BATCHSIZE = 1000;
+		    const int BATCHSIZE = GLOBALS.iNumRatingsToSendAtOnce;
 
             outgoingPacket = new PacketWriter();
-		    int nTimesPacketSent;
+		    int nRatingsWritten;
     
-		    for( nTimesPacketSent = 0; 
-			    nTimesPacketSent < m_SpecificRatingList.Count()  &&
+		    for( nRatingsWritten = 0; 
+			    nRatingsWritten < m_SpecificRatingList.Count()  &&
 			    bSuccess != false;
-			    ++nTimesPacketSent )
+			    ++nRatingsWritten )
 		    {
-                m_SpecificRatingList.ElementAt(nTimesPacketSent).Value.WriteToPacket(outgoingPacket);
-			    if (nTimesPacketSent % BATCHSIZE == BATCHSIZE - 1)
+                m_SpecificRatingList.ElementAt(nRatingsWritten).Value.WriteToPacket(outgoingPacket);
+			    if (nRatingsWritten % BATCHSIZE == BATCHSIZE - 1)
 			    {
                     gamer.SendData( outgoingPacket, SendDataOptions.ReliableInOrder, gamerTo);
 				    bSuccess = HELPER.VerifyGotAckString(session, gamer, uiTimeout, "ack_sentsomeratings");
 			    }
 		    }
 
-		    if ( bSuccess && (nTimesPacketSent % BATCHSIZE) != 0)
+		    if ( bSuccess && (nRatingsWritten % BATCHSIZE) != 0)
 		    {
                 bSuccess = HELPER.GamerSendData( gamer, outgoingPacket, SendDataOptions.ReliableInOrder, gamerTo );
                 if (bSuccess)
@@ -186,7 +186,7 @@ namespace GameStateManagement
                 {
                     HELPER.SendAckString(session, gamer, gamerTo, "ack_sentsomeratings");
 
-                    int nActuallyRead = Math.Min(1000, nRemainingNumToRead);
+                    int nActuallyRead = Math.Min(GLOBALS.iNumRatingsToSendAtOnce, nRemainingNumToRead);
                     for (int i = 0; i < nActuallyRead; i++)
                     {
                         if (incomingPacket.Position >= incomingPacket.Length)
