@@ -163,7 +163,7 @@ namespace GameStateManagement
             bool bFileAppearsBad = false;
             System.IO.FileStream fs = null;
             Microsoft.Xna.Framework.Storage.StorageContainer container = null;
-            bool bLoadWasNecessary = false;
+            bool bLoaded = false;
             string szFullPath = HELPER.GetFullPathFromFilename(GLOBALS.szOptionsFileName, out container);
 
             // When there is no file or no container, nothing is loaded, the current values stay
@@ -202,7 +202,7 @@ namespace GameStateManagement
                             iAutoOrbitSpeed = br.ReadInt32();
                             autoOrbitDirection = (AutoOrbitDirection)br.ReadInt32();
 
-                            bLoadWasNecessary = true;
+                            bLoaded = true;
                         }
                         br.Close();
                     }
@@ -229,7 +229,7 @@ namespace GameStateManagement
             }
             if (null != container)
                 container.Dispose();
-            return (bLoadWasNecessary);
+            return (bLoaded);
         }
     }           
 
