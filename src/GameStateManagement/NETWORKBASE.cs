@@ -85,7 +85,7 @@ namespace GameStateManagement
             if (ThingsToSend == null)
             {
                 //send back a length of zero
-                bSuccess = SendNumGamertags(session, gamer, gamerTo, 20000, 0);
+                bSuccess = SendNumGamertags(session, gamer, gamerTo, GLOBALS.uiTimeoutWaitForAck, 0);
             }
             else
             {
@@ -93,12 +93,12 @@ namespace GameStateManagement
                 iLength = ThingsToSend.Length;
                 // Entries are sent only after the count is acknowledged. The receiver must read
                 // them as they arrive, since nothing is buffered here.
-                bSuccess = SendNumGamertags(session, gamer, gamerTo, 20000, iLength);
+                bSuccess = SendNumGamertags(session, gamer, gamerTo, GLOBALS.uiTimeoutWaitForAck, iLength);
                 //start sending the real data. The other end has to expect the incoming data, because we're
                 //not willing to buffer it
                 for (int i = 0; (i < iLength) && (bSuccess != false); ++i)
                 {
-                    bSuccess = ThingsToSend[i].SendOverNetwork(session, gamer, gamerTo, 20000);
+                    bSuccess = ThingsToSend[i].SendOverNetwork(session, gamer, gamerTo, GLOBALS.uiTimeoutWaitForAck);
                     //outside the update thread - check for bailout
                     if (m_bBailOutOfTransfer)
                     {
@@ -114,13 +114,13 @@ namespace GameStateManagement
         {
             bool bSuccess = true;
             int iNumEntries = 0;
-            int iSender;
+            int iNumBytesRead;
             gamerTagData = null;
             List<DSGamerTagData> receivedEntries = new List<DSGamerTagData>();
 
             //receive the length
             PacketReader packetReader = new PacketReader();
-            bSuccess = HELPER.ReceiveDataWithTimeout(session, gamer, packetReader, 20000, out iSender);
+            bSuccess = HELPER.ReceiveDataWithTimeout(session, gamer, packetReader, 20000, out iNumBytesRead);
             if (bSuccess)
             {
                 //send a receipt
