@@ -46,19 +46,19 @@ namespace GameStateManagement
             if ( false == bFound )
             {
                 // sort the available sessions by how recently we've played with them.
-                string[] szAvailableSessionGamertags = m_RecentConnections.GetArray ();
+                string[] szRecentGamertags = m_RecentConnections.GetArray ();
                 // Starts at int.MaxValue so the first match always wins; a host absent from the
                 // array is never picked, so session stays null if none match.
-                int iHighestFound = int.MaxValue;
+                int iLowestIndexFound = int.MaxValue;
                 foreach ( AvailableNetworkSession NextSession in availableSessions )
                 {
-                    for ( int i = 0 ; i < szAvailableSessionGamertags.Length ; i ++ )
+                    for ( int i = 0 ; i < szRecentGamertags.Length ; i ++ )
                     {
-                        if ( true == HELPER.StringsAreIdenticalI ( szAvailableSessionGamertags [ i ] , NextSession.HostGamertag ))
+                        if ( true == HELPER.StringsAreIdenticalI ( szRecentGamertags [ i ] , NextSession.HostGamertag ))
                         {
-                            if ( i < iHighestFound )
+                            if ( i < iLowestIndexFound )
                             {
-                                iHighestFound = i ;
+                                iLowestIndexFound = i ;
                                 session = NextSession ;
                             }
                         }
@@ -76,17 +76,17 @@ namespace GameStateManagement
             // receive done message from the host
             PacketReader packetReader = new PacketReader();
             bool bSessionValid = true ;
-            int iBytesQueued = 0 ;
+            int iNumBytesRead = 0 ;
             // Waits up to 20 * 1000 = 20000 ms for the host's packet; false means timeout or a
             // lost session.
-            bSessionValid = HELPER.ReceiveDataWithTimeout ( session, gamer, packetReader, 20 * 1000, out iBytesQueued ) ;
+            bSessionValid = HELPER.ReceiveDataWithTimeout ( session, gamer, packetReader, 20 * 1000, out iNumBytesRead ) ;
             if ( bSessionValid == true )
             {
                 // check for the done message
-                string SessionMod = packetReader.ReadString();
+                string szDoneMessage = packetReader.ReadString();
                 // Only a case-insensitive "HostDone" string counts as success; any other first
                 // string fails the exchange.
-                bSessionValid = HELPER.StringsAreIdenticalI ( SessionMod , "HostDone" ) ;
+                bSessionValid = HELPER.StringsAreIdenticalI ( szDoneMessage , "HostDone" ) ;
             }
             return bSessionValid;
         }
@@ -157,7 +157,7 @@ namespace GameStateManagement
             // spin.
             if ( gamer [ 0 ] == null ) 
             { 
-                System.Threading.Thread.Sleep ( 1000 );
+                System.Threading.Thread.Sleep ( GLOBALS.iSleepWaitingForEligibleGamer );
                 return ;
             }
 
