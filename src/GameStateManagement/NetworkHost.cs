@@ -49,7 +49,7 @@ namespace GameStateManagement
                     return true;
                 }
 
-                Thread.Sleep(10);
+                Thread.Sleep(GLOBALS.iSleepWaitingForSomeoneToJoinSession);
                 // Events are only raised from inside Update, so without this call the joined state
                 // would never be seen.
                 session.Update();
@@ -149,7 +149,7 @@ namespace GameStateManagement
             {
                 // if we couldn't find anybody, pause for a second, just in case this loop causes us
                 // to repeat rapidly, in which case, we don't want to chew up cycles
-                Thread.Sleep(1000);
+                Thread.Sleep(GLOBALS.iSleepWaitingForEligibleGamer);
                 return;
             }
             SetCurrentGamertag(gamers[0].Gamertag);
@@ -201,7 +201,7 @@ namespace GameStateManagement
                 {
                     //  let the connect message go out
                     //  everything beyond here is one-on-one communication.
-                    string szTemp = ((Gamer)session.RemoteGamers[0]).Gamertag;
+                    string szRemoteGamertag = session.RemoteGamers[0].Gamertag;
                     // Assumes exactly one remote gamer, which the two-gamer limit and the joined
                     // check provide.
                     bSuccess = Host_ExchangeData(session, session.LocalGamers[0], session.RemoteGamers[0], iIndex);
@@ -209,7 +209,7 @@ namespace GameStateManagement
                     {
                         // Gamertags are logged lower-cased so later lookups against the log ignore
                         // case.
-                        m_RecentConnections.Add(szTemp.ToLower());
+                        m_RecentConnections.Add(szRemoteGamertag.ToLower());
                     }
 
                 }
