@@ -53,7 +53,7 @@ namespace GameStateManagement
             {
                 // The generic store is assumed always present; only the user store is
                 // null-checked.
-                ret = GLOBALS.DataStoreGeneric.GetCopiedArrayOfRandomDSGamertags(index, 10);
+                ret = GLOBALS.DataStoreGeneric.GetCopiedArrayOfRandomDSGamertags(index, GLOBALS.iNumRandomDSGamerTagsToSendFromGenericStore);
             }
 
             return ret;

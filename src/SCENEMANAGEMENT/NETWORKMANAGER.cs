@@ -17,7 +17,7 @@ namespace SCENEMANAGEMENT
 
         public NETWORKMANAGER()
         {
-            m_RecentConnections = new CONNECTIONLOG(100); // arbitrary size for now, needs to allow us enough think time between games
+            m_RecentConnections = new CONNECTIONLOG(GLOBALS.iNumRecentNetworkConnectionsToTrack); // arbitrary size for now, needs to allow us enough think time between games
             m_NetworkHost = new NETWORKHOST(m_RecentConnections);
             m_NetworkClient = new NETWORKCLIENT(m_RecentConnections);
         }
@@ -34,7 +34,7 @@ namespace SCENEMANAGEMENT
                 // wait until the data store is ready to go
                 if (GLOBALS.DataStoreGeneric == null && GLOBALS.DataStoreUser == null)
                 {
-                    Thread.Sleep(200);  // slow down the cpu usage while disk data load step
+                    Thread.Sleep(GLOBALS.iSleepWaitingForDatastores);  // slow down the cpu usage while disk data load step
                 }
                 else
                 {
