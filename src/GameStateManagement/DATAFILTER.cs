@@ -20,10 +20,9 @@ namespace GameStateManagement
         /// </summary>
         public static void ProcessIncomingGamertagData(DSGamerTagData p_DSGamerTagData)
         {
-            bool bSuccess = false;
             // Every incoming record goes into the generic store; the result is not used to decide
             // anything below.
-            bSuccess = GLOBALS.DataStoreGeneric.AddAvatarAndOwner(p_DSGamerTagData.m_AvatarAndOwner);
+            GLOBALS.DataStoreGeneric.AddAvatarAndOwner(p_DSGamerTagData.m_AvatarAndOwner);
             // check we currently are using same avatar
             if (GLOBALS.DataStoreUser != null && GLOBALS.DataStoreUser.IsAvatarAndOwnerSameAsExisting(p_DSGamerTagData.m_AvatarAndOwner))
                 GLOBALS.DataStoreUser.AddDSGamerTagData(p_DSGamerTagData);

@@ -65,16 +65,16 @@ namespace GameStateManagement
         public static String GetTotallyRandomString(uint uiLength)
         {
             // One char per requested position, so a length of zero gives an empty string.
-            char[] szouta = new char[uiLength];
+            char[] szOut = new char[uiLength];
 
             for (int i = 0; i < uiLength; i++)
             {
                 // Next(n) returns 0 to n-1, so every index is valid for the alphabet. Characters
                 // may repeat.
                 int iIndex = HELPER.m_Random.Next(GLOBALS.szAllLettersAndDigits.Length);
-                szouta[i] = GLOBALS.szAllLettersAndDigits[iIndex];
+                szOut[i] = GLOBALS.szAllLettersAndDigits[iIndex];
             }
-            return (new String(szouta));
+            return (new String(szOut));
         }
 
         public static AvatarAndOwner GetRandomAvatarAndOwner()
@@ -98,7 +98,7 @@ namespace GameStateManagement
         {
             // Returns null when no gamer is signed in at that index, so callers must check before
             // use.
-            if (!HELPER.IsSignedInGamer((int)index))
+            if (!HELPER.IsSignedInGamer(index))
                 return (null);
 
             // You can't get an avatar from a Gamer object, so we'll need to query for a SignedInGamer object
@@ -123,7 +123,6 @@ namespace GameStateManagement
         {
             DateTime dtCurTime = DateTime.UtcNow;
             String szGamerTag = ds.GetGamerTag();
-            String szTestGamerTag = HELPER.GetGamerTag((int)index);
             DSGamerTagData gtData = new DSGamerTagData();
             AvatarAndOwner CurrentAvatarAndOwner = HELPER.GetCurrentSubmittedAvatarAndOwner();
 
