@@ -65,9 +65,7 @@ namespace GameStateManagement
             }
             else
             {
-                // Check for dups and overrides
-                bool bDupGamerTags = HELPER.StringsAreIdenticalI(sr.m_szGamerTagRater, szGamerTagRater);
-
+                // Check for overrides
                 if (dtRatingTimestamp > sr.m_DateTime)
                 {
                     sr.m_DateTime = dtRatingTimestamp;
