@@ -375,7 +375,6 @@ namespace GameStateManagement
                 m_bFirstUpdateHappened = true;
             }
 
-            Matrix World = Matrix.CreateTranslation(m_AvatarPosition.m_v);
             // The world matrix is Identity here because the position is already in world space.
             Vector3 v = ScreenMath.m_LogicalViewport.Project(m_AvatarPosition.m_v, m_Camera.ProjectionMatrix, m_Camera.ViewMatrix, Matrix.Identity);
             m_vScreenPositionOfAvatar2D.X = v.X;

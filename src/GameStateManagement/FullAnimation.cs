@@ -90,7 +90,6 @@ namespace GameStateManagement
 
         void LoadAnimationData()
         {
-            Timer timer = new Timer();
             m_CustomAvatarAnimationDataLoaded = new CustomAvatarAnimationData[iNumSubAnimations];
             string szRoot = GLOBALS.szAnimationContentRootPath + @"\" + szName;
             // A move with one part is loaded from its own name; a move with several parts is
@@ -103,7 +102,6 @@ namespace GameStateManagement
  
             for (int i = 0; i < iNumSubAnimations; i++)
             {
-                timer.Start();
                 m_CustomAvatarAnimationDataLoaded[i] = GLOBALS.ContentManager.Load<CustomAvatarAnimationData>(szRoot + "" + i);
             }
         }
@@ -204,7 +202,6 @@ namespace GameStateManagement
         /// </summary>
         void ProcessAnimationData()
         {
-            Timer timer = new Timer();
             TimeSpan tsAnimationDuration = GetKeyframeDuration();
             int iSubAnimations = m_CustomAvatarAnimationDataLoaded.Length;
 

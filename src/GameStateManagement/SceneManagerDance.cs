@@ -103,7 +103,6 @@ namespace GameStateManagement
             }            
             else
             {
-                Timer t = new Timer();
                 ao = HELPAVATAR.GetAvatarAndOwner((Microsoft.Xna.Framework.PlayerIndex)PlayerIndex);     //searching all the AvatarDescriptions for that gamer each frame is REALLY slow... perhaps 100 msec?
             }
 
@@ -197,7 +196,6 @@ namespace GameStateManagement
         public bool RandomlyPlaceAnAvatarOnScreen(int i)
         {
             Vector3 v = new Vector3();
-            Timer t = new Timer();
             
             bool bFoundAGoodPlace = false;               
 

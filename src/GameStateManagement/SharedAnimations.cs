@@ -90,10 +90,6 @@ namespace GameStateManagement
         //  set of routines to load and save XML file
         private void LoadFullAnimationData()
         {
-            //  variable declarations
-            Timer time = new Timer();
-            Timer time2 = new Timer();
-
             // Loads synchronously; a missing file or malformed XML throws out of Initialize.
             // TitleContainer finds the file beside the program and takes the backslashes.
             XElement k = XElement.Load(TitleContainer.OpenStream(m_szXMLFile));

@@ -47,7 +47,6 @@ namespace GameStateManagement
 
         public static void LoadContent(ContentManager ContentManager)
         {
-            Timer t = new Timer();
             m_Engine = new AudioEngine(@"Content\XACT\Dance.xgs");
             m_SoundBank = new SoundBank(m_Engine, @"Content\XACT\All.xsb");
 
