@@ -18,11 +18,8 @@ namespace GameStateManagement
         /// </summary>
         public static float PhiBetweenTwoPoints(Vector3 vCenter, Vector3 vPoint)
         {
-            float fDist;
             float fPhi;
             Vector3 vSpinPoint = (vPoint - vCenter);
-            fDist = vSpinPoint.Length();
-            float fabsvDist = Math.Abs(fDist);
             // real close to 0, then phi is 0
             if (Math.Abs(vSpinPoint.X) < 0.000001 && Math.Abs(vSpinPoint.Z) < 0.000001)
             {
@@ -30,7 +27,7 @@ namespace GameStateManagement
             }
             else
             {
-                fPhi = (float)Math.Atan2((double)vSpinPoint.X, (double)vSpinPoint.Z );
+                fPhi = (float)Math.Atan2(vSpinPoint.X, vSpinPoint.Z );
             }
 
             return fPhi;
@@ -42,12 +39,11 @@ namespace GameStateManagement
             float fTheta;
             Vector3 vSpinPoint = (vPoint - vCenter);
             fDist = vSpinPoint.Length();
-            float fabsvDist = Math.Abs(fDist);
 
             //  Coerce the value to a valid one
             float fTemp = vSpinPoint.Y / fDist;
             // real close to 0, then theta is 0, as phi is
-            if (fabsvDist < 0.000001)
+            if (fDist < 0.000001)
             {
                 fTemp = 1.0f;
             }
@@ -64,7 +60,7 @@ namespace GameStateManagement
 
             // Polar angle from +Y: straight up gives 0, horizontal gives pi/2, straight down gives
             // pi.
-            fTheta = (float)Math.Acos((double)fTemp);
+            fTheta = (float)Math.Acos(fTemp);
 
             return fTheta;
         }
@@ -75,9 +71,9 @@ namespace GameStateManagement
 
             // Inverse of the two angle functions: Y = d*cos(theta), and phi splits the horizontal
             // part between Z (cos) and X (sin).
-            vVector.Z = (float)((double)fDistance * Math.Sin((double)fTheta) * Math.Cos((double)fPhi));
-            vVector.X = (float)((double)fDistance * Math.Sin((double)fTheta) * Math.Sin((double)fPhi));
-            vVector.Y = (float)((double)fDistance * Math.Cos((double)fTheta));
+            vVector.Z = (float)(fDistance * Math.Sin(fTheta) * Math.Cos(fPhi));
+            vVector.X = (float)(fDistance * Math.Sin(fTheta) * Math.Sin(fPhi));
+            vVector.Y = (float)(fDistance * Math.Cos(fTheta));
             return vVector;
         }
     }
