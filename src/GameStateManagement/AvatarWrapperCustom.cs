@@ -147,9 +147,8 @@ namespace GameStateManagement
         {
             bLoopingAnimation = p_bLoopingAnimation;
 
-            int iPreset = (int)avatarAnimationPreset;
-             iCurrentAnimationIndex = iPreset;
-             PresetAnimation = new AvatarAnimation((AvatarAnimationPreset)iCurrentAnimationIndex);
+             iCurrentAnimationIndex = (int)avatarAnimationPreset;
+             PresetAnimation = new AvatarAnimation(avatarAnimationPreset);
              PresetAnimation.CurrentPosition = TimeSpan.Zero;
              currentSource = AnimationSource.Preset;
 
@@ -199,7 +198,7 @@ namespace GameStateManagement
                     TimeSpan timeDelta;
                     // The time step is multiplied by the divider, so skipped frames do not slow
                     // the animation down.
-                    timeDelta = new TimeSpan(iDivider * (long)((float)gameTime.ElapsedGameTime.Ticks * m_fAnimationSpeed));
+                    timeDelta = new TimeSpan(iDivider * (long)(gameTime.ElapsedGameTime.Ticks * m_fAnimationSpeed));
                     
                     if ((iFrameCounter++)%(iDivider)==0)
                     {
@@ -216,10 +215,10 @@ namespace GameStateManagement
                 break;
 
             default:
-                TimeSpan timeDeltaC = new TimeSpan((long)((float)gameTime.ElapsedGameTime.Ticks * m_fAnimationSpeed));
+                TimeSpan timeDeltaC = new TimeSpan((long)(gameTime.ElapsedGameTime.Ticks * m_fAnimationSpeed));
                 CurrentCustomAnimation.Update(timeDeltaC,bLoopingAnimation);
                 currentBoneTransforms = CurrentCustomAnimation.BoneTransforms;
-                if (CurrentCustomAnimation.CurrentPosition == ((CustomAvatarAnimationData)CurrentCustomAnimation).Length)
+                if (CurrentCustomAnimation.CurrentPosition == CurrentCustomAnimation.Length)
                 {
                     bAutoLoop = true;
                 }
