@@ -89,12 +89,12 @@ namespace SCENEMANAGEMENT
 
         void LoadSceneList(string szPath)
         {
-            XElement EvilXML;
+            XElement sceneList;
             using (System.IO.Stream xmlStream = TitleContainer.OpenStream(szPath))
-                EvilXML = XElement.Load(xmlStream);
+                sceneList = XElement.Load(xmlStream);
 
-            IEnumerable<string> cameraFile = EvilXML.Elements("CameraFile").Select(el => el.Value);
-            IEnumerable<string> modelFile = EvilXML.Elements("ModelFile").Select(el => el.Value);
+            IEnumerable<string> cameraFile = sceneList.Elements("CameraFile").Select(el => el.Value);
+            IEnumerable<string> modelFile = sceneList.Elements("ModelFile").Select(el => el.Value);
 
             // Only the first CameraFile entry is used. A scene list without one throws.
             LoadCameraInfo(cameraFile.ElementAt(0));
@@ -104,7 +104,7 @@ namespace SCENEMANAGEMENT
                 LoadNewModel(fp);
             }
 
-            IEnumerable<XElement> pntLights = EvilXML.Elements("Light").Select(el => el);
+            IEnumerable<XElement> pntLights = sceneList.Elements("Light").Select(el => el);
 
             foreach (XElement lightElement in pntLights)
             {
@@ -134,14 +134,14 @@ namespace SCENEMANAGEMENT
 			string szShortName = "";
 			// The short name is the part after the last '/'. Draw compares it to "Skybox",
 			// case-insensitively, to pick the skybox camera.
-			int ireplace = szPath.LastIndexOf('/');
-			if (ireplace == -1)
+			int iLastSlash = szPath.LastIndexOf('/');
+			if (iLastSlash == -1)
 			{
 				szShortName = szPath;
 			}
 			else
 			{
-				szShortName = szPath.Substring(ireplace + 1);
+				szShortName = szPath.Substring(iLastSlash + 1);
 			}
 
             m_Models.Add(new ModelAsset(szPath, content, szShortName));
@@ -216,12 +216,12 @@ namespace SCENEMANAGEMENT
             m.CopyAbsoluteBoneTransformsTo(transforms);
             // Animate
             bool HasValidAnimation = false;
-            Matrix[] BoneTransfers = null;
+            Matrix[] BoneTransforms = null;
             if (AnimationInfo != null)
             {
                 AnimationInfo.ComputeBoneTransforms(transforms);
-                BoneTransfers = AnimationInfo.BoneTransforms;
-                if (BoneTransfers.Length > 0) HasValidAnimation = true;
+                BoneTransforms = AnimationInfo.BoneTransforms;
+                if (BoneTransforms.Length > 0) HasValidAnimation = true;
             }
             // Render
             foreach (var e in m.Meshes)
@@ -229,11 +229,11 @@ namespace SCENEMANAGEMENT
                 // SASData.View and Projection must already be set by Draw before this call.
                 SASData.Model = transforms[e.ParentBone.Index];
                 SASData.ComputeModel();
-                foreach (var etechnique in e.Effects)
+                foreach (var effect in e.Effects)
                 {
-                    if (etechnique.GetType() == typeof(BasicEffect)) // set for debug 
+                    if (effect.GetType() == typeof(BasicEffect)) // set for debug 
                     {
-                        BasicEffect be = (BasicEffect)etechnique;
+                        BasicEffect be = (BasicEffect)effect;
                         be.EnableDefaultLighting();
                         be.PreferPerPixelLighting = true;
                         be.View = SASData.View;
@@ -281,28 +281,28 @@ namespace SCENEMANAGEMENT
                         // If animated, material technique is Skinned
                         // If environment, add "_ENV"
                         // If not environment, add "_ATT"
-                        if (HasValidAnimation && etechnique.Techniques["Skinned"] != null)
+                        if (HasValidAnimation && effect.Techniques["Skinned"] != null)
                         {
-                            etechnique.CurrentTechnique = etechnique.Techniques["Skinned"];
+                            effect.CurrentTechnique = effect.Techniques["Skinned"];
                         }
-                        else if (etechnique.Techniques["Static"] != null)
+                        else if (effect.Techniques["Static"] != null)
                         {
-                            etechnique.CurrentTechnique = etechnique.Techniques["Static"];
+                            effect.CurrentTechnique = effect.Techniques["Static"];
                         }
                         else
                         {
                             // Falls back to the first technique when the effect has neither
                             // "Skinned" nor "Static".
-                            etechnique.CurrentTechnique = etechnique.Techniques[0];
+                            effect.CurrentTechnique = effect.Techniques[0];
                         }
 
                         // set AnimationBones
-                        if (HasValidAnimation && etechnique.Parameters["Bones"] != null)
+                        if (HasValidAnimation && effect.Parameters["Bones"] != null)
                         {
-                            if (HasValidAnimation) etechnique.Parameters["Bones"].SetValue(BoneTransfers);
+                            if (HasValidAnimation) effect.Parameters["Bones"].SetValue(BoneTransforms);
                         }
 
-                        foreach (EffectParameter p in etechnique.Parameters)
+                        foreach (EffectParameter p in effect.Parameters)
                         {
                             // SAS Binding
                             SASData.SetEffectParameterValue(p);
@@ -336,11 +336,11 @@ namespace SCENEMANAGEMENT
             SASData.Projection = ProjectionMatrix;
             SASData.View = ViewMatrix;
             SASData.ComputeViewAndProjection();
-            foreach (ModelAsset ASS in m_Models)
+            foreach (ModelAsset asset in m_Models)
             {
-                if (!HELPER.StringsAreIdenticalI(ASS.Name, "Skybox"))
+                if (!HELPER.StringsAreIdenticalI(asset.Name, "Skybox"))
                 {
-                    DrawModel(ASS.CrosswalkModel);
+                    DrawModel(asset.CrosswalkModel);
                 }
             }
 
@@ -349,11 +349,11 @@ namespace SCENEMANAGEMENT
             SASData.Projection = ProjectionMatrixSkybox;
             SASData.View = ViewMatrixSkybox;
             SASData.ComputeViewAndProjection();
-            foreach (ModelAsset ASS in m_Models)
+            foreach (ModelAsset asset in m_Models)
             {
-                if (HELPER.StringsAreIdenticalI(ASS.Name, "Skybox"))
+                if (HELPER.StringsAreIdenticalI(asset.Name, "Skybox"))
                 {
-                    DrawModel(ASS.CrosswalkModel);
+                    DrawModel(asset.CrosswalkModel);
                 }
             }
         }
