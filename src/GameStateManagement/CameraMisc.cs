@@ -11,8 +11,8 @@ namespace GameStateManagement
     public class CameraRotationSettings
     {
         private float m_fDistance;  ///< distance away from interest that the camera is         
-        private float m_fPhi;         ///< angular displacement from verticle
-        private float m_fTheta;       ///< angular displacement from Z axis, going clockwise (from above).
+        private float m_fPhi;         ///< angular displacement about the vertical, from the Z axis toward the X axis
+        private float m_fTheta;       ///< angular displacement from vertical
 
         /// <summary>
         /// MATH3D rebuilds this offset from the stored distance, phi and theta.
