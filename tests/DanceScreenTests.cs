@@ -364,7 +364,7 @@ namespace GameStateManagement.Tests
             });
             Color[] empty = shot(0);
             Func<int, int> filled = iSpeed => shot(iSpeed).Where((c, i) => c == Color.White && empty[i] != Color.White).Count();
-            float fArea = GLOBALS.vSpeedBarSize.X * GLOBALS.vSpeedBarSize.Y * ScreenMath.ScaleFactorVs640() * ScreenMath.ScaleFactorVs640();
+            float fArea = GLOBALS.vSpeedBarSize.X * GLOBALS.vSpeedBarSize.Y * ScreenMath.ScaleFactorVs800() * ScreenMath.ScaleFactorVs800();
             Assert.InRange(filled(GLOBALS.iMaxDanceSpeedCustom), 0.9f * fArea, fArea);
             Assert.InRange(filled(GLOBALS.iMaxDanceSpeedCustom / 2), 0.45f * fArea, 0.5f * fArea);
         }

@@ -170,7 +170,7 @@ namespace GameStateManagement
                 if ((vPos.Y < fYBottomOfScreen) && (vPos.Y > fYTopOfScreen))
                 {
                     // render on screen
-                    SharedFonts.DrawString(this.ScreenManager.SpriteBatch, eFonts.Miramonte_Bold, m_CreditsList[nCounter].sz, vPos, Color.White, m_CreditsList[nCounter].fSize * ScreenMath.ScaleFactorVs640(), m_CreditsList[nCounter].eJust);
+                    SharedFonts.DrawString(this.ScreenManager.SpriteBatch, eFonts.Miramonte_Bold, m_CreditsList[nCounter].sz, vPos, Color.White, m_CreditsList[nCounter].fSize * ScreenMath.ScaleFactorVs800(), m_CreditsList[nCounter].eJust);
                 }
                 vPos.Y += m_CS.fLineSpacing;
             }

@@ -156,7 +156,7 @@ namespace GameStateManagement
                                         CurItem.szText, 
                                         vPos, 
                                         FadeColor,
-                                        CurItem.fSize * ScreenMath.ScaleFactorVs640(), 
+                                        CurItem.fSize * ScreenMath.ScaleFactorVs800(), 
                                         CurItem.eJust,
                                         false);
             }

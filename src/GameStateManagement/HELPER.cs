@@ -1058,7 +1058,7 @@ namespace GameStateManagement
             // Help-text line height in logical units: the font's line spacing times the help
             // scale, converted from screen to logical size, then scaled the same way DrawString is
             // scaled below so that the vertical centring offset matches the drawn text.
-            float fWordHeight = ScreenMath.ScaleFactorVs640() * ScreenMath.ScreenToLogicalSize(SharedFonts.m_Fonts[(int)Font].LineSpacing * p_fHelpTextScale);
+            float fWordHeight = ScreenMath.ScaleFactorVs800() * ScreenMath.ScreenToLogicalSize(SharedFonts.m_Fonts[(int)Font].LineSpacing * p_fHelpTextScale);
 
             // The column is placed so its last row sits near the vertical middle of the safe area:
             // half the safe-area height minus one button size per line. With a 720 height, 0.9
@@ -1106,7 +1106,7 @@ namespace GameStateManagement
                     else
                     {
                         SharedFonts.DrawString(sb, eFonts.Miramonte_Bold, tas.sz, vCurrentTextPos, c,
-                                                fHelpTextScale * ScreenMath.ScaleFactorVs640(), eJust, false);
+                                                fHelpTextScale * ScreenMath.ScaleFactorVs800(), eJust, false);
                     }
 
                     // Rows step by 1.2 button sizes, so there is a gap of a fifth of a button
@@ -1128,10 +1128,10 @@ namespace GameStateManagement
             DrawSprite(spriteBatch, SharedGraphics.m_HelpScreen, ScreenMath.m_vLogicalScreenDims.X, Vector2.Zero, 0f, SpriteEffects.None, Color.White);
 
             SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, szLine1, new Vector2(0, -40),
-                                                Color.White, 0.25f * ScreenMath.ScaleFactorVs640(), eFontJustification.Center, false);
+                                                Color.White, 0.25f * ScreenMath.ScaleFactorVs800(), eFontJustification.Center, false);
 
             SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, szLine2, new Vector2(0, -30),
-                                                Color.White, 0.25f * ScreenMath.ScaleFactorVs640(), eFontJustification.Center, false);
+                                                Color.White, 0.25f * ScreenMath.ScaleFactorVs800(), eFontJustification.Center, false);
             spriteBatch.End();
             GLOBALS.GraphicsDevice.Present();
         }

@@ -247,7 +247,7 @@ namespace GameStateManagement
 
             // Half the extra line height from growing the text is moved up below so a scaled entry
             // stays vertically centred.
-            float offsetForTextSwap = (ScreenMath.ScreenToLogicalSize(ScreenMath.ScaleFactorVs640() * (fScale - m_fScale) * SharedFonts.m_Fonts[0].LineSpacing));
+            float offsetForTextSwap = (ScreenMath.ScreenToLogicalSize(ScreenMath.ScaleFactorVs800() * (fScale - m_fScale) * SharedFonts.m_Fonts[0].LineSpacing));
 
             position -= new Vector2(0, offsetForTextSwap / 2);
             string TrueText = HELPER.GetCleanedText(text, m_StoredFont);
@@ -257,7 +257,7 @@ namespace GameStateManagement
             Color ShadowColor = new Color((byte)(0), (byte)(0), (byte)(0), screen.TransitionAlpha);
             ShadowColor.A = (byte)Math.Max(ShadowColor.A - bAlpha, 0);
             Vector2 NewPosition = position + GLOBALS.vMenuShadowOffset;
-            float fShadowScale = fScale * ScreenMath.ScaleFactorVs640();
+            float fShadowScale = fScale * ScreenMath.ScaleFactorVs800();
             // The shadow is drawn first with the same scale, so the main text lands on top of it.
             SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, TrueText, NewPosition, ShadowColor, fShadowScale,
                 justification);
@@ -271,7 +271,7 @@ namespace GameStateManagement
             {
                 MENUENTRYISBAR bar = (MENUENTRYISBAR)Tag;
                 Vector2 vText = SharedFonts.m_Fonts[(int)eFonts.Miramonte_Bold].MeasureString(TrueText) * fShadowScale;
-                Vector2 vBar = bar.vBarSize * ScreenMath.ScaleFactorVs640();
+                Vector2 vBar = bar.vBarSize * ScreenMath.ScaleFactorVs800();
                 Vector2 vCorner = ScreenMath.LogicalToScreenPoint(position) + new Vector2(vText.X + vBar.Y, (vText.Y - vBar.Y) / 2);
                 int iFilled = (int)(vBar.X * bar.fPercentage);
                 Color solid = bar.SolidColor, background = bar.BackgroundColor;
@@ -300,7 +300,7 @@ namespace GameStateManagement
             // we could drop this function, but I want to keep the member variable
             // that is set by the bigger/smaller functions below
             //
-            return (int)(screen.ScreenManager.Font.LineSpacing * m_fScale * ScreenMath.ScaleFactorVs640());
+            return (int)(screen.ScreenManager.Font.LineSpacing * m_fScale * ScreenMath.ScaleFactorVs800());
         }
 
         public void SetScale(float fScale)

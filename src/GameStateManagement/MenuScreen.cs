@@ -400,7 +400,7 @@ namespace GameStateManagement
             // Entries start at the top-left of the safe area, pushed down by the title's line
             // height. For example, a logical height of 720 with fSafeAreaPercentage 0.9 puts the
             // top at -324 before the title bar is added, so the origin is the screen centre.
-            float fTitleBarHeight = ScreenMath.ScreenToLogicalSize(GLOBALS.fTitleMenuScale * ScreenManager.Font.LineSpacing * ScreenMath.ScaleFactorVs640());
+            float fTitleBarHeight = ScreenMath.ScreenToLogicalSize(GLOBALS.fTitleMenuScale * ScreenManager.Font.LineSpacing * ScreenMath.ScaleFactorVs800());
             float fAnchorLeft = -((float)ScreenMath.m_vLogicalScreenDims.X / 2.0f) * GLOBALS.fSafeAreaPercentage;
             float fAnchorTop = ((-(float)ScreenMath.m_vLogicalScreenDims.Y / 2.0f) * GLOBALS.fSafeAreaPercentage) + fTitleBarHeight;
             Vector2 vAnchorPt = new Vector2(fAnchorLeft, fAnchorTop);
@@ -493,8 +493,8 @@ namespace GameStateManagement
             Vector2 vMenuCenterShadow = vMenuCenter + GLOBALS.vMenuShadowOffset;
 
             // The shadow is drawn first so the title text lands on top of it.
-            SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, menuTitle, vMenuCenterShadow, colorShadow, GLOBALS.fTitleMenuScale * ScreenMath.ScaleFactorVs640(), eFontJustification.Center, false); 
-            SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, menuTitle, vMenuCenter, color, GLOBALS.fTitleMenuScale * ScreenMath.ScaleFactorVs640() , eFontJustification.Center, false); 
+            SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, menuTitle, vMenuCenterShadow, colorShadow, GLOBALS.fTitleMenuScale * ScreenMath.ScaleFactorVs800(), eFontJustification.Center, false); 
+            SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, menuTitle, vMenuCenter, color, GLOBALS.fTitleMenuScale * ScreenMath.ScaleFactorVs800() , eFontJustification.Center, false); 
 
             spriteBatch.End();
         }

@@ -88,7 +88,7 @@ namespace GameStateManagement
             Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
             // Text is measured at the same scale used to draw it, so centering and the backing box
             // match what appears on screen.
-            Vector2 textSize = (font.MeasureString(message) * GLOBALS.fMessageBoxScale * ScreenMath.ScaleFactorVs640());
+            Vector2 textSize = (font.MeasureString(message) * GLOBALS.fMessageBoxScale * ScreenMath.ScaleFactorVs800());
             Vector2 textPosition = (viewportSize - textSize) / 2;
 
             // The background includes a border somewhat larger than the text itself.
@@ -111,7 +111,7 @@ namespace GameStateManagement
             spriteBatch.Draw(texBackground, backgroundRectangle, color);
 
             // Draw the message box text.
-            spriteBatch.DrawString(font, message, textPosition, color, 0.0f, Vector2.Zero, GLOBALS.fMessageBoxScale * ScreenMath.ScaleFactorVs640(), SpriteEffects.None, 0);
+            spriteBatch.DrawString(font, message, textPosition, color, 0.0f, Vector2.Zero, GLOBALS.fMessageBoxScale * ScreenMath.ScaleFactorVs800(), SpriteEffects.None, 0);
             spriteBatch.End();
         }
     }

@@ -494,7 +494,7 @@ namespace GameStateManagement
 
             float fHelpScaleFactor = 1f * 0.2f;
             eFonts eHelpFont = eFonts.Miramonte_Bold;
-            float fGotoNextScreenGlyphHeight = ScreenMath.ScaleFactorVs640() * ScreenMath.ScreenToLogicalSize(SharedFonts.m_Fonts[(int)eHelpFont].LineSpacing * fHelpScaleFactor);
+            float fGotoNextScreenGlyphHeight = ScreenMath.ScaleFactorVs800() * ScreenMath.ScreenToLogicalSize(SharedFonts.m_Fonts[(int)eHelpFont].LineSpacing * fHelpScaleFactor);
 
             float fGotoNexthelpY = GLOBALS.fLogicalScreenHeight * GLOBALS.fSafeAreaPercentage / 2f - fGotoNextScreenGlyphHeight * 1 - fHelpStringBorderWidth;
             float fBeginXZero = -(200f * GLOBALS.fSafeAreaPercentage) / 2f + fHelpStringBorderWidth / 2f;

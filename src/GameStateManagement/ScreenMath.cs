@@ -88,9 +88,9 @@ namespace GameStateManagement
             // ratio when the two ratios differ.
             return f * m_vRealScreenDimensions.X / m_vLogicalScreenDims.X ;
         }
-        static public float ScaleFactorVs640()
+        static public float ScaleFactorVs800()
         {
-            // Despite the name it divides by 800, so 1280 wide gives 1.6.
+            // Real width over 800, so 1280 wide gives 1.6.
             return  ( m_vRealScreenDimensions.X ) / ( 800 ) ;
         }
 

@@ -80,7 +80,7 @@ namespace GameStateManagement
             HELPER.DrawSprite(p_SpriteBatch, SharedGraphics.m_HelpScreen, ScreenMath.m_vLogicalScreenDims.X, Vector2.Zero, 0, SpriteEffects.None, Color.White);
             // Shows the iLoadingPercentage field; the iPercentage argument is not what gets drawn.
             SharedFonts.DrawString(p_SpriteBatch, eFonts.Miramonte_Bold, "Loading: " + iLoadingPercentage + "%", new Vector2(0, -35), Color.White,
-                0.5f * ScreenMath.ScaleFactorVs640(), eFontJustification.Center);
+                0.5f * ScreenMath.ScaleFactorVs800(), eFontJustification.Center);
             p_SpriteBatch.End();
             // Present is called by hand since no Draw cycle runs during loading.
             GLOBALS.GraphicsDevice.Present();

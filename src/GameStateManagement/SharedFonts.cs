@@ -22,7 +22,7 @@ namespace GameStateManagement
 
         /// <summary>
         /// vPos is the logical position of the text's top edge: its left end, or its middle when
-        /// centred. fScale is in screen pixels per font pixel (callers fold in ScaleFactorVs640).
+        /// centred. fScale is in screen pixels per font pixel (callers fold in ScaleFactorVs800).
         /// </summary>
         public static void DrawString(SpriteBatch sb, eFonts font, string sz, Vector2 vPos, Color color, float fScale, eFontJustification eJust)
         {
@@ -56,7 +56,7 @@ namespace GameStateManagement
         /// </summary>
         public static void DrawHelpText(SpriteBatch sb, eFonts font, string[] lines, Color color, bool bShadow)
         {
-            float fScale = GLOBALS.fHelpTextSize * ScreenMath.ScaleFactorVs640();
+            float fScale = GLOBALS.fHelpTextSize * ScreenMath.ScaleFactorVs800();
             float fLineHeight = GetTextHeight(font, GLOBALS.fHelpTextSize);
             float fBottom = GLOBALS.fLogicalScreenHeight * GLOBALS.fSafeAreaPercentage / 2;
             Vector2 vPos = new Vector2(0, fBottom - fLineHeight * lines.Length);
@@ -70,11 +70,11 @@ namespace GameStateManagement
 
         /// <summary>
         /// The logical height of one line at fSize, the size DrawString takes before
-        /// ScaleFactorVs640 is folded in.
+        /// ScaleFactorVs800 is folded in.
         /// </summary>
         public static float GetTextHeight(eFonts font, float fSize)
         {
-            return ScreenMath.ScreenToLogicalSize(m_Fonts[(int)font].LineSpacing * fSize * ScreenMath.ScaleFactorVs640());
+            return ScreenMath.ScreenToLogicalSize(m_Fonts[(int)font].LineSpacing * fSize * ScreenMath.ScaleFactorVs800());
         }
     }
 }
