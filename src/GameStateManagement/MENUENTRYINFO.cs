@@ -16,38 +16,38 @@ namespace GameStateManagement
         /// <summary>
         /// explicit position to draw this menu item relative to LogicalScreenDims.X, .Y
         /// </summary>
-        public Vector2 v;
+        public Vector2 vPosition;
 
         /// <summary>
         /// Font scale.
         /// </summary>
-        public float f;
+        public float fScale;
 
         /// <summary>
         /// Specific color to use for this menu iteim
         /// </summary>
-        public Color c;
+        public Color TextColor;
 
         /// <summary>
         /// Specific justification to use for the text in the menu item.
         /// </summary>
-        public eFontJustification j;
+        public eFontJustification eJust;
 
         /// <summary>
         /// constructor
         /// </summary>
-        /// <param name="p_v"></param>
-        /// <param name="p_f"></param>
-        /// <param name="p_c"></param>
-        /// <param name="p_j"></param>
-        public MENUENTRYINFO(Vector2 p_v, float p_f, Color p_c, eFontJustification p_j)
+        /// <param name="p_vPosition"></param>
+        /// <param name="p_fScale"></param>
+        /// <param name="p_TextColor"></param>
+        /// <param name="p_eJust"></param>
+        public MENUENTRYINFO(Vector2 p_vPosition, float p_fScale, Color p_TextColor, eFontJustification p_eJust)
         {
             // Used in the menu draw to replace the entry's computed position, scale, colour and
             // justification for one entry.
-            v = p_v;
-            f = p_f;
-            c = p_c;
-            j = p_j;
+            vPosition = p_vPosition;
+            fScale = p_fScale;
+            TextColor = p_TextColor;
+            eJust = p_eJust;
         }
     };
 }

@@ -217,10 +217,10 @@ namespace GameStateManagement
             {
                 MENUENTRYINFO p_MenuEntryInfo = (Tag as MENUENTRYINFO);
                 //  overwrite the color color
-                color = p_MenuEntryInfo.c;
-                fScale = p_MenuEntryInfo.f;
-                position = p_MenuEntryInfo.v;
-                justification = p_MenuEntryInfo.j;
+                color = p_MenuEntryInfo.TextColor;
+                fScale = p_MenuEntryInfo.fScale;
+                position = p_MenuEntryInfo.vPosition;
+                justification = p_MenuEntryInfo.eJust;
             }
             else
             {
