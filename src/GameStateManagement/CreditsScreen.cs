@@ -58,23 +58,23 @@ namespace GameStateManagement
 
         public override void LoadContent()
         {
-            XElement creditshd = XElement.Load(TitleContainer.OpenStream("Content\\XML\\Credits.xml"));
+            XElement xmlDoc = XElement.Load(TitleContainer.OpenStream("Content\\XML\\Credits.xml"));
 
-            m_CS.fDefaultFontSize = (float)creditshd.Element("DEFAULTFONTSIZE");
-            m_CS.fLineSpacing = (float)creditshd.Element("LINESPACING");
-            m_CS.fScrollPerSecond = (float)creditshd.Element("SCROLLPERSECOND");
+            m_CS.fDefaultFontSize = (float)xmlDoc.Element("DEFAULTFONTSIZE");
+            m_CS.fLineSpacing = (float)xmlDoc.Element("LINESPACING");
+            m_CS.fScrollPerSecond = (float)xmlDoc.Element("SCROLLPERSECOND");
 
-            IEnumerable<XElement> creditsyo = creditshd.Elements("CL").Select(el => el);
+            IEnumerable<XElement> creditLines = xmlDoc.Elements("CL").Select(el => el);
             // One struct is reused for every line. That only works if CREDITLINE is a value type,
             // so Add stores a copy. A line without a recognised JUST keeps the justification of
             // the line before it.
             CREDITLINE cc = new CREDITLINE();
-            foreach (var yoyo in creditsyo)
+            foreach (var el in creditLines)
             {
-                cc.sz = (string)yoyo.Element("TEXT");
-                string sz = (string)yoyo.Element("JUST");
-                // A CL element with no JUST child makes sz null, and ToLower then throws.
-                switch (sz.ToLower())
+                cc.sz = (string)el.Element("TEXT");
+                string szJust = (string)el.Element("JUST");
+                // A CL element with no JUST child makes szJust null, and ToLower then throws.
+                switch (szJust.ToLower())
                 {
                     case "left":
                         cc.eJust = eFontJustification.Left;
@@ -85,13 +85,13 @@ namespace GameStateManagement
                     default:
                         break;
                 }
-                if (yoyo.Element("SIZE") == null) // use default
+                if (el.Element("SIZE") == null) // use default
                 {
                     cc.fSize = m_CS.fDefaultFontSize;
                 }
                 else
                 {
-                    cc.fSize = (float)yoyo.Element("SIZE");
+                    cc.fSize = (float)el.Element("SIZE");
                 }
                 m_CreditsList.Add(cc);
             }
@@ -126,14 +126,14 @@ namespace GameStateManagement
 
         public override void HandleInput(InputState input)
         {
-            PlayerIndex episodePlayerIndex;
+            PlayerIndex playerIndex;
 
-            if (input.IsNewButtonPress(Buttons.Start, ControllingPlayer, out episodePlayerIndex) ||
-                input.IsNewButtonPress(Buttons.Back, ControllingPlayer, out episodePlayerIndex) ||
-                input.IsNewButtonPress(Buttons.B, ControllingPlayer, out episodePlayerIndex) ||
-                input.IsNewButtonPress(Buttons.Y, ControllingPlayer, out episodePlayerIndex) ||
-                input.IsNewButtonPress(Buttons.A, ControllingPlayer, out episodePlayerIndex) ||
-                input.IsNewButtonPress(Buttons.X, ControllingPlayer, out episodePlayerIndex))
+            if (input.IsNewButtonPress(Buttons.Start, ControllingPlayer, out playerIndex) ||
+                input.IsNewButtonPress(Buttons.Back, ControllingPlayer, out playerIndex) ||
+                input.IsNewButtonPress(Buttons.B, ControllingPlayer, out playerIndex) ||
+                input.IsNewButtonPress(Buttons.Y, ControllingPlayer, out playerIndex) ||
+                input.IsNewButtonPress(Buttons.A, ControllingPlayer, out playerIndex) ||
+                input.IsNewButtonPress(Buttons.X, ControllingPlayer, out playerIndex))
             {
                 ExitScreen();
             }
@@ -143,7 +143,7 @@ namespace GameStateManagement
             }
         }
 
-        void DrawStuffs(GameTime gameTime)
+        void DrawCredits(GameTime gameTime)
         {
             Vector2 vPos = new Vector2();
             // Worked example: starting at 245 with 30 units per second, after 4 seconds the first
@@ -190,7 +190,7 @@ namespace GameStateManagement
                 if (this.ScreenState == GameStateManagement.ScreenState.Active || this.ScreenState == GameStateManagement.ScreenState.TransitionOn)
                 {
                     ScreenManager.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
-                    DrawStuffs(gameTime);
+                    DrawCredits(gameTime);
                     ScreenManager.SpriteBatch.End();
                 }
             }
