@@ -424,22 +424,22 @@ namespace GameStateManagement
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             //only draw the menu items we need
-            int iIndexLowerBound, iIndexUppperBound;
+            int iIndexLowerBound, iIndexUpperBound;
 
             // When there are no more entries than the window holds, all are drawn. Otherwise
             // exactly iScrollWindow entries are drawn, starting at iScrollAmount.
             if (menuEntries.Count <= iScrollWindow)
             {
                 iIndexLowerBound = 0;
-                iIndexUppperBound = MenuEntries.Count - 1;
+                iIndexUpperBound = MenuEntries.Count - 1;
             }
             else
             {
                 iIndexLowerBound = iScrollAmount;
-                iIndexUppperBound = iScrollAmount + iScrollWindow - 1;
+                iIndexUpperBound = iScrollAmount + iScrollWindow - 1;
             }
 
-            for (int i = iIndexLowerBound; i <= iIndexUppperBound; i++)
+            for (int i = iIndexLowerBound; i <= iIndexUpperBound; i++)
             {
                 MenuEntry menuEntry = menuEntries[i];
 
@@ -464,7 +464,7 @@ namespace GameStateManagement
                     Vector2 vUpPos = new Vector2(vAnchorPt.X + (fTriSize / 2.0f), vAnchorPt.Y - ((fTriHeight / 2.0f) * 1.2f));
                     HELPER.DrawSprite(spriteBatch, SharedGraphics.m_YellowTri, fTriSize, vUpPos, 0.0f, SpriteEffects.None, Color.White);
                 }
-                if (iIndexUppperBound < (menuEntries.Count - 1))
+                if (iIndexUpperBound < (menuEntries.Count - 1))
                 {
                     Vector2 vDownPos = new Vector2(vAnchorPt.X + (fTriSize / 2.0f), vFirstEntryPos.Y + ((fTriHeight / 2.0f) * 1.2f * (1.0f + GLOBALS.fMenuScaleAddForSelected*2.0f)));
                     HELPER.DrawSprite(spriteBatch, SharedGraphics.m_YellowTri, fTriSize, vDownPos, 0.0f, SpriteEffects.FlipVertically, Color.White);
