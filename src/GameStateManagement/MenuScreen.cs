@@ -448,7 +448,7 @@ namespace GameStateManagement
                 menuEntry.Draw(this, vFirstEntryPos, m_MenuVisibilityState.GetInfo().fMenuAlpha, isSelected, gameTime);
                 // Rows are spaced 1.2 times each entry's own height, so entries of mixed size
                 // stack without overlap.
-                vFirstEntryPos.Y = vFirstEntryPos.Y + (1.2f*ScreenMath.ScreenToLogicalSize(menuEntry.GetHeight(this)));
+                vFirstEntryPos.Y = vFirstEntryPos.Y + (GLOBALS.fExtraMenuSpaceFactor*ScreenMath.ScreenToLogicalSize(menuEntry.GetHeight(this)));
             }
 
             //draw the menu indicators
@@ -461,12 +461,12 @@ namespace GameStateManagement
                 // when any remain below the last drawn row, and it is placed below that row.
                 if (iScrollAmount > 0)
                 {
-                    Vector2 vUpPos = new Vector2(vAnchorPt.X + (fTriSize / 2.0f), vAnchorPt.Y - ((fTriHeight / 2.0f) * 1.2f));
+                    Vector2 vUpPos = new Vector2(vAnchorPt.X + (fTriSize / 2.0f), vAnchorPt.Y - ((fTriHeight / 2.0f) * GLOBALS.fExtraMenuSpaceFactor));
                     HELPER.DrawSprite(spriteBatch, SharedGraphics.m_YellowTri, fTriSize, vUpPos, 0.0f, SpriteEffects.None, Color.White);
                 }
                 if (iIndexUpperBound < (menuEntries.Count - 1))
                 {
-                    Vector2 vDownPos = new Vector2(vAnchorPt.X + (fTriSize / 2.0f), vFirstEntryPos.Y + ((fTriHeight / 2.0f) * 1.2f * (1.0f + GLOBALS.fMenuScaleAddForSelected*2.0f)));
+                    Vector2 vDownPos = new Vector2(vAnchorPt.X + (fTriSize / 2.0f), vFirstEntryPos.Y + ((fTriHeight / 2.0f) * GLOBALS.fExtraMenuSpaceFactor * (1.0f + GLOBALS.fMenuScaleAddForSelected*2.0f)));
                     HELPER.DrawSprite(spriteBatch, SharedGraphics.m_YellowTri, fTriSize, vDownPos, 0.0f, SpriteEffects.FlipVertically, Color.White);
                 }
             }
