@@ -363,18 +363,13 @@ namespace GameStateManagement
         /// </summary>
         protected float GetAlphaAsFloat()
         {
-            float fAlpha = (float)(TransitionAlpha);
-            fAlpha = (float) (fAlpha * m_MenuVisibilityState.GetInfo().fMenuAlpha);
-            return fAlpha;
+            return TransitionAlpha * m_MenuVisibilityState.GetInfo().fMenuAlpha;
         }
 
         protected byte GetAlphaAsByte()
         {
-            float fAlpha = (float)(TransitionAlpha);
-            fAlpha = (float)(fAlpha * m_MenuVisibilityState.GetInfo().fMenuAlpha);
             // The cast truncates, so 99.9 becomes 99.
-            byte byAlpha = (byte)(fAlpha);
-            return byAlpha;
+            return (byte)(TransitionAlpha * m_MenuVisibilityState.GetInfo().fMenuAlpha);
         }
 
         /// <summary>
@@ -401,8 +396,8 @@ namespace GameStateManagement
             // height. For example, a logical height of 720 with fSafeAreaPercentage 0.9 puts the
             // top at -324 before the title bar is added, so the origin is the screen centre.
             float fTitleBarHeight = ScreenMath.ScreenToLogicalSize(GLOBALS.fTitleMenuScale * ScreenManager.Font.LineSpacing * ScreenMath.ScaleFactorVs800());
-            float fAnchorLeft = -((float)ScreenMath.m_vLogicalScreenDims.X / 2.0f) * GLOBALS.fSafeAreaPercentage;
-            float fAnchorTop = ((-(float)ScreenMath.m_vLogicalScreenDims.Y / 2.0f) * GLOBALS.fSafeAreaPercentage) + fTitleBarHeight;
+            float fAnchorLeft = -(ScreenMath.m_vLogicalScreenDims.X / 2.0f) * GLOBALS.fSafeAreaPercentage;
+            float fAnchorTop = ((-ScreenMath.m_vLogicalScreenDims.Y / 2.0f) * GLOBALS.fSafeAreaPercentage) + fTitleBarHeight;
             Vector2 vAnchorPt = new Vector2(fAnchorLeft, fAnchorTop);
 
             //adjustment for the transition animation

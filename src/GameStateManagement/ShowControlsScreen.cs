@@ -81,7 +81,7 @@ namespace GameStateManagement
             ScreenManager.FadeBackBufferToBlack(this.TransitionAlpha);
 
             // TransitionAlpha runs from 0 to 255, so ms runs from 0 to 1.
-            float ms = (float)TransitionAlpha / 255.0f;
+            float ms = TransitionAlpha / 255.0f;
 
             // At alpha 0 the image is shifted 512 to the left; at alpha 255 the offset is 0. The
             // help image slides in from the left as the screen transitions on and slides back out
