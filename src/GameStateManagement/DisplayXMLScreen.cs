@@ -32,7 +32,6 @@ namespace GameStateManagement
         }
         public override void LoadContent()
         {
-            Timer TheTime = new Timer();
             ContentManager theContent = ScreenManager.Game.Content;
             m_TextItemList =    new List<TEXTITEM>();
             m_BitMapItemList =  new List<BITMAPITEM>();
@@ -116,7 +115,6 @@ namespace GameStateManagement
         public override void Draw(GameTime gameTime)
         {
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
-            SpriteFont font = ScreenManager.Font;
 
             // TransitionAlpha * 3 / 3 equals TransitionAlpha, so the backdrop fades fully black as
             // the screen fades in.

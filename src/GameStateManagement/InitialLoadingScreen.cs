@@ -56,7 +56,6 @@ namespace GameStateManagement
                         }
                         else
                         {
-                            bool bConnected = GLOBALS.StorageDevice.IsConnected;
                             m_SelectStorageResult = null;
                             m_bUserIsSelectingDevice = false;
                             // The abstraction folder is set up before DanceScreen loads.

@@ -320,7 +320,6 @@ namespace GameStateManagement
             string szSelection = "";
             if (GLOBALS.TestExecutorComponent.ScreenNeedsToMakeSelection(out szSelection))
             {
-                bool bSelectionMade = false;
                 for (int i = 0; i < menuEntries.Count; ++i)
                 {
                     if (HELPER.StringsAreIdenticalI(menuEntries[i].Text, szSelection))
@@ -328,7 +327,6 @@ namespace GameStateManagement
                         selectedEntry = i;
                         menuEntries[i].OnSelectEntry(PlayerIndex.One);
                         GLOBALS.TestExecutorComponent.ScreenIsDoneMakingSelection();
-                        bSelectionMade = true;
                         break;
                     }
                 }
@@ -390,7 +388,6 @@ namespace GameStateManagement
             }
 
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
-            SpriteFont font = ScreenManager.Font;
 
             // Entries start at the top-left of the safe area, pushed down by the title's line
             // height. For example, a logical height of 720 with fSafeAreaPercentage 0.9 puts the

@@ -41,7 +41,6 @@ namespace GameStateManagement
 
         public override void LoadContent()
         {
-            ContentManager content = ScreenManager.Game.Content;
             texBackground = SharedGraphics.m_Black;
         }
 

@@ -75,7 +75,6 @@ namespace GameStateManagement
         public override void Draw(GameTime gameTime)
         {
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
-            SpriteFont font = ScreenManager.Font;
 
             // The background darkens in step with this screen's transition.
             ScreenManager.FadeBackBufferToBlack(this.TransitionAlpha);
