@@ -177,7 +177,7 @@ namespace GameStateManagement
         {
             int iPM = (int)GLOBALS.Options.PictureMode;
             iPM++;
-            if (iPM >= 9)
+            if (iPM >= (int)GLOBALS.PictureMode.MAX)
             {
                 iPM = 0;
             }
@@ -203,7 +203,7 @@ namespace GameStateManagement
         {
             int icct = (int)GLOBALS.Options.cct;
             icct++;
-            if (icct == 3)
+            if (icct == (int)CameraControlType.MAX)
             {
                 icct = 0;
             }
