@@ -209,7 +209,7 @@ namespace GameStateManagement
 
             // For example, fAlpha 1 gives 0 to subtract and fAlpha 0.5 gives 127; both colour
             // alphas below drop by this amount.
-            byte bAlpha = (byte)(255 * (1 - fAlpha));
+            byte byAlphaDrop = (byte)(255 * (1 - fAlpha));
 
             // A MENUENTRYINFO tag overrides the passed position, colour, scale and justification,
             // and skips the alpha fading applied below.
@@ -235,7 +235,7 @@ namespace GameStateManagement
                 }
 
                 // The menu's own fade comes off the transition alpha, down to 0 and not below.
-                color.A = (byte)Math.Max(screen.TransitionAlpha - bAlpha, 0);
+                color.A = (byte)Math.Max(screen.TransitionAlpha - byAlphaDrop, 0);
 
                 // Grow the selected menu entry.
                 fScale = m_fScale +
@@ -255,14 +255,14 @@ namespace GameStateManagement
 
             // Draw text, centered on the middle of each line.
             Color ShadowColor = new Color((byte)(0), (byte)(0), (byte)(0), screen.TransitionAlpha);
-            ShadowColor.A = (byte)Math.Max(ShadowColor.A - bAlpha, 0);
+            ShadowColor.A = (byte)Math.Max(ShadowColor.A - byAlphaDrop, 0);
             Vector2 NewPosition = position + GLOBALS.vMenuShadowOffset;
-            float fShadowScale = fScale * ScreenMath.ScaleFactorVs800();
+            float fTextScale = fScale * ScreenMath.ScaleFactorVs800();
             // The shadow is drawn first with the same scale, so the main text lands on top of it.
-            SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, TrueText, NewPosition, ShadowColor, fShadowScale,
+            SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, TrueText, NewPosition, ShadowColor, fTextScale,
                 justification);
 
-            SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, TrueText, position, color, fShadowScale,
+            SharedFonts.DrawString(spriteBatch, eFonts.Miramonte_Bold, TrueText, position, color, fTextScale,
                 justification);
 
             // A MENUENTRYISBAR tag draws its bar after the text, centred on the line: the filled
@@ -270,7 +270,7 @@ namespace GameStateManagement
             if (Tag is MENUENTRYISBAR)
             {
                 MENUENTRYISBAR bar = (MENUENTRYISBAR)Tag;
-                Vector2 vText = SharedFonts.m_Fonts[(int)eFonts.Miramonte_Bold].MeasureString(TrueText) * fShadowScale;
+                Vector2 vText = SharedFonts.m_Fonts[(int)eFonts.Miramonte_Bold].MeasureString(TrueText) * fTextScale;
                 Vector2 vBar = bar.vBarSize * ScreenMath.ScaleFactorVs800();
                 Vector2 vCorner = ScreenMath.LogicalToScreenPoint(position) + new Vector2(vText.X + vBar.Y, (vText.Y - vBar.Y) / 2);
                 int iFilled = (int)(vBar.X * bar.fPercentage);
@@ -284,7 +284,7 @@ namespace GameStateManagement
             if (isSelected)
             {
                 Color p_Color = Color.White;
-                p_Color.A -= bAlpha;
+                p_Color.A -= byAlphaDrop;
                 // Help text is drawn only for the selected entry and only when it has been set.
                 if (helptext != null)
                     SharedFonts.DrawHelpText(spriteBatch, eFonts.Miramonte_Bold, helptext, p_Color, false);

@@ -79,13 +79,13 @@ namespace GameStateManagement
             // The background darkens in step with this screen's transition.
             ScreenManager.FadeBackBufferToBlack(this.TransitionAlpha);
 
-            // TransitionAlpha runs from 0 to 255, so ms runs from 0 to 1.
-            float ms = TransitionAlpha / 255.0f;
+            // TransitionAlpha runs from 0 to 255, so fAlpha runs from 0 to 1.
+            float fAlpha = TransitionAlpha / 255.0f;
 
             // At alpha 0 the image is shifted 512 to the left; at alpha 255 the offset is 0. The
             // help image slides in from the left as the screen transitions on and slides back out
             // when it closes.
-            Vector2 vOffset = new Vector2(-512f * (1 - ms), 0);
+            Vector2 vOffset = new Vector2(-512f * (1 - fAlpha), 0);
 
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             HELPER.DrawSprite(spriteBatch, SharedGraphics.m_HelpScreen, ScreenMath.m_vLogicalScreenDims.X , vOffset, 0f, SpriteEffects.None, Color.White );
