@@ -411,7 +411,7 @@ namespace GameStateManagement
                 vAnchorPt.X = vAnchorPt.X + (128.0f * fAnchorAdjust);
             }
            
-            Vector2 vFirstEntryPos = vAnchorPt;
+            Vector2 vEntryPos = vAnchorPt;
 
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
@@ -437,10 +437,10 @@ namespace GameStateManagement
 
                 bool isSelected = IsActive && (i == selectedEntry);
                 menuEntries[i].SetScale(fScale);
-                menuEntry.Draw(this, vFirstEntryPos, m_MenuVisibilityState.GetInfo().fMenuAlpha, isSelected, gameTime);
+                menuEntry.Draw(this, vEntryPos, m_MenuVisibilityState.GetInfo().fMenuAlpha, isSelected, gameTime);
                 // Rows are spaced 1.2 times each entry's own height, so entries of mixed size
                 // stack without overlap.
-                vFirstEntryPos.Y = vFirstEntryPos.Y + (GLOBALS.fExtraMenuSpaceFactor*ScreenMath.ScreenToLogicalSize(menuEntry.GetHeight(this)));
+                vEntryPos.Y = vEntryPos.Y + (GLOBALS.fExtraMenuSpaceFactor*ScreenMath.ScreenToLogicalSize(menuEntry.GetHeight(this)));
             }
 
             //draw the menu indicators
@@ -458,7 +458,7 @@ namespace GameStateManagement
                 }
                 if (iIndexUpperBound < (menuEntries.Count - 1))
                 {
-                    Vector2 vDownPos = new Vector2(vAnchorPt.X + (fTriSize / 2.0f), vFirstEntryPos.Y + ((fTriHeight / 2.0f) * GLOBALS.fExtraMenuSpaceFactor * (1.0f + GLOBALS.fMenuScaleAddForSelected*2.0f)));
+                    Vector2 vDownPos = new Vector2(vAnchorPt.X + (fTriSize / 2.0f), vEntryPos.Y + ((fTriHeight / 2.0f) * GLOBALS.fExtraMenuSpaceFactor * (1.0f + GLOBALS.fMenuScaleAddForSelected*2.0f)));
                     HELPER.DrawSprite(spriteBatch, SharedGraphics.m_YellowTri, fTriSize, vDownPos, 0.0f, SpriteEffects.FlipVertically, Color.White);
                 }
             }
