@@ -272,9 +272,9 @@ namespace GameStateManagement
             MenuEntries.Add(meDanceSpeed);
 
             meDanceSpeedCustomMusic = new MenuEntry("Uninitialized");
-            meDanceSpeedCustomMusic.Selected += meDanceSpeedDebugSelected;
-            meDanceSpeedCustomMusic.SmallIncrease += meDanceSpeedDebugSmallIncrease;
-            meDanceSpeedCustomMusic.SmallDecrease += meDanceSpeedDebugSmallDecrease;
+            meDanceSpeedCustomMusic.Selected += meDanceSpeedCustomMusicSelected;
+            meDanceSpeedCustomMusic.SmallIncrease += meDanceSpeedCustomMusicSmallIncrease;
+            meDanceSpeedCustomMusic.SmallDecrease += meDanceSpeedCustomMusicSmallDecrease;
             meDanceSpeedCustomMusic.HelpText = "Adjust animation speed to your own music";
 
             meSettings = new MenuEntry(GLOBALS.szOptionsMenuName);
@@ -961,7 +961,7 @@ namespace GameStateManagement
             UpdateDynamicMenuText();
         }
 
-        private void meDanceSpeedDebugSelected(object sender, PlayerIndexEventArgs e)
+        private void meDanceSpeedCustomMusicSelected(object sender, PlayerIndexEventArgs e)
         {
             if (m_SceneManagerDance.InFrameAdvanceMode())
             {
@@ -969,7 +969,7 @@ namespace GameStateManagement
             }
         }
 
-        private void meDanceSpeedDebugSmallIncrease(object sender, PlayerIndexEventArgs e)
+        private void meDanceSpeedCustomMusicSmallIncrease(object sender, PlayerIndexEventArgs e)
         {
             // The check uses the value after the step, so the step that would pass the trial limit
             // is the one that shows the buy screen.
@@ -981,7 +981,7 @@ namespace GameStateManagement
             ChangeDanceSpeedCustomMusicAndUpdateMenuText(m_iCustomMusicDanceSpeed + GLOBALS.iCustomDanceSpeedGranularity);
         }
 
-        private void meDanceSpeedDebugSmallDecrease(object sender, PlayerIndexEventArgs e)
+        private void meDanceSpeedCustomMusicSmallDecrease(object sender, PlayerIndexEventArgs e)
         {
             ChangeDanceSpeedCustomMusicAndUpdateMenuText(m_iCustomMusicDanceSpeed - GLOBALS.iCustomDanceSpeedGranularity);
         }
