@@ -892,8 +892,8 @@ namespace GameStateManagement
         {
             // The play state is only touched while music is active, so changing speed while
             // waiting does not start dancing.
-            bool bNotPausing = m_DanceState == DanceState.Dancing || m_DanceState == DanceState.Paused;
-            SetDanceSpeedCannedMusic(GLOBALS.iDanceSpeedsCannedMusic[m_iDanceSpeedMenuIndex], bNotPausing);
+            bool bMusicActive = m_DanceState == DanceState.Dancing || m_DanceState == DanceState.Paused;
+            SetDanceSpeedCannedMusic(GLOBALS.iDanceSpeedsCannedMusic[m_iDanceSpeedMenuIndex], bMusicActive);
 
             UpdateDynamicMenuText();
         }
@@ -921,7 +921,7 @@ namespace GameStateManagement
                 return;
             }
 
-            bool bNotPausing = m_DanceState == DanceState.Dancing || m_DanceState == DanceState.Paused;
+            bool bMusicActive = m_DanceState == DanceState.Dancing || m_DanceState == DanceState.Paused;
             // Clamped at the last speed entry; repeated presses stay at the maximum.
             m_iDanceSpeedMenuIndex++;
             if (m_iDanceSpeedMenuIndex >= GLOBALS.iDanceSpeedsCannedMusic.Length)
@@ -929,18 +929,18 @@ namespace GameStateManagement
                 m_iDanceSpeedMenuIndex = GLOBALS.iDanceSpeedsCannedMusic.Length - 1;
             }
 
-            SetDanceSpeedCannedMusic(GLOBALS.iDanceSpeedsCannedMusic[m_iDanceSpeedMenuIndex], bNotPausing);
+            SetDanceSpeedCannedMusic(GLOBALS.iDanceSpeedsCannedMusic[m_iDanceSpeedMenuIndex], bMusicActive);
             UpdateDynamicMenuText();
         }
 
         private void meDanceSpeedSmallDecrease(object sender, PlayerIndexEventArgs e)
         {
-            bool bNotPausing = m_DanceState == DanceState.Dancing || m_DanceState == DanceState.Paused;
+            bool bMusicActive = m_DanceState == DanceState.Dancing || m_DanceState == DanceState.Paused;
             m_iDanceSpeedMenuIndex--;
             if (m_iDanceSpeedMenuIndex < 0)
                 m_iDanceSpeedMenuIndex = 0;
 
-            SetDanceSpeedCannedMusic(GLOBALS.iDanceSpeedsCannedMusic[m_iDanceSpeedMenuIndex], bNotPausing);
+            SetDanceSpeedCannedMusic(GLOBALS.iDanceSpeedsCannedMusic[m_iDanceSpeedMenuIndex], bMusicActive);
             UpdateDynamicMenuText();
 
         }
