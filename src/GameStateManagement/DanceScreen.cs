@@ -604,8 +604,8 @@ namespace GameStateManagement
                     // the normal Draw loop.
                     if (iOpenSlots >= GLOBALS.iShowCreatingAvatarsScreenThreshhold)
                     {
-                        string s2 = (i + 1).ToString() + '/' + iOpenSlots.ToString();
-                        HELPER.RenderLoadingScreen(ScreenManager.SpriteBatch, GLOBALS.szCreatingAvatars, s2);
+                        string szProgress = (i + 1).ToString() + '/' + iOpenSlots.ToString();
+                        HELPER.RenderLoadingScreen(ScreenManager.SpriteBatch, GLOBALS.szCreatingAvatars, szProgress);
                     }
 
 
@@ -798,9 +798,9 @@ namespace GameStateManagement
 
                 if (iAvatarCount >= GLOBALS.iShowCreatingAvatarsScreenThreshhold)
                 {
-                    string s2 = (i + 1).ToString() + '/' + iAvatarCount.ToString();
+                    string szProgress = (i + 1).ToString() + '/' + iAvatarCount.ToString();
                     // instead show header of loading screen while avatars are displayed
-                    HELPER.RenderLoadingScreen(ScreenManager.SpriteBatch, GLOBALS.szCreatingAvatars, s2);
+                    HELPER.RenderLoadingScreen(ScreenManager.SpriteBatch, GLOBALS.szCreatingAvatars, szProgress);
                 }
 
                 int iNewIndex;
