@@ -315,13 +315,13 @@ namespace GameStateManagement
 
             if (m_bIsCustomMusic)
             {
-                fLength = (float)m_iCustomMusicDanceSpeed / (float)GLOBALS.iMaxDanceSpeedCustom;
+                fLength = (float)m_iCustomMusicDanceSpeed / GLOBALS.iMaxDanceSpeedCustom;
             }
             else
             {
                 // don't want to use canned music speed here, because negative speed 
                 // values are used to go backward.
-                fLength = (float)m_iCustomMusicDanceSpeed / (float)GLOBALS.iMaxDanceSpeedCustom;
+                fLength = (float)m_iCustomMusicDanceSpeed / GLOBALS.iMaxDanceSpeedCustom;
             }
 
             // A canned speed can be negative, which would give a negative bar length, so it is not
@@ -457,7 +457,7 @@ namespace GameStateManagement
         /// </summary>
         private void SetDanceSpeedCannedMusic(int iSpeed, bool bAdjustPlayState)
         {
-            float fPct = ((float)iSpeed)/100.0f;
+            float fPct = iSpeed/100.0f;
             m_SceneManagerDance.SetDanceAnimationSpeed(fPct);
 
             float fPitch = System.Math.Abs(fPct);
@@ -759,8 +759,6 @@ namespace GameStateManagement
         /// </summary>
         void AddAvatarForReal(Object sender, NestedMenuChoiceEventArgs a)
         {
-            Object o = a.UserObject;
-
             GLOBALS.iLastAvatarAddChoice = a.ChoiceIndices[0];
             GLOBALS.iLastAvatarAddDanceChoice = a.ChoiceIndices[1];
             GLOBALS.iLastAvatarCountChoice = a.ChoiceIndices[2];
