@@ -1724,10 +1724,10 @@ namespace GameStateManagement
 
             if (HelpNames.Count == 0) return;
 
-            float fScale = 7.0f;
-            float fBoundaryScale = 0.2f;
+            float fButtonWidth = GLOBALS.fStandardHelpGlyphButtonSize;
+            float fTextScale = 0.2f;
             
-            HELPER.DrawHelpGlyphs(ScreenManager.SpriteBatch, HelpNames, fScale, fBoundaryScale, GetAlphaAsFloat());
+            HELPER.DrawHelpGlyphs(ScreenManager.SpriteBatch, HelpNames, fButtonWidth, fTextScale, GetAlphaAsFloat());
         }
 
         private void DrawLogo(SpriteBatch spriteBatch)
