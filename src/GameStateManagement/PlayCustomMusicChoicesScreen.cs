@@ -41,7 +41,7 @@ namespace GameStateManagement
 
         bool m_bCoveredByOtherScreen = false;
 
-        public PlayCustomMusicChoicesScreen(string p_szTitle, object Param1, object ChosenTag, EventHandler<GenericMenuChoiceEventArgs> handler)
+        public PlayCustomMusicChoicesScreen(string p_szTitle, object Source, object ChosenTag, EventHandler<GenericMenuChoiceEventArgs> handler)
             : base(p_szTitle, GLOBALS.fBrowseMusicScale)
         {
             IsPopup = true;
@@ -78,7 +78,7 @@ namespace GameStateManagement
                     break;
                 case "Categories":
                     {
-                        MediaSource mediaSource = (MediaSource)Param1;
+                        MediaSource mediaSource = (MediaSource)Source;
                         m_MediaLibrary = new MediaLibrary(mediaSource);
                         AddMenuEntry("Genre", "");
                         AddMenuEntry("Artist", "");
@@ -89,7 +89,7 @@ namespace GameStateManagement
                     break;
 
                 case "Genre":
-                    m_GenreCollection = (GenreCollection)Param1;
+                    m_GenreCollection = (GenreCollection)Source;
                     m_iThreadTotalItems = m_GenreCollection.Count;
 
                     for (int i = 0; i < m_GenreCollection.Count; ++i)
@@ -99,7 +99,7 @@ namespace GameStateManagement
                     AddMenuEntry("Back", "Go back to previous menu");
                     break;
                 case "Artists":
-                    m_ArtistCollection = (ArtistCollection)Param1;
+                    m_ArtistCollection = (ArtistCollection)Source;
                     m_iThreadTotalItems = m_ArtistCollection.Count;
 
                     for (int i = 0; i < m_ArtistCollection.Count; ++i)
@@ -110,7 +110,7 @@ namespace GameStateManagement
                     break;
                 case "Albums":
 
-                    m_AlbumCollection = (AlbumCollection)Param1;
+                    m_AlbumCollection = (AlbumCollection)Source;
                     m_iThreadTotalItems = m_AlbumCollection.Count;
 
                     for (int i = 0; i < m_AlbumCollection.Count; ++i)
@@ -121,7 +121,7 @@ namespace GameStateManagement
                     AddMenuEntry("Back", "Go back to previous menu");
                     break;
                 case "Playlists":
-                    m_PlaylistCollection = (PlaylistCollection)Param1;
+                    m_PlaylistCollection = (PlaylistCollection)Source;
                     m_iThreadTotalItems = m_PlaylistCollection.Count;
 
                     for (int i = 0; i < m_PlaylistCollection.Count; ++i)
@@ -132,7 +132,7 @@ namespace GameStateManagement
                     break;
 
                 case "Songs":
-                    m_SongCollection = (SongCollection)Param1;
+                    m_SongCollection = (SongCollection)Source;
                     m_iThreadTotalItems = m_SongCollection.Count;
 
                     for (int i = 0; i < m_SongCollection.Count; ++i)
