@@ -497,7 +497,7 @@ namespace GameStateManagement
             float fGotoNextScreenGlyphHeight = ScreenMath.ScaleFactorVs800() * ScreenMath.ScreenToLogicalSize(SharedFonts.m_Fonts[(int)eHelpFont].LineSpacing * fHelpScaleFactor);
 
             float fGotoNexthelpY = GLOBALS.fLogicalScreenHeight * GLOBALS.fSafeAreaPercentage / 2f - fGotoNextScreenGlyphHeight * 1 - fHelpStringBorderWidth;
-            float fBeginXZero = -(200f * GLOBALS.fSafeAreaPercentage) / 2f + fHelpStringBorderWidth / 2f;
+            float fBeginXZero = -(GLOBALS.fLogicalScreenWidth * GLOBALS.fSafeAreaPercentage) / 2f + fHelpStringBorderWidth / 2f;
             Vector2 helpStringUpperLeft = new Vector2(fBeginXZero, fGotoNexthelpY);
             Vector2 helpStringVerticalOffset = new Vector2(5f, -fGotoNextScreenGlyphHeight / 2f);
 
