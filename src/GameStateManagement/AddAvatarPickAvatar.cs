@@ -112,14 +112,14 @@ namespace GameStateManagement
                 }
             }
 
-            float f1 = 1f - fLerpAmount;
+            float fLerpRemaining = 1f - fLerpAmount;
             // t = (t0)(1-c) + t1c
             for (int i = 0; i < m_AvatarFrame.Length; i++)
             {
                 Vector3 vCurrentPos = m_vAvatarPositions[i];
                 // Starts one spacing away, in the direction given, and eases into the slot; at
                 // lerp 0.5 with direction -1 the offset is -3.5.
-                vCurrentPos.X += ((float)m_iTransitionDirection * cfAvatarSpacing * f1);
+                vCurrentPos.X += (m_iTransitionDirection * cfAvatarSpacing * fLerpRemaining);
 
                 // Uses GLOBALS.fAvatarScale, whereas the root positions use cfAvatarSize; both are
                 // 6.
