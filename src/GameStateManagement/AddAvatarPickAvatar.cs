@@ -289,7 +289,7 @@ namespace GameStateManagement
             List<int> iArray = new List<int>();
             // -1 marks "no avatar chosen" to the menu that opened this one, and MenuItemsChosen
             // must have a subscriber.
-            iArray.Add((int)-1);
+            iArray.Add(-1);
             NestedMenuChoiceEventArgs e = new NestedMenuChoiceEventArgs(PlayerIndex.Four, iArray);
             MenuItemsChosen(this, e);
             ScreenManager.SetAutoRepeatFrequency(GLOBALS.iDefaultAutoRepeatFrequency);
