@@ -196,8 +196,7 @@ namespace GameStateManagement
         public BoundingSphere GetBoundingSphere()
             {
             float radius = m_AvatarPosition.m_fSize / 2.0f; // the "origin" of the avatar is at it's feet, so we have to raise it by a half to get it's center.
-            BoundingSphere bs = new BoundingSphere( MidPosition, radius);
-            return bs;
+            return new BoundingSphere( MidPosition, radius);
         }
 
         /// <summary>

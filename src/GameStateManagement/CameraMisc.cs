@@ -130,9 +130,7 @@ namespace GameStateManagement
 
             // Vector3.Lerp returns the initial interest at 0 and the destination at 1. It does not
             // clamp values outside that range.
-            Vector3 vInterest = Vector3.Lerp(m_vInitialInterest, m_vDestinationInterest, fLerpValue);
-
-            return vInterest;
+            return Vector3.Lerp(m_vInitialInterest, m_vDestinationInterest, fLerpValue);
         }
        
 

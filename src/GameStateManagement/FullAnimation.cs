@@ -138,8 +138,7 @@ namespace GameStateManagement
         TimeSpan GetKeyframeDuration()
         {
             List<AvatarKeyFrame> keyframes = m_CustomAvatarAnimationDataLoaded[0].Keyframes;
-            TimeSpan TimeSpanDif = keyframes[GLOBALS.iAssumedBones].Time - keyframes[0].Time;
-            return TimeSpanDif;
+            return keyframes[GLOBALS.iAssumedBones].Time - keyframes[0].Time;
         }
 
         /// <summary>

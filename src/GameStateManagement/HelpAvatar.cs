@@ -84,14 +84,12 @@ namespace GameStateManagement
             // Avatars built from a description carry the placeholder name, an empty second field,
             // zero and DateTime.MinValue. Avatars taken from a signed-in gamer carry the gamertag
             // and the current UTC time instead.
-            AvatarAndOwner ao = new AvatarAndOwner(GLOBALS.szRandomAvatarName, "", 0, ref bRawData, DateTime.MinValue);
-            return (ao);
+            return new AvatarAndOwner(GLOBALS.szRandomAvatarName, "", 0, ref bRawData, DateTime.MinValue);
         }
         public static AvatarAndOwner GetAvatarAndOwner(AvatarDescription ad)
         {
             byte[] bRawData = ad.Description;
-            AvatarAndOwner ao = new AvatarAndOwner(GLOBALS.szRandomAvatarName, "", 0, ref bRawData, DateTime.MinValue);
-            return (ao);
+            return new AvatarAndOwner(GLOBALS.szRandomAvatarName, "", 0, ref bRawData, DateTime.MinValue);
         }
 
         public static AvatarAndOwner GetAvatarAndOwner(PlayerIndex index)
@@ -106,8 +104,7 @@ namespace GameStateManagement
             byte[] bRawData = sgCurrent.Avatar.Description;
             // The gamertag becomes the owner name, and the current UTC time becomes the submitted
             // timestamp.
-            AvatarAndOwner ao = new AvatarAndOwner(sgCurrent.Gamertag, "", 0, ref bRawData, DateTime.UtcNow);
-            return (ao);
+            return new AvatarAndOwner(sgCurrent.Gamertag, "", 0, ref bRawData, DateTime.UtcNow);
         }
 
 
